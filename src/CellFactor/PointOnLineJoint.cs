@@ -1,0 +1,55 @@
+using System;
+using System.ComponentModel;
+using ScriptingSystem;
+
+namespace CellFactor
+{
+	/// <summary>
+	/// Editor for a point-on-line joint; only the force and torque caps are exposed.
+	/// </summary>
+	[Browsable(true)]
+	internal class PointOnLineJoint : JointsEditor
+	{
+		#region Locals
+	
+		MNxPointOnLineJointDesc m_Desc=new MNxPointOnLineJointDesc();
+		public PointOnLineJoint(MWorld world) : base(world)
+		{
+		
+		}
+	
+		public override MNxJointDesc GetNxJointDesc()
+		{
+			return m_Desc;
+		}
+
+		#endregion
+		#region Properties
+		
+		//Base properties
+
+		[Category("Joint Properties")]
+		public Single MaxForce
+		{
+			get {return m_Desc.MaxForce;}
+			set 
+			{
+				m_Desc.MaxForce=value;
+				ReCreateJoint();
+			}
+		}
+		[Category("Joint Properties")]
+		public Single MaxTorque
+		{
+			get {return m_Desc.MaxTorque;}
+			set 
+			{
+				m_Desc.MaxTorque=value;
+				ReCreateJoint();
+			}
+		}
+
+		#endregion
+
+	}
+}

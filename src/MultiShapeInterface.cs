@@ -1,0 +1,7 @@
+/// <summary>
+/// used to set up applications of multiple shapes like MQuadDraping, MFabricDraping, etc
+/// </summary>
+public interface MultiShapeInterface
+{
+    void ReCreateActor();
+}
