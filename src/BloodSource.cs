@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using Scripting;
 using System.ComponentModel;
 
 [Browsable(false)]

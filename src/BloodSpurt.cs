@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 
 public class BloodSpurt : FXSystem
 {

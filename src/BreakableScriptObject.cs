@@ -113,7 +113,7 @@ class MegaCrate : BreakableObject
                      PlayImpactSound(Velocity.Length() * 800);
               }
        }
-       protected virtual void PlayImpactSound(float impactForceMagnitude)
+       protected override void PlayImpactSound(float impactForceMagnitude)
        {
               if (MHelpers.Seconds - m_fLastImpactTime > m_fImpactDelay)
               {

@@ -1,5 +1,6 @@
 using System;
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Gunner weapon for the buggy. Left fire runs a machine gun every 0.1 s. Alt fire sends rockets in

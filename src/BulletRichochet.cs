@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Smoke puff whose alpha and size blend from start to end values over its lifetime.

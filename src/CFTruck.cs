@@ -1927,7 +1927,7 @@ public class CFTruck : Vehicle
 			// Every occupant is unboarded while the truck is flipped, each tick.
 			if (isFlipped())
 			{
-				Seat[] seats = Seats;
+				Seat[] seats = Seats.ToArray();
 				for (int i = 0; i < seats.Length; i++)
 				{
 					Seat seat = seats[i];
@@ -2330,7 +2330,7 @@ public class CFTruck : Vehicle
 
 	public override void Server_MakeTickMessages(MNetworkActorPackets packet)
 	{
-		Seat[] seats = Seats;
+		Seat[] seats = Seats.ToArray();
 		foreach (Seat seat in seats)
 		{
 			seat.Server_MakeTickMessages(packet);

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Team 1 flag; outside CTF games it is hidden and ghosted rather than given a model.
@@ -186,7 +187,7 @@ public class CTF_FlagPoint : MNetworkActor
 			kinematicBox.ForceNoFxScene = true;
 			// The box is half the size vector, so a 0.55 x 3.1 x 0.55 volume, lifted 2 units so it
 			// sits above the stand.
-			kinematicBox.Create( this, new MVector( 0.55f, 3.1f, 0.55f ) / 2, PhysicsGroups.DEFAULT, (ushort)11 );
+			kinematicBox.Create( this, new MVector( 0.55f, 3.1f, 0.55f ) / 2, 0, (ushort)11 );
 			kinematicBox.Location  = Location + 2.0f * MHelpers.VectorUp;
 		}
 

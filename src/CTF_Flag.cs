@@ -5,6 +5,7 @@ using System.Collections;
 using System.Windows.Forms;
 
 using ScriptingSystem;
+using CellFactor;
 using AI;
 using Vector = ScriptingSystem.MVector;
 
@@ -248,7 +249,7 @@ public abstract class CTF_Flag : Weapon
 			return;
 		tokBody = new NxBox();
 		tokBody.ForceNoFxScene = true;
-		(tokBody as NxBox).Create(this, GetRigidBodyBoxSize() / 2f, 20, InventoryItem.InventoryItemMaterial, (ushort)FILTERNAME.INVENTORY);
+		(tokBody as NxBox).Create(this, GetRigidBodyBoxSize() / 2f, 20, InventoryItem.InventoryItemMaterial, (ushort)ShapeGroups.INVENTORYITEMS);
 		(tokBody as NxBox).SetDampings(0.6f, 0.1f);
 		
 		//Shift up and to the side a little
@@ -508,7 +509,7 @@ public abstract class CTF_Flag : Weapon
 					{
 						Pawn dropper = Owner;
 						Drop();
-						dropper.Server_SwitchInventorySlot(1);
+						dropper.Server_SwitchInventorySlot(1, true);
 					}
 				}
 			}
@@ -617,7 +618,7 @@ public abstract class CTF_Flag : Weapon
 		if(Server_DroppingFlagTimer > 0)
 			return;
 		
-		Owner.PlayAnimation(Owner.AnimSwitchWeapon, 0.2f, 0.94f);
+		Owner.PlayAnimation(Owner.AnimSwitchWeapon, 0.2f, 0.94f, false, true, true);
 		if(Owner.IsLocalPlayer == true)
 		{
 			PlayFPVAnimation(StaticAnimDrop, 0.25f, 1.5f);
@@ -677,7 +678,7 @@ public abstract class CTF_Flag : Weapon
 			Drop();
 			if(dropper != null)
 			{
-				dropper.Server_SwitchInventorySlot(1);
+				dropper.Server_SwitchInventorySlot(1, true);
 			}
 			
 			if(WasJustCaptured == false)
@@ -749,7 +750,7 @@ public abstract class CTF_Flag : Weapon
 		if(MyFlagPoint != null)
 		{
 			WriteMessageType(Packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_CTF_FLAG_BASE);
-			WriteNetworkActorID(Packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MyFlagPoint.NetworkID);
+			WriteNetworkActorID(Packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MyFlagPoint.objectID);
 		}
 		
 		return Packet;
@@ -760,7 +761,7 @@ public abstract class CTF_Flag : Weapon
 		if(MyFlagPoint != null)
 		{
 			base.WriteMessageType(MSGID_CTF_FLAG_BASE, MNetworkActor.PACKET_SPAWN);
-			base.WriteNetworkActorID(MyFlagPoint.NetworkID, MNetworkActor.PACKET_SPAWN);
+			base.WriteNetworkActorID(MyFlagPoint.objectID, MNetworkActor.PACKET_SPAWN);
 		}
 		base.Server_MakeSpawnMessages();
 	}

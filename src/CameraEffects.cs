@@ -1,5 +1,4 @@
 using ScriptingSystem;
-using GameCore;
 using AI;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 
 using ScriptingSystem;
+using CellFactor;
 
 public class DriverSeat : Vehicle.Seat
 {
@@ -304,7 +305,7 @@ public class DriverSeat : Vehicle.Seat
         if (hasPassenger || owner_dir != packet.m_LastSentRotation && (owner_dir - packet.m_LastSentRotation).Length() > SERVER_REDUNDANT_SEAT_ROTATION_THRESHOLD)
         {
             packet.m_LastSentRotation = owner_dir;
-            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), NetworkMSGType.NETWORK_SEAT_BONE_SYNC);
+            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), Vehicle.MSGID_VEHICLE_SEAT_ROTATION_MATRIX);
             Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), SeatIndex);
             // Only the first two matrix rows are sent. The reader on the other end expects this
             // exact order after the message type and seat index, and the spawn and join messages
@@ -315,7 +316,7 @@ public class DriverSeat : Vehicle.Seat
 
         if (Occupied())
         {
-            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), NetworkMSGType.NETWORK_SEAT_HEAD_SYNC);
+            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH);
             Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), SeatIndex);
             Owner.WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), clientWheelYaw);
         }
@@ -323,24 +324,24 @@ public class DriverSeat : Vehicle.Seat
 
     public override void Server_MakeSpawnMessages()
     {
-        Owner.WriteMessageType(NetworkMSGType.NETWORK_SEAT_BONE_SYNC, MNetworkActor.PACKET_SPAWN);
+        Owner.WriteMessageType(Vehicle.MSGID_VEHICLE_SEAT_ROTATION_MATRIX, MNetworkActor.PACKET_SPAWN);
         Owner.WriteChar(SeatIndex, MNetworkActor.PACKET_SPAWN);
         Owner.WriteVector(Rotation.m0, MNetworkActor.PACKET_SPAWN);
         Owner.WriteVector(Rotation.m1, MNetworkActor.PACKET_SPAWN);
 
-        Owner.WriteMessageType(NetworkMSGType.NETWORK_SEAT_HEAD_SYNC, MNetworkActor.PACKET_SPAWN);
+        Owner.WriteMessageType(Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH, MNetworkActor.PACKET_SPAWN);
         Owner.WriteChar(SeatIndex, MNetworkActor.PACKET_SPAWN);
         Owner.WriteFloat(clientWheelYaw, MNetworkActor.PACKET_SPAWN);
     }
 
     public override void Server_MakeOnJoinSynchMessages(MNetworkClient client, MNetworkActorPackets packet)
     {
-        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), NetworkMSGType.NETWORK_SEAT_BONE_SYNC);
+        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Vehicle.MSGID_VEHICLE_SEAT_ROTATION_MATRIX);
         Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), SeatIndex);
         Owner.WriteVector(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Rotation.m0);
         Owner.WriteVector(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Rotation.m1);
 
-        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), NetworkMSGType.NETWORK_SEAT_HEAD_SYNC);
+        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH);
         Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), SeatIndex);
         Owner.WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), clientWheelYaw);
     }

@@ -2,6 +2,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using ScriptingSystem;
+using CellFactor;
 
 [Browsable(true)]
 public class Effect_MultiMatParticles : MActor

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Design;
 
 using ScriptingSystem;
+using CellFactor;
 
 [Browsable(true)] 
 public class Effect_MultiTexParticles : MActor

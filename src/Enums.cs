@@ -1,5 +1,7 @@
 public struct TeamInfo
 {
+    public const int TEAM_NUM_SPECTATOR = 0;
+    public const int TEAM_NUM_FIRSTTEAM = 1;
     public int Score;
 }
 
@@ -25,6 +27,14 @@ public enum GameTypes
     DEATHMATCH=0,
     TEAM_DEATHMATCH,
     CTF,
+    LCA,
+}
+
+public enum Difficulty
+{
+    Easy = 0,
+    Medium = 1,
+    Hard = 2,
 }
 
 public enum ShapeGroups 

@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Text;
 using ScriptingSystem;
-using GameCore;
 
 
 

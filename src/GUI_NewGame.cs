@@ -850,18 +850,16 @@ public class GUI_NewGame : MGUIDialog
         mguiComboBox1.Enabled = Visible;
     }
 
-    public virtual void MakeVisible()
+    public override void MakeVisible()
     {
         Visible = true;
         UpdateVisibleState();
         MapsList_OnSelectionChanged(null);
     }
 
-    /// <summary>
-    /// Visible is not changed here, so the controls keep their current enabled state.
-    /// </summary>
-    public virtual void MakeHidden()
+    public override void MakeHidden()
     {
+        Visible = false;
         UpdateVisibleState();
     }
 

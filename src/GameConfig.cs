@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ScriptingSystem;
-using GameCore;
 
 /// <summary>
 /// A level actor that hands the match type and time limit to GameState at game start, then removes

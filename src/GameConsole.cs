@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using ScriptingSystem;
+using CellFactor;
 
 //=============================================================================================================================
 // Class    : GameConsole
@@ -123,7 +124,7 @@ public class GameConsole
     {
         if (client == null || client.IsAdministrator)
         {
-            List<Player> players = Player.Players;
+            ArrayList players = Player.Players;
             foreach (Player plr in players)
             {
                 if (plr.PlayerName == args)
@@ -145,7 +146,7 @@ public class GameConsole
 
     public bool switchteam(MNetworkClient client, string args)
     {
-        if (GameState.Instance.GameType == GameType.LCA)        // This command is not allowed in LCA
+        if (GameState.Instance.GameType == GameTypes.LCA)        // This command is not allowed in LCA
         {
             return false;
         }

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using ScriptingSystem;
+using CellFactor;
 
 public partial class GameCore : LogicCore
 {
@@ -1810,6 +1811,23 @@ public partial class GameCore : LogicCore
     public static void DrawMouseOverText(uint color, string text)
     {
         DrawMouseOverText(color, text, 0);
+    }
+
+    /// <summary>
+    /// Types the text in beside the crosshair, one letter per TimeStep, on its own line (0 to 2);
+    /// a new text, or one that was not drawn lately, starts again from its first letter.
+    /// </summary>
+    public static void DrawMouseOverText(uint color, string text, int line)
+    {
+        if (text != MouseOverText[line] || MHelpers.Seconds - LastMouseOverTime[line] > 0.25f)
+        {
+            MouseOverText[line] = text;
+            LastCursorTime[line] = MHelpers.Seconds;
+        }
+        LastMouseOverTime[line] = MHelpers.Seconds;
+        int shown = Math.Min(text.Length, (int)((MHelpers.Seconds - LastCursorTime[line]) / TimeStep[line]));
+        ShownCursor[line] = shown < text.Length;
+        MCanvas.Textf(MCanvas.SmallFont, color, 512 + 24, 384 + 16 + 14 * line, text.Substring(0, shown) + (ShownCursor[line] ? "_" : ""));
     }
 
     public void RespawnBreakableObjects()

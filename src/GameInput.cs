@@ -1,3 +1,4 @@
+using CellFactor;
 /// <summary>
 /// This class contains the game input handles, such as firing, reloading etc.
 /// </summary>

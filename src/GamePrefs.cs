@@ -67,11 +67,11 @@ public class GamePrefs
         AutoBalanceTeams = MConfigFile.ModuleConfig.GetBool("AutoBalanceTeams");
         FriendlyFire = MConfigFile.ModuleConfig.GetBool("FriendlyFire");
         TeamScoreLimit = MConfigFile.ModuleConfig.GetInt("TeamScoreLimit");
-        DeathmatchScorelimit = MConfigFile.ModuleConfig.GetInt("DeathmatchScorelimit");
+        DeathmatchScorelimit = MConfigFile.ModuleConfig.GetInt("DeathmatchScoreLimit");
         this.footFirstPerson = MConfigFile.ModuleConfig.GetBool("FootFirstPersonView");
         this.vehicleFirstPerson = MConfigFile.ModuleConfig.GetBool("VehicleFirstPersonView");
         DrawFPVWeapons = MConfigFile.ModuleConfig.GetBool("DrawFPVWeapons");
-        ServerPrintNetworkStats = MConfigFile.ModuleConfig.GetBool("ServerPrintNetworkStats");
+        ServerPrintNetworkStats = MConfigFile.MainConfig.GetBool("PrintNetworkStats");
         EnableBroadcasting = MConfigFile.ModuleConfig.GetBool("EnableBroadcasting");
         // Writes straight into the loaded world rather than into a field here, so
         // GameCore.Game.LoadedWorld must already exist when this runs.

@@ -3,14 +3,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using ScriptingSystem;
+using CellFactor;
 using ScriptingSystem.GUI;
-
-public enum GameTypes : int
-{
-    DEATHMATCH = 0,
-    TEAM_DEATHMATCH = 1,
-    CTF = 2,
-}
 
 public class GameState : MNetworkActor
 {
@@ -896,8 +890,8 @@ public class GameState : MNetworkActor
                                 }
                                 else // else give them the location/rotation of the first playerSpawnPoint
                                 {
-                                    Location = PlayerSpawnPoint.PlayerSpawnPoints[0].Location;
-                                    Rotation = PlayerSpawnPoint.PlayerSpawnPoints[0].Rotation;
+                                    Location = ((PlayerSpawnPoint)PlayerSpawnPoint.PlayerSpawnPoints[0]).Location;
+                                    Rotation = ((PlayerSpawnPoint)PlayerSpawnPoint.PlayerSpawnPoints[0]).Rotation;
                                 }
 
                                 MVector shouldLookTowards = Rotation.GetDir();

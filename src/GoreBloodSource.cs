@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using Scripting;
 
 /// <summary>
 /// Spurts along the line from startFrame to targetFrame and stays at targetFrame's position as the

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Loads the guard model and its animations once into shared statics, then gives each new player

@@ -1,5 +1,5 @@
 using ScriptingSystem;
-using GameCore;
+using CellFactor;
 
 using System.ComponentModel;
 

@@ -1,5 +1,6 @@
 using System;
 using ScriptingSystem;
+using CellFactor;
 public class HelicopterDriverSeat : Vehicle.Seat
 {
     private static MVector seatOffset = new MVector(0f, -0.8f, 1.16f);

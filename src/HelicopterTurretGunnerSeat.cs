@@ -1,7 +1,7 @@
-using Axiom;
 using ScriptingSystem;
+using CellFactor;
 
-using Vehicle;
+using static Vehicle;
 
 public class HelicopterTurretGunnerSeat : Seat {
 
@@ -30,7 +30,7 @@ public class HelicopterTurretGunnerSeat : Seat {
 
     private MVector characterOffset = new MVector(0.0f, -0.85f, -0.55f);
 
-    public HelicopterTurretGunnerSeat(Axiom.Vehicle owner)
+    public HelicopterTurretGunnerSeat(Vehicle owner)
         : base(owner) {
         TurrentShootAt = new MVector(0, 0, 0);
 
@@ -471,7 +471,7 @@ public class HelicopterTurretGunnerSeat : Seat {
     /// </summary>
     public override void Server_MakeTickMessages(MNetworkActorPackets packet) {
         if(Occupied()) {
-            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), (byte)NMessageType.MSGCLientKeyStateHeli);
+            Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH);
             Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), SeatIndex);
 
             Owner.WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE), curRotX);
@@ -484,7 +484,7 @@ public class HelicopterTurretGunnerSeat : Seat {
     public override void Server_MakeSpawnMessages() {
         // Spawn and join messages use the same layout as the tick message: type, seat index, yaw,
         // pitch.
-        Owner.WriteMessageType((byte)NMessageType.MSGCLientKeyStateHeli, MNetworkActor.PACKET_SPAWN);
+        Owner.WriteMessageType(Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH, MNetworkActor.PACKET_SPAWN);
         Owner.WriteChar(SeatIndex, MNetworkActor.PACKET_SPAWN);
 
         Owner.WriteFloat(curRotX, MNetworkActor.PACKET_SPAWN);
@@ -492,7 +492,7 @@ public class HelicopterTurretGunnerSeat : Seat {
     }
 
     public override void Server_MakeOnJoinSynchMessages(MNetworkClient client, MNetworkActorPackets packet) {
-        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), (byte)NMessageType.MSGCLientKeyStateHeli);
+        Owner.WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Vehicle.MSGID_VEHICLE_SEAT_YAWPITCH);
         Owner.WriteChar(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), SeatIndex);
 
         Owner.WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), curRotX);

@@ -1,5 +1,6 @@
 using System;
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Door turret for the helicopter. It fires hitscan every 0.1 s while IsFiring, which the server

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using ScriptingSystem;
+using CellFactor;
 using System.Reflection;
 using System.Windows.Forms;
 

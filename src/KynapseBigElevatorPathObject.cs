@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Path object that lets one bot at a time call the lift from the bottom and ride it up. Other bots

@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 using System.Windows.Forms;
 
 // simple path object with its own actor

@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Screen-space lens flare drawn as a chain of textured boxes along the line from the centre of

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using ScriptingSystem;
+using CellFactor;
 using System.Text;
 
 /// <summary>

@@ -5,6 +5,8 @@ using System.Text;
 using System.Windows.Forms;
 
 using ScriptingSystem;
+using CellFactor;
+using static CellFactor.RigidActor;
 using System.ComponentModel;
 
 [System.ComponentModel.Browsable(true)]
@@ -1065,12 +1067,12 @@ public class NetMultiShapeActor : NetRigidBody , MultiShapeInterface
             // then the momentum itself is sent to clients.
             if (momentum / 225.0f * 23.0f > 10.0f)
             {
-                WriteMessageType((byte)GameCore.Actor.GameMessageType.PLAY_RIGIDBODY_IMPACTSOUND_MOMENTUM);
+                WriteMessageType(MSGID_NETRIGIDBODY_TOUCHED_MOMENTUM);
                 WriteFloat(momentum);
             }
             else
             {
-                WriteMessageType((byte)GameCore.Actor.GameMessageType.PLAY_RIGIDBODY_IMPACTSOUND);
+                WriteMessageType(MSGID_NETRIGIDBODY_TOUCHED);
             }
         }
 
@@ -1094,7 +1096,7 @@ public class NetMultiShapeActor : NetRigidBody , MultiShapeInterface
             }
 
             Server_LastImpactSoundTime = MHelpers.Seconds;
-                WriteMessageType((byte)GameCore.Actor.GameMessageType.PLAY_RIGIDBODY_IMPACTSOUND);
+                WriteMessageType(MSGID_NETRIGIDBODY_TOUCHED);
         }
 
         // The overload without momentum always plays at a fixed intensity of 9.

@@ -5,6 +5,7 @@ using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using System.Windows.Forms;
 using ScriptingSystem;
+using CellFactor;
 using System.ComponentModel;
 
 #endregion
@@ -142,7 +143,7 @@ public class NetRigidBody : Destroyable
     /// <summary>
     /// Shape Group ID
     /// </summary>
-    protected ShapeGroups m_ShapeGroup = ShapeGroups.SHAPE_GROUP_DEFAULT;
+    protected ShapeGroups m_ShapeGroup = ShapeGroups.DEFAULT;
 
     /// <summary>
     /// Group ID of this NetRigidBody's Shapes.
@@ -568,7 +569,7 @@ public class NetRigidBody : Destroyable
     {
         switch (message)
         {
-            case NetActor.MSGID_NETACTOR_LOCATION:
+            case MSGID_ACTOR_LOCATION:
                 if (!MHelpers.IsPlayback())
                     Client_ReadLocation(packetBuffer, true, .18f);
                 else
@@ -734,12 +735,12 @@ public class NetRigidBody : Destroyable
 
     public override void Server_MakeSpawnMessages()
     {
-        WriteMessageType(MSGID_NETACTOR_LOCATION, NetActor.PACKET_SPAWN);
-        WriteVector(Location, NetActor.PACKET_SPAWN);
+        WriteMessageType(MSGID_ACTOR_LOCATION, MNetworkActor.PACKET_SPAWN);
+        WriteVector(Location, MNetworkActor.PACKET_SPAWN);
 
-        WriteMessageType(MSGID_NETRIGIDBODY_ROTATION_MATRIX, NetActor.PACKET_SPAWN);
-        WriteVector(Rotation.m0, NetActor.PACKET_SPAWN);
-        WriteVector(Rotation.m1, NetActor.PACKET_SPAWN);
+        WriteMessageType(MSGID_NETRIGIDBODY_ROTATION_MATRIX, MNetworkActor.PACKET_SPAWN);
+        WriteVector(Rotation.m0, MNetworkActor.PACKET_SPAWN);
+        WriteVector(Rotation.m1, MNetworkActor.PACKET_SPAWN);
     }
 
     // after a disconnect or on spawn to write all variables that have been modified
@@ -747,7 +748,7 @@ public class NetRigidBody : Destroyable
     {
         MNetworkActorPackets actorPackets = client.GetOrCreateNetworkActorPackets(this);
 
-        WriteMessageType(actorPackets.GetMessagePacket(NetRigidBody.PACKET_SPAWN), MSGID_NETACTOR_LOCATION);
+        WriteMessageType(actorPackets.GetMessagePacket(NetRigidBody.PACKET_SPAWN), MSGID_ACTOR_LOCATION);
         WriteVector(actorPackets.GetMessagePacket(NetRigidBody.PACKET_SPAWN), Location);
 
         WriteRotationMatrix(actorPackets.GetMessagePacket(NetRigidBody.PACKET_SPAWN));
@@ -952,7 +953,7 @@ public class NetRigidBody : Destroyable
         if (!MyWorld.IsServer)            
             rigidBody.rigidBody.RaiseBodyFlag(MNxBodyFlag.NX_BF_KINEMATIC);
         else
-            rigidBody.rigidBody.Group = (ushort)PhysicsGroups.PHYSICS_GROUP_ACTOR; // bullets should test 0 (group bit 0) against the NxBox in:  NODE_GROUP_MASK = 0xffff2400, (bullets test the combined value of PHYSICS_GROUP_ACTOR + PHYSICS_GROUP_BULLETS)
+            rigidBody.rigidBody.Group = (ushort)ActorGroups.DYNAMICS_DEFAULT; // bullets should test 0 (group bit 0) against the NxBox in:  NODE_GROUP_MASK = 0xffff2400, (bullets test the combined value of PHYSICS_GROUP_ACTOR + PHYSICS_GROUP_BULLETS)
         
         rigidBody.rigidBody.SleepLinearVelocity = GameCore.NetRigidBodySleepLinearVelocity;
         rigidBody.rigidBody.SleepAngularVelocity = GameCore.NetRigidBodySleepAngularVelocity;

@@ -7,6 +7,7 @@ Render entities for Actor create shapes using this template.
 */
 
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Wraps one capsule shape in a rigid body. Unlike NxSphere, AddedSize here is per instance and can

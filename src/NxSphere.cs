@@ -7,6 +7,7 @@ Render entities for Actor create shapes using this template.
 */
 
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// Wraps a single sphere shape in a rigid body placed at the owner's rotation and location. Every

@@ -1,5 +1,6 @@
 using System;
 using ScriptingSystem;
+using Scripting;
 using System.ComponentModel;
 
 [Browsable(true)]
@@ -337,7 +338,7 @@ public class OilBarrel : Destroyable
     {
         // Spawn data is location then rotation; the client spawn handler reads the rotation
         // without interpolating.
-        WriteMessageType(MSGID_BODY_LOCATION, PACKET_SPAWN);
+        WriteMessageType(MSGID_ACTOR_LOCATION, PACKET_SPAWN);
         WriteVector(Location, PACKET_SPAWN);
 
         WriteMessageType(MSGID_OILBARREL_ROTATION_MATRIX, PACKET_SPAWN);
@@ -348,7 +349,7 @@ public class OilBarrel : Destroyable
     public override MNetworkActorPackets Server_MakeOnJoinSynchMessages(MNetworkClient client)
     {
         MNetworkActorPackets packets = client.GetOrCreateNetworkActorPackets(this);
-        WriteMessageType(packets.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_BODY_LOCATION);
+        WriteMessageType(packets.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_ACTOR_LOCATION);
         WriteVector(packets.GetMessagePacket(MNetworkActor.PACKET_SPAWN), Location);
         WriteRotationMatrix(packets.GetMessagePacket(MNetworkActor.PACKET_SPAWN));
 

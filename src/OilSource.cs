@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using Scripting;
 
 class OilSource : FluidSource
 {

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using ScriptingSystem;
+using CellFactor;
 using AI;
 
 [Browsable(true)]
@@ -247,7 +248,7 @@ public class PersonalElevator : MNetworkActor
         m_ElevatorModelFrame = MyModel.GetModelFrame("personal_elevator");
 
         CollisionFlags = COLLISION_FLAGS.STATIC_OBJECT;
-        PhysicsFlags = PHYSICS_FLAGS.COLLIDE_WITH + PHYSICS_FLAGS.RAYCAST_RETURN_ACTOR;
+        PhysicsFlags = PHYSICS_FLAGS.COLLIDE_WITH | PHYSICS_FLAGS.RAYCAST_RETURN_ACTOR;
         AutoUpdateModelTransformation = false;
         SpawnByName = true;
         // Rate 0 means state reaches clients only through the explicit up, down and index

@@ -579,9 +579,9 @@ public class PickupAmmoEx : Destroyable
 			// The server makes the networked simulated body; clients make an effects-only body
 			// that can be woken.
 			if( MyWorld.IsServer )
-				((NxBox)rigidBody).Create( this, MyModel.GetWorldBBoxMax() * fBBmod, mass, PhysicsGroups.DEFAULT, (ushort)m_ShapeGroup );
+				((NxBox)rigidBody).Create( this, MyModel.GetWorldBBoxMax() * fBBmod, mass, 0, (ushort)m_ShapeGroup );
 			else
-				((NxBox)rigidBody).CreateFx( this, MyModel.GetWorldBBoxMax() * fBBmod, mass, PhysicsGroups.DEFAULT );
+				((NxBox)rigidBody).CreateFx( this, MyModel.GetWorldBBoxMax() * fBBmod, mass, 0 );
 
 			if( !MyWorld.IsServer )
 				rigidBody.rigidBody.RaiseBodyFlag( MNxBodyFlag.NX_BF_SLEEP_INTERRUPT );

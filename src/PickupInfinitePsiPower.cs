@@ -346,7 +346,7 @@ public class PickupInfinitePsiPower : Destroyable
 		switch (message)
 		{
 		case 1:
-			Client_ReadLocation(packetBuffer, interpolate: true, 0.2f);
+			Client_ReadLocation(packetBuffer, true, 0.2f);
 			break;
 		case 40:
 			ReadRotationMatrix(packetBuffer, interpolate: true, 0.2f);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
 using ScriptingSystem;
+using CellFactor;
 
 [Browsable(true)]
 public class Player : PlayerBase
@@ -285,6 +286,7 @@ public class Player : PlayerBase
 	private float fFadeOutVolume = 1f;
 	private int LastHurtSound = -1;
 	private MVector LastDamageLocationOffset = new MVector();
+	private float LastDamageIndicatorTime = -1000f;
 
 	public static void Precache()
 	{
@@ -2125,9 +2127,9 @@ public class Player : PlayerBase
 	private void DrawDamageIndicator()
 	{
 		// If a damage indicator is activated... use it
-		if (MHelpers.Seconds - f < 1.5)
+		if (MHelpers.Seconds - LastDamageIndicatorTime < 1.5)
 		{
-			MCanvas.RotatedBox(MHelpers.ColorFromRGBA(255,255,255,(int)(255f * (1f - (MHelpers.Seconds - f) / 1.5f))), 322, 40, 380, 46, Location.CalcAngle(Rotation.GetDir(), Location + LastDamageLocationOffset), ScreenCenterVec, DamageDirArrowTex, MBlendMode.BLEND_SRCALPHA, MBlendMode.BLEND_ONE); //Damage indicator
+			MCanvas.RotatedBox(MHelpers.ColorFromRGBA(255,255,255,(int)(255f * (1f - (MHelpers.Seconds - LastDamageIndicatorTime) / 1.5f))), 322, 40, 380, 46, Location.CalcAngle(Rotation.GetDir(), Location + LastDamageLocationOffset), ScreenCenterVec, DamageDirArrowTex, MBlendMode.BLEND_SRCALPHA, MBlendMode.BLEND_ONE); //Damage indicator
 		}
 	}
 
@@ -2152,6 +2154,7 @@ public class Player : PlayerBase
 		// The offset is copied into the existing vector, so the arrow reads the last hit
 		// direction.
 		damageLocation.Copy(LastDamageLocationOffset);
+		LastDamageIndicatorTime = MHelpers.Seconds;
 	}
 
 	protected override void Server_GiveStartingInventory()

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ScriptingSystem;
+using Scripting;
+using CellFactor;
 
 [Browsable(true)]
 public partial class PlayerBase : Pawn, IComparable
@@ -30,6 +32,7 @@ public partial class PlayerBase : Pawn, IComparable
     protected const byte MSGID_PSI_GRABBED_STATUS = 86;
     protected const byte MSGID_PLAYER_STARTINFINITEPSI = 87;
     protected const byte MSGID_PLAYER_ANNOUNCE = 88;
+    protected const byte MSGID_PLAYER_SET_TEAM = 89;
 
     protected bool m_bRespawn;
 
@@ -793,7 +796,7 @@ public partial class PlayerBase : Pawn, IComparable
 
         if ( MyWorld.IsServer )
         {
-            WriteMessageType( MSGID_PLAYER_PICKUP_INFINITE_PSI );
+            WriteMessageType( MSGID_PAWN_INFINITEPSI_ON );
         }
 
         if ( IsLocalPlayer )
@@ -814,7 +817,7 @@ public partial class PlayerBase : Pawn, IComparable
 
         if ( MyWorld.IsServer )
         {
-            WriteMessageType( MSGID_PLAYER_DROP_INFINITE_PSI );
+            WriteMessageType( MSGID_PAWN_INFINITEPSI_OFF );
         }
 
         if ( IsLocalPlayer )
@@ -1598,7 +1601,7 @@ public partial class PlayerBase : Pawn, IComparable
                 MNxPhysics.BeginNxUpdate();
                 MNxPhysics.BeginFxUpdate();
                 break;
-            case MSGID_PLAYER_LOCATION:
+            case MSGID_ACTOR_LOCATION:
                 if ( !MHelpers.IsPlayback() )
                 {
                     // Playback interpolates a little faster, 0.13 s instead of 0.155 s.
@@ -1609,10 +1612,10 @@ public partial class PlayerBase : Pawn, IComparable
                     Client_ReadLocation( packetBuffer, true, 0.13f );
                 }
                 break;
-            case MSGID_PLAYER_ROTATION:
+            case MSGID_ACTOR_ROTATION:
                 Client_ReadRotation( packetBuffer, true, 0.155f );
                 break;
-            case MSGID_PLAYER_VELOCITY:
+            case MSGID_ACTOR_VELOCITY:
                 Client_ReadVelocity( packetBuffer );
                 // Remote velocity is mirrored into Velocity for effects and sounds that read it.
                 Velocity.Copy( Client_NetworkVelocity );
@@ -1620,7 +1623,7 @@ public partial class PlayerBase : Pawn, IComparable
             case MSGID_PLAYER_NAME:
                 PlayerName = ReadString( packetBuffer );
                 break;
-            case MSGID_PAWN_LOOK:
+            case MSGID_PAWN_SERVER_SET_ROTATION:
                 Rotation = MMatrix.LookTowards( ReadVector( packetBuffer ) );
                 if ( IsControllable() )
                 {
@@ -1676,28 +1679,28 @@ public partial class PlayerBase : Pawn, IComparable
             case MSGID_PLAYER_STOP_FLYING:
                 DisableFlight();
                 break;
-            case MSGID_PLAYER_SET_NUM_GRENADES:
+            case MSGID_PAWN_NUM_GRENADES:
                 NumGrenades = ReadInt( packetBuffer );
                 break;
-            case MSGID_PLAYER_SET_NUM_PROXMINES:
+            case MSGID_PAWN_NUM_PROXMINES:
                 NumProxMines = ReadInt(packetBuffer);
                 break;
-            case MSGID_PLAYER_THROW_PROXMINE:
+            case MSGID_PAWN_THROW_PROXMINE:
                 ThrowProxMine();
                 break;
-            case MSGID_PLAYER_CROUCH:
+            case MSGID_PAWN_CROUCH_ON:
                 Crouch();
                 break;
-            case MSGID_PLAYER_UNCROUCH:
+            case MSGID_PAWN_CROUCH_OFF:
                 DoUnCrouch();
                 break;
-            case MSGID_PLAYER_SET_RUNNING:
+            case MSGID_PAWN_CAN_RUN_FAST:
                 m_bCanRunFast = ReadBool(packetBuffer);
                 break;
-            case MSGID_PLAYER_IS_RUNNING:
+            case MSGID_PAWN_RUNNING_FAST:
                 m_bIsRunningFast = ReadBool(packetBuffer);
                 break;
-            case MSGID_PLAYER_RUNNING_ENERGY:
+            case MSGID_PAWN_RUNNING_FAST_ENERGY:
                 m_fRunningFastEnergy = ReadFloat( packetBuffer );
 
                 if (m_fRunningFastEnergy == 0.0f)
@@ -1706,31 +1709,31 @@ public partial class PlayerBase : Pawn, IComparable
                 }
                 
                 break;
-            case MSGID_PLAYER_FORCE_AFFECTING_RUNNING:
+            case MSGID_PAWN_FORCE_AFFECTING_RUNNING_FAST:
                 m_fForceAffectingRunningFastTime = ReadFloat( packetBuffer );
                 break;
-            case MSGID_PLAYER_PUSH_PSI:
+            case MSGID_PAWN_PSIPUSH_ON:
                 UsingPsiPush = true;
                 break;
-            case MSGID_PLAYER_PUSH_STOP_PSI:
+            case MSGID_PAWN_PSIPUSH_OFF:
                 UsingPsiPush = false;
                 break;
-            case MSGID_PLAYER_PULL_PSI:
+            case MSGID_PAWN_PSIPULL_ON:
                 UsingPsiPull = true;
                 break;
-            case MSGID_PLAYER_PULL_STOP_PSI:
+            case MSGID_PAWN_PSIPULL_OFF:
                 UsingPsiPull = false;
                 break;
-            case MSGID_PLAYER_CACHE_PSI:
+            case MSGID_PAWN_PSICACHE_ON:
                 UsingPsiCache = true;
                 m_PsiCacheState = PsiCacheState.Start;
                 break;
-            case MSGID_PLAYER_CACHE_STOP_PSI:
+            case MSGID_PAWN_PSICACHE_OFF:
                 UsingPsiCache = false;
                 m_PsiCacheState = PsiCacheState.Release;
                 m_fPsiCacheTime = 0.0f;
                 break;
-            case MSGID_PLAYER_THROW_PSI_STATE:
+            case MSGID_PAWN_PSICACHESTATE:
 
                 m_PsiCacheState = (PsiCacheState)ReadInt(packetBuffer);
                 m_fPsiCacheTime = ReadFloat(packetBuffer);
@@ -1738,13 +1741,13 @@ public partial class PlayerBase : Pawn, IComparable
                 m_fPsiCacheReleaseTime = ReadFloat(packetBuffer);
 
                 break;
-            case MSGID_PLAYER_PICKUP_INFINITE_PSI:
+            case MSGID_PAWN_INFINITEPSI_ON:
                 PickedUpInfinitePsi();
                 break;
-            case MSGID_PLAYER_DROP_INFINITE_PSI:
+            case MSGID_PAWN_INFINITEPSI_OFF:
                 DropInfinitePsi();
                 break;
-            case MSGID_PLAYER_INFINITE_PSI_TIME:
+            case MSGID_PAWN_INFINITEPSI_LEVEL:
                 m_fInfinitePsiTime = ReadFloat( packetBuffer );
                 break;
             case MSGID_PLAYER_BULLETBLOCK:
@@ -1806,31 +1809,31 @@ public partial class PlayerBase : Pawn, IComparable
                 Rank = ReadInt( packetBuffer );
                 Players.Sort();
                 break;
-            case MSGID_PLAYER_SET_POWER:
+            case MSGID_PAWN_PSIPOWER:
                 PsiPower = ReadInt( packetBuffer );
                 break;
             case MSGID_PLAYER_START_FLYING:
                 EnableFlight();
                 break;
-            case MSGID_PLAYER_SET_NUM_GRENADES:
+            case MSGID_PAWN_NUM_GRENADES:
                 NumGrenades = ReadInt( packetBuffer );
                 break;
-            case MSGID_PLAYER_SET_NUM_PROXMINES:
+            case MSGID_PAWN_NUM_PROXMINES:
                 NumProxMines = ReadInt(packetBuffer);
                 break;
-            case MSGID_PLAYER_CROUCH:
+            case MSGID_PAWN_CROUCH_ON:
                 Crouch();
                 break;
-            case MSGID_PLAYER_UNCROUCH:
+            case MSGID_PAWN_CROUCH_OFF:
                 DoUnCrouch();
                 break;
-            case MSGID_PLAYER_SET_RUNNING:
+            case MSGID_PAWN_CAN_RUN_FAST:
                 m_bCanRunFast = ReadBool(packetBuffer);
                 break;
-            case MSGID_PLAYER_IS_RUNNING:
+            case MSGID_PAWN_RUNNING_FAST:
                 m_bIsRunningFast = ReadBool(packetBuffer);
                 break;
-            case MSGID_PLAYER_RUNNING_ENERGY:
+            case MSGID_PAWN_RUNNING_FAST_ENERGY:
                 m_fRunningFastEnergy = ReadFloat( packetBuffer );
 
                 if (m_fRunningFastEnergy == 0.0f)
@@ -1839,20 +1842,20 @@ public partial class PlayerBase : Pawn, IComparable
                 }
 
                 break;
-            case MSGID_PLAYER_FORCE_AFFECTING_RUNNING:
+            case MSGID_PAWN_FORCE_AFFECTING_RUNNING_FAST:
                 m_fForceAffectingRunningFastTime = ReadFloat( packetBuffer );
                 break;
-            case MSGID_PLAYER_PUSH_PSI:
+            case MSGID_PAWN_PSIPUSH_ON:
                 UsingPsiPush = true;
                 break;
-            case MSGID_PLAYER_PULL_PSI:
+            case MSGID_PAWN_PSIPULL_ON:
                 UsingPsiPull = true;
                 break;
-            case MSGID_PLAYER_CACHE_PSI:
+            case MSGID_PAWN_PSICACHE_ON:
                 UsingPsiCache = true;
                 m_PsiCacheState = PsiCacheState.Start ;
                 break;
-            case MSGID_PLAYER_THROW_PSI_STATE:
+            case MSGID_PAWN_PSICACHESTATE:
 
                 m_PsiCacheState = (PsiCacheState)ReadInt(packetBuffer);
                 m_fPsiCacheTime = ReadFloat(packetBuffer);
@@ -1860,10 +1863,10 @@ public partial class PlayerBase : Pawn, IComparable
                 m_fPsiCacheReleaseTime = ReadFloat(packetBuffer);
 
                 break;
-            case MSGID_PLAYER_PICKUP_INFINITE_PSI:
+            case MSGID_PAWN_INFINITEPSI_ON:
                 PickedUpInfinitePsi();
                 break;
-            case MSGID_PLAYER_DROP_INFINITE_PSI:
+            case MSGID_PAWN_INFINITEPSI_OFF:
                 DropInfinitePsi();
                 break;
             default:
@@ -1914,7 +1917,7 @@ public partial class PlayerBase : Pawn, IComparable
     {
         base.Server_MakeSpawnMessages();
 
-        WriteMessageType( MSGID_PLAYER_ROTATION, MNetworkActor.PACKET_SPAWN );
+        WriteMessageType( MSGID_ACTOR_ROTATION, MNetworkActor.PACKET_SPAWN );
         WriteVector( Rotation.GetDir(), MNetworkActor.PACKET_SPAWN );
 
         WriteMessageType( MSGID_PLAYER_NAME, MNetworkActor.PACKET_SPAWN );
@@ -1923,10 +1926,10 @@ public partial class PlayerBase : Pawn, IComparable
         WriteMessageType( MSGID_PLAYER_SET_TEAM, MNetworkActor.PACKET_SPAWN );
         WriteInt( Team, MNetworkActor.PACKET_SPAWN );
 
-        WriteMessageType( MSGID_PLAYER_SET_NUM_GRENADES, MNetworkActor.PACKET_SPAWN );
+        WriteMessageType( MSGID_PAWN_NUM_GRENADES, MNetworkActor.PACKET_SPAWN );
         WriteInt( NumGrenades, MNetworkActor.PACKET_SPAWN );
 
-        WriteMessageType(MSGID_PLAYER_SET_NUM_PROXMINES, MNetworkActor.PACKET_SPAWN);
+        WriteMessageType(MSGID_PAWN_NUM_PROXMINES, MNetworkActor.PACKET_SPAWN);
         WriteInt(NumProxMines, MNetworkActor.PACKET_SPAWN);
 
         // The server host is never marked as a remote client's player, since it set itself as
@@ -1971,7 +1974,7 @@ public partial class PlayerBase : Pawn, IComparable
         WriteMessageType( packet.GetMessagePacket( MNetworkActor.PACKET_SPAWN ), MSGID_PLAYER_RANK );
         WriteInt( packet.GetMessagePacket( MNetworkActor.PACKET_SPAWN ), Rank );
 
-        WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_SET_POWER);
+        WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_PSIPOWER);
         WriteInt(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), PsiPower);
 
         if ( IsFlying )
@@ -1981,49 +1984,49 @@ public partial class PlayerBase : Pawn, IComparable
 
         if (IsCrouched)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_CROUCH);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_CROUCH_ON);
         }
        
         if (m_bCanRunFast)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_SET_RUNNING);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_CAN_RUN_FAST);
             WriteBool(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), m_bCanRunFast);
         }
 
         if (m_bIsRunningFast)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_IS_RUNNING);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_RUNNING_FAST);
             WriteBool(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), m_bIsRunningFast);
         }
 
         // Energy is only sent below 100, which is the value a client assumes when it is not told.
         if (m_fRunningFastEnergy < 100.0f)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_RUNNING_ENERGY);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_RUNNING_FAST_ENERGY);
             WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), m_fRunningFastEnergy);
         }
 
         if (m_fForceAffectingRunningFastTime > 0.0f)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_FORCE_AFFECTING_RUNNING);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_FORCE_AFFECTING_RUNNING_FAST);
             WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), m_fForceAffectingRunningFastTime);
         }
 
         if (UsingPsiPull)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_PULL_PSI);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_PSIPULL_ON);
         }
         if (UsingPsiPush)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_PUSH_PSI);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_PSIPUSH_ON);
         }
         if (UsingPsiCache)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_CACHE_PSI);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_PSICACHE_ON);
         }
         if (m_PsiCacheState != PsiCacheState.None)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_THROW_PSI_STATE);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_PSICACHESTATE);
 
             WriteInt(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), (int)m_PsiCacheState);
             WriteFloat(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), m_fPsiCacheTime);
@@ -2032,7 +2035,7 @@ public partial class PlayerBase : Pawn, IComparable
         }
         if (m_bInfinitePsi)
         {
-            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PLAYER_PICKUP_INFINITE_PSI);
+            WriteMessageType(packet.GetMessagePacket(MNetworkActor.PACKET_SPAWN), MSGID_PAWN_INFINITEPSI_ON);
         }                        
 
         return packet;
@@ -2259,7 +2262,7 @@ public partial class PlayerBase : Pawn, IComparable
             if (GamePrefs.Instance.DrawFloatingCharacterNames && !IsLocalPlayer && IsAlly(GameCore.Game.LocalAvatar))
             {
                 MVector screenPos = camera.GetCoords_ScreenFromWorld(Location + MHelpers.VectorUp * 1.75f, false);
-                MCanvas.TextCenteredf(MCanvas.HUDFont, GetHealthColor(), (int)screenPos.x, (int)screenPos.y, PlayerName);
+                MCanvas.TextCenteredf(GameFonts.HUDFont7, GetHealthColor(), (int)screenPos.x, (int)screenPos.y, PlayerName);
             }
 
         // if dead set location to ragdoll location
@@ -3083,7 +3086,7 @@ public partial class PlayerBase : Pawn, IComparable
         if ( ( MHelpers.Seconds - LastClientSendTime ) > ClientSendInterval )
         {
             LastClientSendTime = MHelpers.Seconds;
-            MClient.WriteMessageTypeClientData_UNRELIABLE( GameState.MSGID_SERVER_LOCATION_UPDATE );
+            MClient.WriteMessageTypeClientData_UNRELIABLE( GameCore.MSGID_CLIENTPLAYER_TRANSFORMATION );
             MClient.WriteVectorClientData_UNRELIABLE( Location );
         }
     }
@@ -3924,7 +3927,7 @@ public partial class PlayerBase : Pawn, IComparable
                 }
                 else
                 {
-                    WriteMessageType( MSGID_PAWN_PLAY_FULLBODY_ANIMATION );
+                    WriteMessageType( MSGID_PAWN_PLAY_ANIMATION_FULLBODY );
                 }
 
                 // The index is sent as one byte, so indices above 255 do not sync.
@@ -4353,7 +4356,7 @@ public partial class PlayerBase : Pawn, IComparable
         }
 
         // The pickup completes 2.5 s after StartInfinitePsi. Only the server runs it, and clients
-        // follow through MSGID_PLAYER_PICKUP_INFINITE_PSI.
+        // follow through MSGID_PAWN_INFINITEPSI_ON.
         if ( ( MyWorld.IsServer && IsTakingInfinitePsi && MHelpers.Seconds - InfinitePsiStartTime > 2.5f ) )
         {
             PickedUpInfinitePsi();
@@ -4399,7 +4402,7 @@ public partial class PlayerBase : Pawn, IComparable
 
                 if ( MyWorld.IsServer )
                 {
-                    WriteMessageType( MSGID_PLAYER_SET_NUM_GRENADES );
+                    WriteMessageType( MSGID_PAWN_NUM_GRENADES );
                     WriteInt( m_NumGrenades );
                 }
             }
@@ -4456,7 +4459,7 @@ public partial class PlayerBase : Pawn, IComparable
 
             Server_DoThrowGrenade = true;
 
-            WriteMessageType( MSGID_PLAYER_THROWN_GRENADE );
+            WriteMessageType( MSGID_PAWN_THROW_GRENADE );
 
         }
 
@@ -4514,7 +4517,7 @@ public partial class PlayerBase : Pawn, IComparable
 
                 if (MyWorld.IsServer)
                 {
-                    WriteMessageType(MSGID_PLAYER_SET_NUM_PROXMINES);
+                    WriteMessageType(MSGID_PAWN_NUM_PROXMINES);
                     WriteInt(m_NumProxMines);
                 }
             }
@@ -4566,7 +4569,7 @@ public partial class PlayerBase : Pawn, IComparable
             }
 
             Server_DoThrowProxMine = true;
-            WriteMessageType(MSGID_PLAYER_THROW_PROXMINE);
+            WriteMessageType(MSGID_PAWN_THROW_PROXMINE);
         }
 
         LastThrowProxMineTime = MHelpers.Seconds;
@@ -4609,7 +4612,7 @@ public partial class PlayerBase : Pawn, IComparable
         }
         else if ( IsLocalPlayer )
         {
-            MClient.WriteMessageTypeClientData(GameState.MSGID_ELEVATOR_STATE);
+            MClient.WriteMessageTypeClientData(GameCore.MSGID_CLIENTPLAYER_ELEVATOR);
             MClient.WriteBoolClientData( bInElevator );
         }
     }
@@ -4650,19 +4653,19 @@ public partial class PlayerBase : Pawn, IComparable
             if ( UsingPsiPull )
             {
                 UsingPsiPull = false;
-                WriteMessageType( MSGID_PLAYER_PULL_STOP_PSI, MNetworkActor.PACKET_RELIABLE );
+                WriteMessageType( MSGID_PAWN_PSIPULL_OFF, MNetworkActor.PACKET_RELIABLE );
             }
 
             if ( UsingPsiPush )
             {
                 UsingPsiPush = false;
-                WriteMessageType( MSGID_PLAYER_PUSH_STOP_PSI, MNetworkActor.PACKET_RELIABLE );
+                WriteMessageType( MSGID_PAWN_PSIPUSH_OFF, MNetworkActor.PACKET_RELIABLE );
             }
 
             if (UsingPsiCache)
             {
                 UsingPsiCache = false;
-                WriteMessageType(MSGID_PLAYER_PUSH_STOP_PSI, MNetworkActor.PACKET_RELIABLE);
+                WriteMessageType(MSGID_PAWN_PSICACHE_OFF, MNetworkActor.PACKET_RELIABLE);
             }
         }
     }
@@ -4733,6 +4736,21 @@ public partial class PlayerBase : Pawn, IComparable
             Jump = false;
             Run = false;
         }
+    }
+
+    /// <summary>
+    /// Sends the announcement to the player's clients and shows it on the local player's HUD.
+    /// </summary>
+    public static void Server_Announce(Player player, AnnounceType type)
+    {
+        if (player == null) return;
+        if (player.MyWorld.IsServer)
+        {
+            player.WriteMessageType(MSGID_PLAYER_ANNOUNCE);
+            player.WriteChar((byte)type);
+        }
+        if (player.IsLocalPlayer)
+            player.m_Announcements.Add(new Player.HUDAnnouncement(type, 0f, 2f, 1.5f));
     }
 
     public enum AnnounceType : int

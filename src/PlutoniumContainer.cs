@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ScriptingSystem;
+using CellFactor;
 
 [Browsable(true)]
 public class PlutoniumContainer : Destroyable
@@ -784,14 +785,14 @@ public class PlutoniumContainer : Destroyable
                 // the cap but skip range and delay checks.
                 if (i is Effect_PhysicsParticles)
                 {
-                    ((Effect_PhysicsParticles)i).ApplyForceFrom(Location, 1.0f);
+                    ((Effect_PhysicsParticles)i).ApplyForceFrom(Location, 1.0f, false, false);
                     nAttractedActors++;
                     continue;
                 }
 
                 if (i is Effect_MultiTexPhysicsParticles)
                 {
-                    ((Effect_MultiTexPhysicsParticles)i).ApplyForceFrom(Location, 1.0f);
+                    ((Effect_MultiTexPhysicsParticles)i).ApplyForceFrom(Location, 1.0f, false, false);
                     nAttractedActors++;
                     continue;
                 }

@@ -73,7 +73,8 @@ public class PlutoniumContainerDebris : MActor
 
         
         // The box is 0.7 of the model's world bounding-box maximum.
-        tokBody = new NxBox(this, StaticModels[myModelIndex].GetWorldBBoxMax() * .7f);
+        tokBody = new NxBox();
+        tokBody.CreateFx(this, StaticModels[myModelIndex].GetWorldBBoxMax() * .7f, 0.5f, (ushort)0, (ushort)9);
 
         tokBody.Location = Location;
         tokBody.Velocity = rigidVelocity;

@@ -1,7 +1,8 @@
 using System;
 using ScriptingSystem;
+using Scripting;
 using System.Security.Cryptography;
-using GameCore;
+using static GameCore;
 using System.ComponentModel;
 
 /// <summary>

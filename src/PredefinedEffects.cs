@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ScriptingSystem;
+using CellFactor;
 
     public class SmallDistortionBlob : FXSystem
     {

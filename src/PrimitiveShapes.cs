@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using ScriptingSystem;
+using CellFactor;
 using System.Windows.Forms;
 
 /// <summary>

@@ -402,7 +402,7 @@ public class ProximityMine : Destroyable
             WriteMessageType(MSGID_PROXIMITYMINE_LOCALROTATIONMATRIX);
             WriteRotationMatrix(m_LocalRotationMatrix);
 
-            WriteMessageType(MSGID_LOCATION);
+            WriteMessageType(MSGID_ACTOR_LOCATION);
             WriteVector(Location);
             return true;
         }
@@ -702,9 +702,9 @@ public class ProximityMine : Destroyable
 
     public override void Server_MakeSpawnMessages()
     {
-        WriteMessageType(MSGID_VELOCITY, MNetworkActor.PACKET_SPAWN);
+        WriteMessageType(MSGID_ACTOR_VELOCITY, MNetworkActor.PACKET_SPAWN);
         WriteVector(Velocity, MNetworkActor.PACKET_SPAWN);
-        WriteMessageType(MSGID_LOCATION, MNetworkActor.PACKET_SPAWN);
+        WriteMessageType(MSGID_ACTOR_LOCATION, MNetworkActor.PACKET_SPAWN);
         WriteVector(Location, MNetworkActor.PACKET_SPAWN);
     }
 
@@ -809,7 +809,7 @@ public class ProximityMine : Destroyable
                 m_LocalRotationMatrix = ReadRotationMatrix(packetBuffer);
                 break;
                 
-            case MSGID_LOCATION:
+            case MSGID_ACTOR_LOCATION:
                 // As a test we're going to try dead reckoning this object.
                 if (m_State == ProximityMineState.Traveling)
                 {

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using ScriptingSystem;
+using Scripting;
 
 [Browsable( false )]
 class RadioactiveFluidSource : FluidSource

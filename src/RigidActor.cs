@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using ScriptingSystem;
+using CellFactor;
 
 /// <summary>
 /// A dynamic actor with an updatable model.

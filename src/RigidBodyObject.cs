@@ -21,7 +21,7 @@ public class RigidBodyObject : DestroyableNotNetworked
        /// </summary>
        protected static MVector impulseOffset = new MVector(0, 0.5f, 0);
 
-       protected ShapeGroups m_ShapeGroup = ShapeGroups.DefaultGroup;
+       protected ShapeGroups m_ShapeGroup = ShapeGroups.DEFAULT;
        /// <summary>
        /// Starts at -1.
        /// </summary>
@@ -138,13 +138,13 @@ public class RigidBodyObject : DestroyableNotNetworked
               : base(world)
        {
               // Props collide with players and push other objects by default; they belong to the
-              // rigid body collision group and are on the MONSTER team.
+              // rigid body collision group and are on no team (0).
               PhysicsFlags = PHYSICS_FLAGS.PHYSICS_ALLOW_PLAYER_COLLISION | PHYSICS_FLAGS.PHYSICS_PUSH_OBJECTS;
               CollisionFlags = COLLISION_FLAGS.COLLISION_RIGIDBODY_CONTACTNOTIFY | COLLISION_FLAGS.COLLISION_IMPACT; ;
 
               UserCollisionFlag = (uint)MShapeGroups.PHYSICS_COLLISION_GROUP_RIGIDBODY;
               AllowLightIncludeExclude = false;
-              Team = Players.MONSTER;
+              Team = 0;
 
 
               MyModel = new MModel();

@@ -1,4 +1,5 @@
 using ScriptingSystem;
+using CellFactor;
 
 public class TurretGunnerSeat : Vehicle.Seat
 {
@@ -27,7 +28,7 @@ public class TurretGunnerSeat : Vehicle.Seat
         maxRotY = 40;
         minRotY = -40;
         TurrentShootAt = new MVector(0, 0, 0);
-        this.MyHitBox = new SeatHitBox(this, HitBoxSizeDefaultPassenger);
+        this.MyHitBox = new Vehicle.SeatHitBox(this, HitBoxSizeDefaultPassenger);
         this.MyWeaponSystem = new BuggyGunnerRocketWeapon(this);
     }
 
@@ -38,7 +39,7 @@ public class TurretGunnerSeat : Vehicle.Seat
 
     public override void SetupEntryPoints()
     {
-        base.AddEntryPoint(new SeatEntryPoint(this, new MVector(0, 0, -3), new MVector(1f / 2f, 4f / 2f, 1f / 2f)));
+        base.AddEntryPoint(new Vehicle.SeatEntryPoint(this, new MVector(0, 0, -3), new MVector(1f / 2f, 4f / 2f, 1f / 2f)));
     }
 
     public override void OnRender(MCamera camera)

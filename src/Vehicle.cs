@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ScriptingSystem;
+using CellFactor;
 
 public partial class Vehicle : Destroyable
 {
@@ -67,6 +68,15 @@ public partial class Vehicle : Destroyable
             {
                 MFXManager.SetEffectHidden(EntryDecal, true);
             }
+        }
+        public virtual void OnRender(Vehicle owner)
+        {
+            if (EntryDecal == null && ownerSeat.DecalTexture != null)
+                SetDecal(MFXManager.AddSurfaceDecalHash(owner.MyWorld, ownerSeat.DecalTexture, MHelpers.FullBrightColor, MHelpers.NullVector, MHelpers.NullVector, BoxExtents.x, -1, 0));
+            if (EntryDecal == null) return;
+            MFXManager.SetSurfaceDecalTransformation(EntryDecal, owner.Rotation * PositionLocalToVehicle + owner.Location, MHelpers.NullVector);
+            MFXManager.SetSurfaceDecalColor(EntryDecal, MHelpers.ColorFromRGBA(255, 255, 255, (int)alphaValue));
+            MFXManager.SetEffectHidden(EntryDecal, false);
         }
 
         public virtual bool CanEnter(MVector PositionToEnter, MVector Position,MMatrix Rotation)
@@ -191,6 +201,11 @@ public partial class Vehicle : Destroyable
             DecalTexture = textIn;
         }
 
+        public void AddEntryPoint(SeatEntryPoint entryPoint)
+        {
+            seatEntryPoints.Add(entryPoint);
+        }
+
         public int CheckEntryPoints(MVector LocationIn)
         {
             for (int i = 0; i < seatEntryPoints.Count; i++)
@@ -312,6 +327,59 @@ public partial class Vehicle : Destroyable
                 // Play boarding sounds
                 if (Owner.BoardSound != null)
                     Owner.BoardSound.Play(Owner.EngineSoundEmitter, MSoundFlags.Normal, 0.7f);
+                return true;
+            }
+            return false;
+        }
+
+        public virtual bool UnBoardPawn(MVector ExitLocation)
+        {
+            if (!Occupied() || Passenger.IsDead())
+                return false;
+            if (Passenger is PlayerBase)
+                ((PlayerBase)Passenger).IgnoreVehicleBoardInterpolations(false);
+            // A zero exit location asks the server to find a free exit transform.
+            if (ExitLocation.Length() > 0)
+                Passenger.Location = ExitLocation;
+            else if (Owner.MyWorld.IsServer)
+            {
+                MMatrix exitTransformation = null;
+                if (!GetAvailableExitTransformation(ref exitTransformation))
+                {
+                    if (Passenger is Player)
+                        MServer.SendGameMessage(((Player)Passenger).MyNetworkClient, "No room to exit vehicle.");
+                    return false;
+                }
+                Passenger.Server_SetLocation(exitTransformation.m3);
+                Passenger.Server_SetRotation(exitTransformation.GetRotationMatrix());
+            }
+            if (Passenger.IsLocalPlayer)
+                MCameraHandler.moveToView(0.65f, MHelpers.NullVector, MHelpers.IdentityMatrix);
+            Passenger.PlayAnimation(GetPassengerUnboardAnimation(), 0.1f, 1.0f, true, false);
+            Passenger.SetUnBoardVehicleTime(Passenger.MyModel.GetDuration(GetPassengerUnboardAnimation()));
+            Passenger.UnBoardVehicle(Owner);
+            Passenger = null;
+            if (MyHitBox != null)
+                MyHitBox.GhostObject = true;
+            SERVERclearKeys();
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the first exit offset (see GetUnboardOffset) whose spot is free and gives it in
+        /// world space with the vehicle's rotation.
+        /// </summary>
+        public bool GetAvailableExitTransformation(ref MMatrix transformation)
+        {
+            MVector pos = new MVector();
+            MVector dir = new MVector();
+            MCollisionInfo info = new MCollisionInfo();
+            for (int i = 0; GetUnboardOffset(i, ref pos, ref dir); i++)
+            {
+                MVector exit = Owner.Rotation * pos + Owner.Location;
+                if (Owner.MyWorld.CollisionCheckRay(Owner, exit + MHelpers.VectorUp, exit, MCheckType.CHECK_DEFAULT, info))
+                    continue;
+                transformation = new MMatrix(Owner.Rotation, exit);
                 return true;
             }
             return false;
@@ -648,6 +716,12 @@ public partial class Vehicle : Destroyable
         }
         static MModel StaticModel = MPrecacher.PrecacheModel(ClassName, "SeatHitBox.reb", true);
         private Seat MySeat;
+        public SeatHitBox(Seat seat, MVector size) : base(seat.Owner.MyWorld)
+        {
+            MySeat = seat;
+            SetCollisionBox(size * -0.5f, size * 0.5f);
+            GhostObject = true;
+        }
         public override void Tick()
         {
             // The hit box is solid only while the seat is occupied, and then it follows the seat
@@ -729,6 +803,11 @@ public partial class Vehicle : Destroyable
         public SeatWeaponSystem(Seat ownerSeat)
         {
             OwnerSeat = ownerSeat;
+        }
+
+        public bool IsServer()
+        {
+            return OwnerSeat.Owner.MyWorld.IsServer;
         }
 
         public virtual void PreTick()

@@ -1,6 +1,7 @@
 using System;
 
 using ScriptingSystem;
+using CellFactor;
 
 public class Weapon : InventoryItem
 {
@@ -548,7 +549,7 @@ public class Weapon : InventoryItem
 	}
 	public virtual void RenderHUD()
 	{
-		int MouseOverIDRecentCached = Owner.MouseOverNetworkActorID;
+		int MouseOverIDRecentCached = ((PlayerBase)Owner).MouseOverNetworkActorID;
 		MNetworkActor MouseOverCached = null;
 
 		// This gets the Object that is being moused over by id

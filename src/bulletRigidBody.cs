@@ -44,7 +44,7 @@ public class BulletRigidBody : MActor
         if (nxBox == null)
         {
             nxBox = new NxBox();
-            nxBox.CreateFx(this, StaticModel.GetWorldBBoxMax(), 0.3f);
+            nxBox.CreateFx(this, StaticModel.GetWorldBBoxMax(), 0.3f, 0);
             nxBox.Location = Location;
             nxBox.Rotation = Rotation;
             nxBox.Velocity = Velocity;

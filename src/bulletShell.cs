@@ -46,7 +46,7 @@ public class BulletShell : MActor
         {
             nxBox = new NxBox();
             // The box is 72.5% of the model bounds, and launch speed is 75% of the given velocity.
-            nxBox.CreateFx(this, StaticModel.GetWorldBBoxMax() * 0.725f, 0.3f);
+            nxBox.CreateFx(this, StaticModel.GetWorldBBoxMax() * 0.725f, 0.3f, 0);
             nxBox.Location = Location;
             nxBox.Rotation = Rotation;
             nxBox.Velocity = Velocity * 0.75f;

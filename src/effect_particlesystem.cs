@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using ScriptingSystem;
+using CellFactor;
 using ScriptingSystem.DataStructures;
 
 

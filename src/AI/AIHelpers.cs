@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ScriptingSystem;
+using CellFactor;
 
 namespace AI
 {

@@ -3500,7 +3500,7 @@ namespace CellFactor
 
             List<MActor> list = MyWorld.EnumerateActorsInSphere(pos, range);
             // Sorted from the rifle outward, so the cap below keeps the nearest actors.
-            MHelpers.SortActors(list, Location, true);
+            Destroyable.SortActors(list, Location, true, false);
             float count = 0;
             foreach (MActor TheActor in list)
             {
@@ -3814,7 +3814,7 @@ namespace CellFactor
             pos = new MVector(Owner.GetEyeTransform().m3);
 
         List<MActor> list = MyWorld.EnumerateActorsInSphere(pos, fPsiCacheForceRadius);
-        MHelpers.SortActors(list, Location, true);
+        Destroyable.SortActors(list, Location, true, false);
         float count = 0;
 
         foreach (MActor TheActor in list)

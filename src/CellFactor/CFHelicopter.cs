@@ -18,6 +18,7 @@ namespace CellFactor
         protected internal const byte MSGID_SEND_STRAFE_MODE = 91;
         protected internal const byte MSGID_SEND_WHICHROCKET = 92;
         protected internal const byte MSGID_SEND_STABILIZEACTIVE = 93;
+        protected internal const byte MSGID_CL_BOARDPAWN = 94;
         // Body
         //-----------------------------------------------------------------
         public static string ClassName = "CFHelicopter";
@@ -1356,7 +1357,7 @@ namespace CellFactor
                     shapeDesc.SetMesh(StaticConvexHullModel);
                     shapeDesc.LocalPose = new MMatrix(MHelpers.IdentityMatrix, new MVector(0f, 0.2f, 0));
 
-                    shapeDesc.Group = ShapeGroups.VEHICLE_OBJECT;
+                    shapeDesc.Group = (ushort)ShapeGroups.VEHICLE;
 
                     MNxActorDesc actorDesc = new MNxActorDesc();
                     actorDesc.Body = body;
@@ -1391,12 +1392,12 @@ namespace CellFactor
                     shapeDesc.SetMesh(StaticConvexHullModel);
                     shapeDesc.LocalPose = new MMatrix(MHelpers.IdentityMatrix, new MVector(0f, -0.7f, -0.7f));
 
-                    shapeDesc.Group = ShapeGroups.VEHICLE_OBJECT;
+                    shapeDesc.Group = (ushort)ShapeGroups.VEHICLE;
 
                     MNxActorDesc actorDesc = new MNxActorDesc();
                     actorDesc.Body = body;
                     actorDesc.GlobalPose = new MMatrix(Rotation, Location);
-                    actorDesc.Group = ShapeGroups.COLLISION_FLAG_RBMOVINGOBJECT;
+                    actorDesc.Group = (ushort)ActorGroups.VEHICLES;
                     actorDesc.AddShapeDesc(shapeDesc);
 
                     helicopterRigidBody = MNxPhysics.CreateNxActor(actorDesc, this);
@@ -2283,7 +2284,7 @@ namespace CellFactor
 
                 Server_LastImpactSoundTime = MHelpers.Seconds;
 
-                this.WriteMessageType(MSGID_CL_IMPACT);
+                this.WriteMessageType(MSGID_VEHICLE_TOUCHED);
             }
 
             MaterialHelper.Instance.DoImpactFX(MyWorld, MaterialHelper.ImpactSound.MATERIAL_IMPACTSOUND_VEHICLE, null, Location - impactLocOffset, MHelpers.VectorUp, 15.2f, 0.6f + (float)MHelpers.random.NextDouble() * 0.4f, MaterialHelper.ImpactFX.MATERIAL_IMPACTFX_NONE, null);

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using GameCoreBasic;
 using ScriptingSystem;
 
 namespace CellFactor
@@ -567,7 +566,7 @@ namespace CellFactor
 			if (!MyWorld.IsUnloading)
 			{
 				GrenadeEmitter.Update3DParameters(Location,MHelpers.NullVector,2500);
-				this.BlowUp.Play(GrenadeEmitter,0,1.0f);
+				BlowUp.Play(GrenadeEmitter,0,1.0f);
 				new Explosion(MyWorld, Location, MNetworkActor.FindFromID((ushort)m_CreatorActorID));
 			}
 		
@@ -591,7 +590,7 @@ namespace CellFactor
 				Touched( null, null);
 				break;
 			case MSGID_GRENADE_SET_CREATOR_ACTOR_ID:
-				m_CreatorActorID = ReadInt(packetBuffer);
+				m_CreatorActorID = ReadNetworkActorID(packetBuffer);
 				break;
 			default:
 				base.Client_HandleTickMessage(message, packetBuffer);

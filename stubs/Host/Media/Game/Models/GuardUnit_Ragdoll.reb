@@ -1,0 +1,3 @@
+<World>
+  <Actor Class="RigidActorAnimated" ModelFileName="GuardUnit_Ragdoll.xml" />
+</World>

@@ -1,0 +1,3 @@
+<World>
+  <Actor Class="RigidActorAnimated" ModelFileName="GuardUnit_Ragdoll_T1.xml" />
+</World>

@@ -1,0 +1,104 @@
+// Stand-in for the game engine's executable (not the engine): starts the game and hands typed input on.
+using System;
+using System.Reflection;
+using ScriptingSystem;
+
+namespace Host
+{
+    public static class Program
+    {
+        // Frames run after each input line.
+        const int FramesPerLine = 3;
+
+        public static int Main(string[] args)
+        {
+            Assembly game = Assembly.Load("Game");
+            Engine.Start(game, args);
+            Engine.Frames(FramesPerLine);
+
+            while (true)
+            {
+                if (Engine.RestartRequested)
+                {
+                    Engine.Shutdown();
+                    Engine.Start(game, args);
+                    Engine.Frames(FramesPerLine);
+                    continue;
+                }
+                if (Engine.ShutdownRequested)
+                {
+                    break;
+                }
+                string line = Console.ReadLine();
+                if (line == null || !Run(line.Trim()))
+                {
+                    break;
+                }
+                Engine.Frames(FramesPerLine);
+            }
+            Engine.Shutdown();
+            return 0;
+        }
+
+        // One input line; false to stop.
+        static bool Run(string line)
+        {
+            if (line.Length == 0)
+            {
+                return true;
+            }
+            string word = line;
+            string rest = "";
+            int space = line.IndexOf(' ');
+            if (space > 0)
+            {
+                word = line.Substring(0, space);
+                rest = line.Substring(space + 1).Trim();
+            }
+            switch (word)
+            {
+                case "quit":
+                    return false;
+                case "wait":
+                    int frames;
+                    if (int.TryParse(rest, out frames))
+                    {
+                        Engine.Frames(frames);
+                    }
+                    else
+                    {
+                        Console.WriteLine("wait needs a number of frames");
+                    }
+                    return true;
+                case "chat":
+                    MClient.Say(rest);
+                    return true;
+                case "press":
+                    MInput.HostPress(rest);
+                    return true;
+                case "release":
+                    MInput.HostRelease(rest);
+                    return true;
+                case "click":
+                    string[] parts = rest.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length < 2)
+                    {
+                        Console.WriteLine("click needs a dialog and a control");
+                        return true;
+                    }
+                    string error = MGUIDialog.HostClick(parts[0], parts[1].Trim());
+                    if (error != null)
+                    {
+                        Console.WriteLine(error);
+                    }
+                    return true;
+                default:
+                    if (Engine.Core != null)
+                    {
+                        Engine.Core.ProcessLocalConsoleCommand(line);
+                    }
+                    return true;
+            }
+        }
+    }
+}

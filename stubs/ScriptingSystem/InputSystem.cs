@@ -1,0 +1,225 @@
+// Stand-in for the game engine's scripting API (not the engine): input controls, bindings and mouse.
+using System;
+using System.Collections.Generic;
+
+namespace ScriptingSystem
+{
+    /// <summary>
+    /// Input controls by name. Handles start at 1 (0 is "no control"); names match in any case.
+    /// The host presses and releases controls; a press stays "just pressed" until the engine
+    /// flushes the keyboard buffer at the end of the frame.
+    /// </summary>
+    public static class MInput
+    {
+        private const string BindingKeyPrefix = "Input_";
+
+        private class InputControl
+        {
+            public string Name;
+            public bool Down;
+            public bool JustPressed;
+            public string Binding = "";
+        }
+
+        private static readonly List<InputControl> controls = new List<InputControl>();
+        private static readonly Dictionary<string, int> handles = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private static MConfigFile inputConfig;
+
+        public static float mouseYaw;
+        public static float mousePitch;
+        public static int MouseDeltaX;
+        public static int MouseDeltaY;
+
+        static MInput()
+        {
+            MouseSensitivity = 1.0f;
+        }
+
+        public static float MouseSensitivity { get; set; }
+        public static bool MouseInvertPitch { get; set; }
+
+        /// <summary>
+        /// The last key sent through Client_SendKey, and how many mouse updates were sent.
+        /// </summary>
+        public static int LastSentKeyHandle { get; private set; }
+        public static bool LastSentKeyDown { get; private set; }
+        public static int SentMouseUpdates { get; private set; }
+
+        public static int GetControlHandle(string controlName)
+        {
+            int handle;
+            if (handles.TryGetValue(controlName, out handle))
+            {
+                return handle;
+            }
+            InputControl control = new InputControl();
+            control.Name = controlName;
+            controls.Add(control);
+            handle = controls.Count;
+            handles[controlName] = handle;
+            LoadBinding(control);
+            return handle;
+        }
+
+        public static string GetControlName(int handle)
+        {
+            InputControl control = Find(handle);
+            return control != null ? control.Name : "";
+        }
+
+        public static bool ControlDown(int handle)
+        {
+            InputControl control = Find(handle);
+            return control != null && control.Down;
+        }
+
+        public static bool ControlJustPressed(int handle)
+        {
+            InputControl control = Find(handle);
+            return control != null && control.JustPressed;
+        }
+
+        /// <summary>
+        /// End of the frame's input: presses stop being "just pressed", mouse deltas reset.
+        /// </summary>
+        public static void FlushKeyboardBuffer()
+        {
+            foreach (InputControl control in controls)
+            {
+                control.JustPressed = false;
+            }
+            MouseDeltaX = 0;
+            MouseDeltaY = 0;
+        }
+
+        public static void HostPress(string controlName)
+        {
+            InputControl control = controls[GetControlHandle(controlName) - 1];
+            if (!control.Down)
+            {
+                control.Down = true;
+                control.JustPressed = true;
+            }
+        }
+
+        public static void HostRelease(string controlName)
+        {
+            int handle;
+            if (handles.TryGetValue(controlName, out handle))
+            {
+                controls[handle - 1].Down = false;
+            }
+        }
+
+        public static void HostReleaseAll()
+        {
+            foreach (InputControl control in controls)
+            {
+                control.Down = false;
+                control.JustPressed = false;
+            }
+        }
+
+        public static string GetBinding(int handle)
+        {
+            InputControl control = Find(handle);
+            return control != null ? control.Binding : "";
+        }
+
+        public static void SetBinding(string controlName, string key)
+        {
+            controls[GetControlHandle(controlName) - 1].Binding = key ?? "";
+        }
+
+        /// <summary>
+        /// Reads each control's binding from the key "Input_NAME" (also for controls made later);
+        /// missing keys leave it as it is.
+        /// </summary>
+        public static void LoadInputConfig(MConfigFile config)
+        {
+            inputConfig = config;
+            if (config == null)
+            {
+                return;
+            }
+            foreach (InputControl control in controls)
+            {
+                LoadBinding(control);
+            }
+        }
+
+        private static void LoadBinding(InputControl control)
+        {
+            string key = BindingKeyPrefix + control.Name;
+            if (inputConfig != null && inputConfig.KeyExists(key))
+            {
+                control.Binding = inputConfig.GetString(key);
+            }
+        }
+
+        /// <summary>
+        /// Writes the bindings back to the config given to LoadInputConfig (else the module config).
+        /// </summary>
+        public static void SaveInputConfig()
+        {
+            MConfigFile config = inputConfig ?? MConfigFile.ModuleConfig;
+            if (config == null)
+            {
+                return;
+            }
+            foreach (InputControl control in controls)
+            {
+                string key = BindingKeyPrefix + control.Name;
+                if (control.Binding.Length > 0 || config.KeyExists(key))
+                {
+                    config.SetString(key, control.Binding);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A client's key state for the server; in one process it reaches the local avatar's
+        /// Server_HandleNetworkKeyInput.
+        /// </summary>
+        public static void Client_SendKey(int networkHandle, bool isDown)
+        {
+            LastSentKeyHandle = networkHandle;
+            LastSentKeyDown = isDown;
+            MActor avatar = LocalAvatar();
+            if (avatar != null)
+            {
+                avatar.Server_HandleNetworkKeyInput(isDown, networkHandle);
+            }
+        }
+
+        public static void Client_SendMouseUpdate()
+        {
+            Client_SendMouseUpdate(null);
+        }
+
+        /// <summary>
+        /// Sends mouseYaw and mousePitch to the avatar's Server_HandleNetworkMouseUpdate (null: the
+        /// local avatar).
+        /// </summary>
+        public static void Client_SendMouseUpdate(MActor avatar)
+        {
+            SentMouseUpdates++;
+            MActor target = avatar ?? LocalAvatar();
+            if (target != null)
+            {
+                target.Server_HandleNetworkMouseUpdate(mouseYaw, mousePitch);
+            }
+        }
+
+        private static MActor LocalAvatar()
+        {
+            MNetworkClient local = MNetworkClient.ServerNetworkClient;
+            return local != null ? local.ActorAvatar : null;
+        }
+
+        private static InputControl Find(int handle)
+        {
+            return handle >= 1 && handle <= controls.Count ? controls[handle - 1] : null;
+        }
+    }
+}
