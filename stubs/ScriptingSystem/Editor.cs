@@ -163,7 +163,8 @@ namespace ScriptingSystem
             UnSelectAll();
         }
 
-        // Clicks the first toolbar item (drop-down items included) with this text; false if there is none.
+        // Clicks a toolbar item (drop-down items included) with this text, looking through the most
+        // recently added toolbars first; false if there is none.
         public static bool ClickToolButton(string text)
         {
             ToolStripContainer container = ToolBarsContainer;
@@ -171,9 +172,10 @@ namespace ScriptingSystem
             {
                 return false;
             }
-            foreach (Control control in container.ContentPanel.Controls)
+            Control.ControlCollection controls = container.ContentPanel.Controls;
+            for (int i = controls.Count - 1; i >= 0; i--)
             {
-                ToolStrip bar = control as ToolStrip;
+                ToolStrip bar = controls[i] as ToolStrip;
                 ToolStripItem item = bar != null ? FindItem(bar.Items, text) : null;
                 if (item != null)
                 {
