@@ -478,6 +478,7 @@ namespace ScriptingSystem
             {
                 Engine.InWorldTick = outer;
             }
+            RaiseTouches();
 
             float dt = MHelpers.DeltaTime;
             foreach (MActor actor in present)
