@@ -378,7 +378,7 @@ namespace ScriptingSystem
             return found;
         }
 
-        // Slab test of the segment start + t*dir (t in 0..1) against an axis-aligned box.
+        // Slab test of the segment start + t*dir (t in 0..1) against an axis-aligned box it enters.
         static bool RayBox(MVector start, MVector dir, MVector min, MVector max, out float hitT, out MVector normal)
         {
             float tMin = 0;
@@ -426,18 +426,15 @@ namespace ScriptingSystem
                     return false;
                 }
             }
-            hitT = tMin;
             if (axis < 0)
             {
-                // The segment starts inside the box: the normal faces back along the ray.
-                float length = dir.Length();
-                normal = length > 1e-6f ? dir * (-1.0f / length) : new MVector(0, 1, 0);
+                // A segment that starts inside the box does not hit it (a seated passenger's
+                // shots leave the seat's hit box around the eye).
+                return false;
             }
-            else
-            {
-                normal = new MVector();
-                normal[axis] = sign;
-            }
+            hitT = tMin;
+            normal = new MVector();
+            normal[axis] = sign;
             return true;
         }
     }

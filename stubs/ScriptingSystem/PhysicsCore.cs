@@ -8,7 +8,8 @@ namespace ScriptingSystem
     public delegate void CollisionNotify(int pairIndex, MNxActor other, MVector normalForce);
 
     // The physics layer: two scenes (main and effects) of plain rigid bodies. A step moves each
-    // dynamic, non-kinematic body by its velocity; no gravity, contacts, joints, cloth or fluids are solved.
+    // dynamic, non-kinematic body by its velocity and stops one that comes down onto a static or kinematic
+    // body's box; no gravity, other contacts, joints, cloth or fluids are solved.
     public static class MNxPhysics
     {
         static readonly List<MNxActor> actors = new List<MNxActor>();
@@ -133,9 +134,18 @@ namespace ScriptingSystem
             {
                 return;
             }
-            foreach (MNxActor actor in list.ToArray())
+            MNxActor[] all = list.ToArray();
+            foreach (MNxActor actor in all)
             {
+                MVector min = null;
+                MVector max;
+                bool wasAbove = actor.CanMove() && actor.GetBounds(out min, out max);
+                float bottom = wasAbove ? min.y : 0;
                 actor.Integrate(dt);
+                if (wasAbove)
+                {
+                    actor.RestOnFloors(all, bottom);
+                }
             }
         }
 
@@ -859,7 +869,61 @@ namespace ScriptingSystem
             }
         }
 
-        bool CanMove()
+        // World box of the body's shapes.
+        internal bool GetBounds(out MVector min, out MVector max)
+        {
+            min = null;
+            max = null;
+            foreach (MNxShape shape in shapes)
+            {
+                MVector c = shape.GlobalPosition;
+                MVector h = shape.WorldHalfExtents();
+                MVector lo = c - h;
+                MVector hi = c + h;
+                if (min == null)
+                {
+                    min = lo;
+                    max = hi;
+                    continue;
+                }
+                min.Set(Math.Min(min.x, lo.x), Math.Min(min.y, lo.y), Math.Min(min.z, lo.z));
+                max.Set(Math.Max(max.x, hi.x), Math.Max(max.y, hi.y), Math.Max(max.z, hi.z));
+            }
+            return min != null;
+        }
+
+        // The one contact solved: a moving body whose box was above the top of a static or
+        // kinematic body and came down into it this step stops on that top.
+        internal void RestOnFloors(MNxActor[] others, float bottomBefore)
+        {
+            MVector min;
+            MVector max;
+            if (!GetBounds(out min, out max))
+            {
+                return;
+            }
+            foreach (MNxActor other in others)
+            {
+                MVector otherMin;
+                MVector otherMax;
+                if (other == this || other.CanMove() || other.Released || !other.GetBounds(out otherMin, out otherMax))
+                {
+                    continue;
+                }
+                if (bottomBefore < otherMax.y || min.y >= otherMax.y || max.x < otherMin.x || min.x > otherMax.x || max.z < otherMin.z || min.z > otherMax.z)
+                {
+                    continue;
+                }
+                position.y += otherMax.y - min.y;
+                if (linearVelocity.y < 0)
+                {
+                    linearVelocity.y = 0;
+                }
+                return;
+            }
+        }
+
+        internal bool CanMove()
         {
             return IsDynamic && !Released && !IsKinematic && !ReadActorFlag(MNxActorFlag.DISABLE_SIMULATION);
         }

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using CellFactor;
+using ScriptingSystem;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class VehicleTests
+    {
+        // A kinematic box whose top is at y = 0.25: the ground the truck's wheels find.
+        const string Floor = "<Actor Class=\"MultiShapeActor\" Location=\"0 -0.75 0\" Kinematic=\"true\" "
+            + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 100,1,100 Mass=1|\" />";
+
+        // The player spawns at 0 0 10 facing +z; the truck stands at its resting height in front.
+        static string TruckMap(string yaw, string more = "")
+        {
+            return "<World><Actor Class=\"PlayerSpawnPoint\" Location=\"0 0 10\" Team=\"1\" />" + Floor
+                + "<Actor Class=\"CFTruck\" Location=\"0 0.3 13\" Rotation=\"0 " + yaw + " 0\" />" + more + "</World>";
+        }
+
+        // The player spawns in the helicopter's left driver entry box, looking at its hull.
+        static string HeliMap(string more = "")
+        {
+            return "<World><Actor Class=\"PlayerSpawnPoint\" Location=\"-1.5 0 14.4\" Rotation=\"0 144.5 0\" Team=\"1\" />"
+                + Floor + "<Actor Class=\"CFHelicopter\" Location=\"0 1 13\" />" + more + "</World>";
+        }
+
+        static GameRun Start(string map)
+        {
+            GameRun run = new GameRun("V.xml", map);
+            run.Start("CF_StartMap=V.xml");
+            run.Frames(30);
+            return run;
+        }
+
+        static List<T> All<T>()
+        {
+            return GameCore.Game.LoadedWorld.MActors.OfType<T>().ToList();
+        }
+
+        static Player Me()
+        {
+            return All<Player>().Single();
+        }
+
+        static void Tap(GameRun run, string control)
+        {
+            MInput.HostPress(control);
+            run.Frames(3);
+            MInput.HostRelease(control);
+            run.Frames(3);
+        }
+
+        static void Hold(GameRun run, string control, int frames)
+        {
+            MInput.HostPress(control);
+            run.Frames(frames);
+            MInput.HostRelease(control);
+            run.Frames(3);
+        }
+
+        [Fact]
+        public void ActivateBoardsTheTruckAndActivateAgainLeavesIt()
+        {
+            using (GameRun run = Start(TruckMap("-90")))
+            {
+                Player me = Me();
+                CFTruck truck = All<CFTruck>().Single();
+                Tap(run, "ACTIVATE");
+                Assert.Same(truck, me.InVehicle);
+                Assert.IsType<DriverSeat>(truck.GetSeatOfPawn(me));
+                Assert.True(me.GhostObject);
+
+                // Leaving waits for the boarding animation to end.
+                run.Frames(70);
+                Tap(run, "ACTIVATE");
+                Assert.False(me.IsInVehicle());
+                Assert.Null(truck.GetSeatOfPawn(me));
+                Assert.True((me.Location - truck.Location).Length() > 2f);
+            }
+        }
+
+        [Fact]
+        public void DrivingMovesTheTruckAndFlyingMovesTheHelicopterWhichFiresRockets()
+        {
+            using (GameRun run = Start(TruckMap("-90")))
+            {
+                CFTruck truck = All<CFTruck>().Single();
+                Tap(run, "ACTIVATE");
+                MVector start = new MVector(truck.Location);
+                Hold(run, "WALK_FORWARDS", 30);
+                // Forward is the truck's own direction, -x at yaw -90.
+                Assert.True(start.x - truck.Location.x > 5f);
+                Assert.Equal(start.y, truck.Location.y, 1);
+            }
+            using (GameRun run = Start(HeliMap()))
+            {
+                CFHelicopter heli = All<CFHelicopter>().Single();
+                Tap(run, "ACTIVATE");
+                Assert.Same(heli, Me().InVehicle);
+                run.Frames(70);
+                float ground = heli.Location.y;
+                Hold(run, "helicopter_alt_up", 30);
+                Assert.True(heli.Location.y - ground > 1f);
+                Hold(run, "Fire", 3);
+                Assert.Equal(4, All<HeliRocket>().Count);
+            }
+        }
+
+        [Fact]
+        public void GunnerSeatFiresAndPassengerSeatShootsThePlayersOwnWeapon()
+        {
+            // From behind the truck the closest seat is the gunner's; its gun fires along the truck.
+            using (GameRun run = Start(TruckMap("0", "<Actor Class=\"CFTruck\" Location=\"0 0.3 40\" />")))
+            {
+                CFTruck truck = All<CFTruck>().First(t => t.Location.z < 20);
+                CFTruck target = All<CFTruck>().First(t => t.Location.z > 20);
+                Tap(run, "ACTIVATE");
+                Assert.IsType<TurretGunnerSeat>(truck.GetSeatOfPawn(Me()));
+                // The gun takes no input for 1.5 s after boarding.
+                run.Frames(50);
+                Hold(run, "Fire", 10);
+                Assert.True(target.GetHealth() < target.GetMaxHealth());
+            }
+            // From the truck's right side the closest seat is the passenger's.
+            using (GameRun run = Start(TruckMap("90", "<Actor Class=\"OilBarrel\" Location=\"6 1.85 12.5\" />")))
+            {
+                Player me = Me();
+                OilBarrel barrel = All<OilBarrel>().Single();
+                Tap(run, "ACTIVATE");
+                Assert.IsType<PassengerShooterSeat>(All<CFTruck>().Single().GetSeatOfPawn(me));
+                run.Frames(100);
+                int ammo = me.CurrentWeapon.GetAmmo();
+                Hold(run, "Fire", 5);
+                Assert.True(me.CurrentWeapon.GetAmmo() < ammo);
+                Assert.True(barrel.GetHealth() < barrel.GetMaxHealth());
+                Assert.Equal(me.GetMaxHealth(), me.GetHealth());
+            }
+        }
+
+        [Fact]
+        public void RocketsExplodingAtAWallDestroyTheHelicopterLeaveWreckAndKillThePilot()
+        {
+            string wall = "<Actor Class=\"MultiShapeActor\" Location=\"0 2 18\" Kinematic=\"true\" "
+                + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 10,10,0.5 Mass=1|\" />";
+            using (GameRun run = Start(HeliMap(wall)))
+            {
+                Player me = Me();
+                Tap(run, "ACTIVATE");
+                run.Frames(80);
+                Hold(run, "Fire", 3);
+                run.Frames(10);
+                Assert.Empty(All<CFHelicopter>());
+                Assert.Single(All<CFHelicopter.DestroyedHeliHull>());
+                Assert.NotEmpty(All<CFHelicopter.DestroyedHeliPiece>());
+                Assert.True(me.IsDead());
+                Assert.False(me.IsInVehicle());
+            }
+        }
+    }
+}
