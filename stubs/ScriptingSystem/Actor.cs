@@ -109,6 +109,7 @@ namespace ScriptingSystem
 
         public virtual void Tick()
         {
+            MoveProjectile();
         }
 
         public virtual void PreRender(MCamera camera)
@@ -479,6 +480,7 @@ namespace ScriptingSystem
                 Engine.InWorldTick = outer;
             }
 
+            TouchOverlaps();
             float dt = MHelpers.DeltaTime;
             foreach (MActor actor in present)
             {

@@ -170,6 +170,30 @@ namespace ScriptingSystem
             return false;
         }
 
+        // The engine's projectile movement (from Tick): an actor without a physics body that reports
+        // hits (EventOnHit) or collides with the level (COLLIDES_WITH_LEVEL_GEOMETRY) moves by its
+        // velocity and is Touched by the first actor its path meets (itself and IgnoreActor excepted).
+        void MoveProjectile()
+        {
+            if (((CollisionFlags & COLLISION_FLAGS.EventOnHit) == 0
+                && (PhysicsFlags & PHYSICS_FLAGS.COLLIDES_WITH_LEVEL_GEOMETRY) == 0)
+                || MyWorld == null || Velocity.IsNearlyZero() || GetNxActor() != null)
+            {
+                return;
+            }
+            MVector end = Location + Velocity * MHelpers.DeltaTime;
+            MCollisionInfo info = new MCollisionInfo();
+            bool ghost = GhostObject;
+            GhostObject = true;
+            bool hit = MyWorld.CollisionCheckRay(IgnoreActor, Location, end, MCheckType.ALL, info);
+            GhostObject = ghost;
+            Location = hit ? info.point : end;
+            if (hit)
+            {
+                Touched(info.touched, info);
+            }
+        }
+
         static void Grow(ref MVector min, ref MVector max, MVector lo, MVector hi)
         {
             if (min == null)
@@ -339,6 +363,44 @@ namespace ScriptingSystem
                 info.mat = null;
             }
             return true;
+        }
+
+        // The engine's touch events, once a frame: an actor that reports hits (EventOnHit) or that
+        // pawns pass through (NO_PAWN_COLLISION) is Touched by each character (IC_CHARACTER) whose
+        // bounds overlap its own (its IgnoreActor excepted).
+        internal void TouchOverlaps()
+        {
+            object[] all = MActors.ToArray();
+            foreach (object item in all)
+            {
+                MActor actor = item as MActor;
+                MVector min;
+                MVector max;
+                if (actor == null || (actor.CollisionFlags & (COLLISION_FLAGS.EventOnHit | COLLISION_FLAGS.NO_PAWN_COLLISION)) == 0
+                    || !IsQueryCandidate(actor, null, MCheckType.ALL, 0) || !actor.GetWorldBounds(out min, out max))
+                {
+                    continue;
+                }
+                foreach (object otherItem in all)
+                {
+                    MActor other = otherItem as MActor;
+                    MVector otherMin;
+                    MVector otherMax;
+                    if (other == null || other == actor || other == actor.IgnoreActor || actor.LifeTime == 0.0f
+                        || (other.CollisionFlags & COLLISION_FLAGS.IC_CHARACTER) == 0 || other.IsDisposed || other.GhostObject
+                        || !other.GetWorldBounds(out otherMin, out otherMax)
+                        || otherMin.x > max.x || otherMax.x < min.x || otherMin.y > max.y || otherMax.y < min.y
+                        || otherMin.z > max.z || otherMax.z < min.z)
+                    {
+                        continue;
+                    }
+                    MCollisionInfo info = new MCollisionInfo();
+                    info.touched = other;
+                    info.point = (min + max) * 0.5f;
+                    info.normal = new MVector(0, 1, 0);
+                    actor.Touched(other, info);
+                }
+            }
         }
 
         // Actors whose bounds (or, without bounds, whose Location) lie within radius of center.
