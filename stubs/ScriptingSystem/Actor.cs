@@ -109,6 +109,7 @@ namespace ScriptingSystem
 
         public virtual void Tick()
         {
+            MoveProjectile();
         }
 
         public virtual void PreRender(MCamera camera)
@@ -480,6 +481,7 @@ namespace ScriptingSystem
             }
             RaiseTouches();
 
+            TouchOverlaps();
             float dt = MHelpers.DeltaTime;
             foreach (MActor actor in present)
             {
