@@ -479,7 +479,6 @@ namespace ScriptingSystem
             {
                 Engine.InWorldTick = outer;
             }
-            RaiseTouches();
 
             TouchOverlaps();
             float dt = MHelpers.DeltaTime;

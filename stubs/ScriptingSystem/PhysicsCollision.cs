@@ -219,51 +219,6 @@ namespace ScriptingSystem
             actor.Location = actor.Location + actor.Velocity * MHelpers.DeltaTime;
         }
 
-        // Pairs that overlapped on the last touch pass: Touched is raised when an overlap begins.
-        readonly HashSet<Tuple<MActor, MActor>> touching = new HashSet<Tuple<MActor, MActor>>();
-
-        // Raises Touched on each actor with touch events (or swept) whose bounds another solid actor
-        // has begun to overlap.
-        internal void RaiseTouches()
-        {
-            MActor[] present = (MActor[])actors.ToArray(typeof(MActor));
-            HashSet<Tuple<MActor, MActor>> now = new HashSet<Tuple<MActor, MActor>>();
-            foreach (MActor actor in present)
-            {
-                if ((actor.CollisionFlags & (COLLISION_FLAGS.CF_TOUCH_EVENTS | COLLISION_FLAGS.CF_SWEPT_OBJECT)) == 0
-                    || actor.IsDisposed || actor.IsHidden || actor.GhostObject)
-                {
-                    continue;
-                }
-                MVector min, max;
-                if (!actor.GetWorldBounds(out min, out max))
-                {
-                    continue;
-                }
-                foreach (MActor other in present)
-                {
-                    MVector otherMin, otherMax;
-                    if (!IsQueryCandidate(other, actor, MCheckType.ALL, 0) || !other.GetWorldBounds(out otherMin, out otherMax)
-                        || otherMin.x > max.x || otherMax.x < min.x || otherMin.y > max.y || otherMax.y < min.y
-                        || otherMin.z > max.z || otherMax.z < min.z)
-                    {
-                        continue;
-                    }
-                    Tuple<MActor, MActor> pair = Tuple.Create(actor, other);
-                    now.Add(pair);
-                    if (!touching.Contains(pair) && !actor.IsDisposed && !other.IsDisposed)
-                    {
-                        MCollisionInfo info = new MCollisionInfo();
-                        info.touched = actor;
-                        info.point = (otherMin + otherMax) * 0.5f;
-                        actor.Touched(other, info);
-                    }
-                }
-            }
-            touching.Clear();
-            touching.UnionWith(now);
-        }
-
         // Is actor a candidate for a query of this type, skipping ignore, ghosts, hidden actors and
         // actors whose user bits the ignored actor (or the mask) passes through.
         bool IsQueryCandidate(MActor actor, MActor ignore, MCheckType type, uint ignoreBits)
@@ -410,8 +365,8 @@ namespace ScriptingSystem
             return true;
         }
 
-        // The engine's touch events, once a frame: an actor that reports hits (EventOnHit) or that
-        // pawns pass through (NO_PAWN_COLLISION) is Touched by each character (IC_CHARACTER) whose
+        // The engine's touch events, once a frame: an actor that reports hits (EventOnHit), is swept
+        // (CF_SWEPT_OBJECT) or that pawns pass through (NO_PAWN_COLLISION) is Touched by each character (IC_CHARACTER) whose
         // bounds overlap its own (its IgnoreActor excepted).
         internal void TouchOverlaps()
         {
@@ -421,7 +376,7 @@ namespace ScriptingSystem
                 MActor actor = item as MActor;
                 MVector min;
                 MVector max;
-                if (actor == null || (actor.CollisionFlags & (COLLISION_FLAGS.EventOnHit | COLLISION_FLAGS.NO_PAWN_COLLISION)) == 0
+                if (actor == null || (actor.CollisionFlags & (COLLISION_FLAGS.EventOnHit | COLLISION_FLAGS.CF_SWEPT_OBJECT | COLLISION_FLAGS.NO_PAWN_COLLISION)) == 0
                     || !IsQueryCandidate(actor, null, MCheckType.ALL, 0) || !actor.GetWorldBounds(out min, out max))
                 {
                     continue;
