@@ -45,9 +45,10 @@ namespace ScriptingSystem
             {
                 Shutdown();
             }
-            if (startedBefore)
+            bool again = startedBefore;
+            if (again)
             {
-                ResetStatics(gameAssembly);
+                ResetStandIn();
             }
             startedBefore = true;
 
@@ -95,6 +96,10 @@ namespace ScriptingSystem
             {
                 throw new InvalidOperationException("No LogicCore subclass in " + gameAssembly.FullName);
             }
+            if (again)
+            {
+                RunTypeInitializers(new Type[] { coreType }, null);
+            }
             try
             {
                 Core = (LogicCore)Activator.CreateInstance(coreType);
@@ -102,6 +107,12 @@ namespace ScriptingSystem
             catch (TargetInvocationException e)
             {
                 throw e.InnerException ?? e;
+            }
+            if (again)
+            {
+                // A new engine process makes the game's statics on first use, with the settings
+                // loaded and the logic core made; so they are made again here, not before.
+                RunTypeInitializers(GameTypes(gameAssembly), coreType);
             }
             IsRunning = true;
             Core.Initialize();
@@ -241,8 +252,8 @@ namespace ScriptingSystem
         }
 
         // Empties the stand-in's static state (every internal static ResetStatics() of this
-        // library), then runs the game assembly's static initializers again.
-        static void ResetStatics(Assembly gameAssembly)
+        // library); Start then runs the game assembly's static initializers again.
+        static void ResetStandIn()
         {
             foreach (Type t in typeof(Engine).Assembly.GetTypes())
             {
@@ -256,22 +267,25 @@ namespace ScriptingSystem
                     m.Invoke(null, null);
                 }
             }
-            if (gameAssembly == null || gameAssembly == typeof(Engine).Assembly)
-            {
-                return;
-            }
-            Type[] types;
+        }
+
+        static Type[] GameTypes(Assembly gameAssembly)
+        {
             try
             {
-                types = gameAssembly.GetTypes();
+                return gameAssembly.GetTypes();
             }
             catch (ReflectionTypeLoadException e)
             {
-                types = e.Types;
+                return e.Types;
             }
+        }
+
+        static void RunTypeInitializers(Type[] types, Type skip)
+        {
             foreach (Type t in types)
             {
-                if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer == null)
+                if (t == null || t == skip || t.IsGenericTypeDefinition || t.TypeInitializer == null)
                 {
                     continue;
                 }

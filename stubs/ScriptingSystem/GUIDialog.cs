@@ -211,6 +211,12 @@ namespace ScriptingSystem
             MGUISystem.SetMessageBoxWindow(null);
         }
 
+        // A new start (Engine.Start after a shutdown) begins with no dialogs, as a new engine process does.
+        internal static void ResetStatics()
+        {
+            HostReset();
+        }
+
         private static string HostAct(string dialogName, string controlName, bool set, Func<MGUIDialog, MGUIControl, string> act)
         {
             List<MGUIDialog> dialogs = FindDialogs(dialogName);
