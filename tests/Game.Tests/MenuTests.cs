@@ -72,6 +72,7 @@ namespace Game.Tests
                 run.Frames(20);
                 Click("GUI_MainMenu", "GameOptions_Networking");
                 Set("GUI_GameOptions", "mguiSlider4", "7");
+                // The slider also sets the field; clear it so the value below is the one re-read.
                 Prefs().DeathmatchScorelimit = 0;
                 Click("GUI_GameOptions", "mguiCheckBox9");
 
@@ -156,6 +157,91 @@ namespace Game.Tests
                 Engine.Shutdown();
                 Assert.Null(GameCore.Game);
             }
+        }
+
+        [Fact]
+        public void MatchTypeRadioGroupKeepsOneChoice()
+        {
+            using (var run = new GameRun())
+            {
+                run.Start();
+                Click("GUI_MainMenu", "NewGameButton");
+                run.Frames(20);
+                MGUICheckBox[] types = Field<MGUICheckBox[]>(GameState.Gui_MainMenu.DialogNewGame, "mguiMultiplayerOptions");
+
+                Click("GUI_NewGame", "mguiMultiplayerOptions[1]");
+                Assert.Equal(new[] { false, true, false }, Checks(types));
+                Assert.True(MConfigFile.ModuleConfig.GetBool("TeamGame"));
+
+                Click("GUI_NewGame", "mguiMultiplayerOptions[2]");
+                Assert.Equal(new[] { false, false, true }, Checks(types));
+                Assert.True(MConfigFile.ModuleConfig.GetBool("CTFGame"));
+                Assert.False(MConfigFile.ModuleConfig.GetBool("TeamGame"));
+
+                Click("GUI_NewGame", "mguiMultiplayerOptions[2]");
+                Assert.Equal(new[] { false, false, true }, Checks(types));
+
+                Click("GUI_NewGame", "mguiMultiplayerOptions[0]");
+                Assert.Equal(new[] { true, false, false }, Checks(types));
+                Assert.False(MConfigFile.ModuleConfig.GetBool("CTFGame"));
+            }
+        }
+
+        [Fact]
+        public void RestartButtonsShowOnlyWhileTheirSettingDiffersAndRestartTheModule()
+        {
+            using (var run = new GameRun())
+            {
+                run.Start();
+                Click("GUI_MainMenu", "GameOptionsButton");
+                run.Frames(20);
+                Click("GUI_MainMenu", "GameOptions_UserPref");
+                Assert.False(Reachable("GUI_GameOptions", "mguiFluidsRestart"));
+                Click("GUI_GameOptions", "mguiCheckBox4");
+                Click("GUI_GameOptions", "mguiCheckBox15");
+                Click("GUI_GameOptions", "mguiCheckBox15");
+                Click("GUI_MainMenu", "GameOptions_InputAudio");
+                Click("GUI_MainMenu", "GameOptions_UserPref");
+                Assert.True(Reachable("GUI_GameOptions", "mguiFluidsRestart"));
+                Assert.False(Reachable("GUI_GameOptions", "mguiClothsRestart"));
+                Assert.False(Reachable("GUI_GameOptions", "mguiPhysXRestart"));
+
+                Click("GUI_MainMenu", "GraphicsOptionsButton");
+                run.Frames(20);
+                Click("GUI_MainMenu", "GraphicsOptions_HDR");
+                Click("GUI_GraphicsOptions", "mguiCheckBox1");
+                Assert.True(Reachable("GUI_GraphicsOptions", "HDRRestartButton"));
+                Click("GUI_GraphicsOptions", "mguiCheckBox1");
+                Assert.False(Reachable("GUI_GraphicsOptions", "HDRRestartButton"));
+                Click("GUI_MainMenu", "GraphicsOptions_Misc");
+                Click("GUI_GraphicsOptions", "mguiCheckBox10");
+                Click("GUI_MainMenu", "GraphicsOptions_Video");
+                Click("GUI_MainMenu", "GraphicsOptions_Misc");
+                Assert.True(Reachable("GUI_GraphicsOptions", "MotionBlurRestartButton"));
+                Assert.False(Reachable("GUI_GraphicsOptions", "StaticShadowsRestartButton"));
+
+                Click("GUI_GraphicsOptions", "MotionBlurRestartButton");
+                Assert.True(Engine.RestartRequested);
+                Assert.Equal("Game", MConfigFile.MainConfig.GetString("GameModule"));
+                Assert.True(MConfigFile.ModuleConfig.GetBool("EnableMotionBlur"));
+                Assert.True(MConfigFile.ModuleConfig.GetBool("DisplayFluids"));
+            }
+        }
+
+        static bool[] Checks(MGUICheckBox[] boxes)
+        {
+            return System.Array.ConvertAll(boxes, b => b.Checked);
+        }
+
+        static bool Reachable(string dialog, string control)
+        {
+            MGUIControl c = Field<MGUIControl>(FindDialog(dialog), control);
+            return c.Visible && c.Enabled;
+        }
+
+        static MGUIDialog FindDialog(string name)
+        {
+            return MGUIDialog.MGUIDialogs.Find(d => d.GetType().Name == name);
         }
 
         /// <summary>
