@@ -184,7 +184,7 @@ namespace ScriptingSystem
             if (!MHelpers.IsDedicated())
             {
                 Core.FrameRender();
-                MGUIDialog.RenderDialogs();
+                MGUISystem.UpdateMessageBox();
             }
         }
 

@@ -172,18 +172,6 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Runs every registered dialog's OnRender; the engine calls it once a frame.
-        /// </summary>
-        public static void RenderDialogs()
-        {
-            foreach (MGUIDialog dialog in MGUIDialogs.ToArray())
-            {
-                dialog.OnRender();
-            }
-            MGUISystem.UpdateMessageBox();
-        }
-
-        /// <summary>
         /// Clicks a control of a visible dialog. The dialog is named by its class name or its Text,
         /// the control by its field name in the dialog object (name[i] for arrays) or its ControlID.
         /// Returns null when the control was clicked, else a one-line reason.
