@@ -664,13 +664,13 @@ public partial class GameCore : LogicCore
                         for (int i = 0; i < GamePrefs.Instance.VenomSquadAIBots && playersAdded < 12; i++)
                         {
 
-                            new KynapseHSBot(LoadedWorld, 1);
+                            new KynapseHSBot(LoadedWorld, 2);
                             playersAdded++;
                             SpawnPath = true;
                         }
                         for (int i = 0; i < GamePrefs.Instance.ViperSquadAIBots && playersAdded < 12; i++)
                         {
-                            new KynapseHSBot(LoadedWorld, 2);
+                            new KynapseHSBot(LoadedWorld, 1);
                             playersAdded++;
                             SpawnPath = true;
                         }

@@ -505,7 +505,7 @@ namespace ScriptingSystem
 
             if (MHelpers.Seconds >= m_NextTurnTime)
             {
-                float turn = (float)((s_Random.NextDouble() - 0.5) * Math.PI);
+                float turn = (float)((s_Random.NextDouble() - 0.5) * 180.0);
                 m_Yaw = m_Entity.OriAngles.x + turn;
                 m_NextTurnTime = MHelpers.Seconds + TurnInterval;
             }

@@ -105,6 +105,8 @@ namespace ScriptingSystem
             }
             IsRunning = true;
             Core.Initialize();
+            // The game's preferences follow the config files just read (in-process restarts too).
+            Core.ReloadPreferences();
 
             if (pendingNewWorld == null && MWorld.AllWorlds.Count > 0)
             {

@@ -225,10 +225,10 @@ namespace ScriptingSystem
             return (float)angle;
         }
 
-        // Heading angle in radians around the Y axis.
+        // Heading angle in degrees around the Y axis, as MakeDirection takes it.
         public float Yaw()
         {
-            return (float)Math.Atan2(x, z);
+            return (float)(Math.Atan2(x, z) * 180.0 / Math.PI);
         }
 
         // Turns this vector around the Y axis, in degrees.
