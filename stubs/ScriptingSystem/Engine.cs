@@ -116,6 +116,8 @@ namespace ScriptingSystem
             }
             IsRunning = true;
             Core.Initialize();
+            // The game's preferences follow the config files just read (in-process restarts too).
+            Core.ReloadPreferences();
 
             if (pendingNewWorld == null && MWorld.AllWorlds.Count > 0)
             {
