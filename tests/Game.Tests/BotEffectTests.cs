@@ -37,7 +37,7 @@ namespace Game.Tests
                 run.SetModule("DeathmatchGameAIBots", "2");
                 run.Start();
                 Assert.Null(MGUIDialog.HostClick("GUI_MainMenu", "NewGameButton"));
-                run.Frames(5);
+                run.Frames(10);
                 Assert.Null(MGUIDialog.HostSet("GUI_MainMenu", "124", "Hard"));  // bot difficulty
                 Assert.Null(MGUIDialog.HostClick("GUI_MainMenu", "99"));         // use bots
                 Assert.Null(MGUIDialog.HostClick("GUI_MainMenu", "6"));          // Begin Host
