@@ -107,8 +107,13 @@ namespace ScriptingSystem
 
         public bool IsFrozen { get; set; }
 
+        // The engine's movement step for the actor: it moves by its Velocity (MWorld.RunPhysics).
         public virtual void Tick()
         {
+            if (myWorld != null)
+            {
+                myWorld.RunPhysics(this);
+            }
         }
 
         public virtual void PreRender(MCamera camera)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace ScriptingSystem
@@ -45,9 +46,10 @@ namespace ScriptingSystem
             {
                 Shutdown();
             }
-            if (startedBefore)
+            bool again = startedBefore;
+            if (again)
             {
-                ResetStatics(gameAssembly);
+                ResetStatics(null, null);
             }
             startedBefore = true;
 
@@ -95,6 +97,12 @@ namespace ScriptingSystem
             {
                 throw new InvalidOperationException("No LogicCore subclass in " + gameAssembly.FullName);
             }
+            // The game's static initializers run again once the flags, the settings and the core
+            // are in place, as they first ran in a fresh process (the core's own before it is made).
+            if (again)
+            {
+                RunStaticInitializers(new Type[] { coreType });
+            }
             try
             {
                 Core = (LogicCore)Activator.CreateInstance(coreType);
@@ -102,6 +110,10 @@ namespace ScriptingSystem
             catch (TargetInvocationException e)
             {
                 throw e.InnerException ?? e;
+            }
+            if (again)
+            {
+                ResetStatics(gameAssembly, coreType);
             }
             IsRunning = true;
             Core.Initialize();
@@ -240,11 +252,12 @@ namespace ScriptingSystem
             }
         }
 
-        // Empties the stand-in's static state (every internal static ResetStatics() of this
-        // library), then runs the game assembly's static initializers again.
-        static void ResetStatics(Assembly gameAssembly)
+        // Without a game assembly: empties the stand-in's static state (every internal static
+        // ResetStatics() of this library). With one: runs the game assembly's static initializers
+        // again, all but skip's.
+        static void ResetStatics(Assembly gameAssembly, Type skip)
         {
-            foreach (Type t in typeof(Engine).Assembly.GetTypes())
+            foreach (Type t in gameAssembly == null ? typeof(Engine).Assembly.GetTypes() : new Type[0])
             {
                 if (t.IsGenericTypeDefinition)
                 {
@@ -269,6 +282,15 @@ namespace ScriptingSystem
             {
                 types = e.Types;
             }
+            RunStaticInitializers(Array.FindAll(types, t => t != skip));
+        }
+
+        // Field initializers first, then explicit static constructors (which may make objects
+        // whose constructors set other types' statics).
+        static void RunStaticInitializers(Type[] types)
+        {
+            Type[] ordered = Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) != 0);
+            types = ordered.Concat(Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) == 0)).ToArray();
             foreach (Type t in types)
             {
                 if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer == null)

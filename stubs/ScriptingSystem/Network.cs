@@ -285,10 +285,15 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Stops the server: no map, single player; remote clients would be dropped.
+        /// Stops the server: no map, single player, its worlds no longer server worlds; remote
+        /// clients would be dropped.
         /// </summary>
         public static void Disconnect()
         {
+            foreach (MWorld world in MWorld.AllWorlds)
+            {
+                world.IsServer = false;
+            }
             reloadPending = false;
             mapLoaded = false;
             mapName = "";
