@@ -606,6 +606,7 @@ public class GUI_NewGame : MGUIDialog
                         this.MakeHidden();
 
                         MServer.NewMap(Selected, false);
+                        return;
                     }
                     else
                     {
@@ -857,9 +858,11 @@ public class GUI_NewGame : MGUIDialog
         MapsList_OnSelectionChanged(null);
     }
 
+    /// <summary>
+    /// Visible is not changed here, so the controls keep their current enabled state.
+    /// </summary>
     public override void MakeHidden()
     {
-        Visible = false;
         UpdateVisibleState();
     }
 
