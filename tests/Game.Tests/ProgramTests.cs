@@ -22,25 +22,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DedicatedServerLoadsTheMapWithoutGui()
+        public void DedicatedServerLoadsTheMapWithoutGuiAndPrintsStats()
         {
             using (var run = new GameRun("Arena.xml", GameRun.Map()))
             {
                 run.Start("-dedicated", "CF_StartMap=Arena.xml");
                 run.Frames(90);
-                Assert.True(MHelpers.IsDedicated());
+                Assert.Null(GameState.Gui_MainMenu);
                 Assert.EndsWith("Arena.xml", GameCore.Game.LoadedWorld.FileName.Replace('\\', '/'));
-                Assert.Equal(2, GameCore.Game.LoadedWorld.MActors.Count - CountNonSpawns());
+                Assert.Equal(2, PlayerSpawnPoint.PlayerSpawnPoints.Count);
+                Assert.NotNull(GameState.Instance);
+                Assert.Null(GameCore.Game.LocalAvatar);
+                Assert.Contains("Stats: ", run.Output);
             }
-        }
-
-        static int CountNonSpawns()
-        {
-            int n = 0;
-            foreach (MActor actor in GameCore.Game.LoadedWorld.MActors)
-                if (!(actor is PlayerSpawnPoint))
-                    n++;
-            return n;
         }
     }
 }
