@@ -107,9 +107,14 @@ namespace ScriptingSystem
 
         public bool IsFrozen { get; set; }
 
+        // The engine's movement step for the actor: a projectile flies (MoveProjectile), anything
+        // else moves by its Velocity (MWorld.RunPhysics).
         public virtual void Tick()
         {
-            MoveProjectile();
+            if (!MoveProjectile() && myWorld != null)
+            {
+                myWorld.RunPhysics(this);
+            }
         }
 
         public virtual void PreRender(MCamera camera)

@@ -1,5 +1,6 @@
 // Stand-in for the game engine's scripting API (not the engine): the engine-side driver used by the host and by tests.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -283,8 +284,12 @@ namespace ScriptingSystem
             }
         }
 
+        // Field initializers first, then explicit static constructors (which may make objects
+        // whose constructors set other types' statics).
         static void RunTypeInitializers(Type[] types, Type skip)
         {
+            types = Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) != 0)
+                .Concat(Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) == 0)).ToArray();
             foreach (Type t in types)
             {
                 if (t == null || t == skip || t.IsGenericTypeDefinition || t.TypeInitializer == null)

@@ -173,13 +173,13 @@ namespace ScriptingSystem
         // The engine's projectile movement (from Tick): an actor without a physics body that reports
         // hits (EventOnHit) or collides with the level (COLLIDES_WITH_LEVEL_GEOMETRY) moves by its
         // velocity and is Touched by the first actor its path meets (itself and IgnoreActor excepted).
-        void MoveProjectile()
+        bool MoveProjectile()
         {
             if (((CollisionFlags & COLLISION_FLAGS.EventOnHit) == 0
                 && (PhysicsFlags & PHYSICS_FLAGS.COLLIDES_WITH_LEVEL_GEOMETRY) == 0)
                 || MyWorld == null || Velocity.IsNearlyZero() || GetNxActor() != null)
             {
-                return;
+                return false;
             }
             MVector end = Location + Velocity * MHelpers.DeltaTime;
             MCollisionInfo info = new MCollisionInfo();
@@ -192,6 +192,7 @@ namespace ScriptingSystem
             {
                 Touched(info.touched, info);
             }
+            return true;
         }
 
         static void Grow(ref MVector min, ref MVector max, MVector lo, MVector hi)
