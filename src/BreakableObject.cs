@@ -195,8 +195,6 @@ class BreakableObject : NetRigidBodyInstance
         }
         set
         {
-            // Whatever value is given, health is always set to 15.
-            value = 15;
             m_MyHealth = value;
             Health = value;
             MaxHealth = value;
@@ -609,9 +607,8 @@ class BreakableObject : NetRigidBodyInstance
                         rigidBody.rigidBody.AddForceAtPos(momentumImpact, impactPoint, MNxForceMode.IMPULSE);
                     }
 
-                    // Breaking needs health below zero, not at zero, and it only happens on the
-                    // branch that applied force.
-                    if(Health < 0)
+                    // Breaking only happens on the branch that applied force.
+                    if(Health <= 0)
                     {
                         // Twice the threshold is passed as the force, so the break sound plays as
                         // well.

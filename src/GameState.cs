@@ -1188,10 +1188,7 @@ public class GameState : MNetworkActor
                         // score limit.
                         for (int i = 1; i < NumTeams; i++)
                         {
-                            // With ScoreLimit at 0 this is true for any team with a score of 0 or
-                            // more, so the first team wins on the first tick. Unlike the
-                            // deathmatch branch, there is no ScoreLimit > 0 guard here.
-                            if (TeamInfos[i].Score >= ScoreLimit)
+                            if (ScoreLimit > 0 && TeamInfos[i].Score >= ScoreLimit)
                             {
                                 Server_WinGame(i);
                                 return;
