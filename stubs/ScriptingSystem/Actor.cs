@@ -224,6 +224,7 @@ namespace ScriptingSystem
             {
                 myWorld.RemoveActor(this);
             }
+            ClearParentLinks();
             DisposeResources();
         }
 
@@ -239,7 +240,23 @@ namespace ScriptingSystem
                 return;
             }
             IsDisposed = true;
+            ClearParentLinks();
             DisposeResources();
+        }
+
+        // The engine clears every actor's Parent link to an actor that is freed.
+        void ClearParentLinks()
+        {
+            foreach (MWorld world in MWorld.AllWorlds)
+            {
+                foreach (MActor actor in world.MActors)
+                {
+                    if (actor.Parent == this)
+                    {
+                        actor.Parent = null;
+                    }
+                }
+            }
         }
 
         public override string ToString()
