@@ -104,6 +104,7 @@ namespace ScriptingSystem
                 throw e.InnerException ?? e;
             }
             IsRunning = true;
+            RunRetryInitializers();
             Core.Initialize();
 
             if (pendingNewWorld == null && MWorld.AllWorlds.Count > 0)
@@ -275,6 +276,27 @@ namespace ScriptingSystem
                 {
                     continue;
                 }
+                int dialogs = MGUIDialog.MGUIDialogs.Count;
+                try
+                {
+                    t.TypeInitializer.Invoke(null, null);
+                }
+                catch (TargetInvocationException)
+                {
+                    // One that needs the logic core (in a fresh process first used after it) runs
+                    // again once the core is made; the dialogs it made so far are dropped.
+                    MGUIDialog.MGUIDialogs.RemoveRange(dialogs, MGUIDialog.MGUIDialogs.Count - dialogs);
+                    RetryInitializers.Add(t);
+                }
+            }
+        }
+
+        static readonly List<Type> RetryInitializers = new List<Type>();
+
+        static void RunRetryInitializers()
+        {
+            foreach (Type t in RetryInitializers)
+            {
                 try
                 {
                     t.TypeInitializer.Invoke(null, null);
@@ -283,6 +305,7 @@ namespace ScriptingSystem
                 {
                 }
             }
+            RetryInitializers.Clear();
         }
     }
 }
