@@ -116,7 +116,6 @@ namespace ScriptingSystem
                 RunTypeInitializers(GameTypes(gameAssembly), coreType);
             }
             IsRunning = true;
-            RunRetryInitializers();
             Core.Initialize();
             // The game's preferences follow the config files just read (in-process restarts too).
             Core.ReloadPreferences();
@@ -297,27 +296,6 @@ namespace ScriptingSystem
                 {
                     continue;
                 }
-                int dialogs = MGUIDialog.MGUIDialogs.Count;
-                try
-                {
-                    t.TypeInitializer.Invoke(null, null);
-                }
-                catch (TargetInvocationException)
-                {
-                    // One that needs the logic core (in a fresh process first used after it) runs
-                    // again once the core is made; the dialogs it made so far are dropped.
-                    MGUIDialog.MGUIDialogs.RemoveRange(dialogs, MGUIDialog.MGUIDialogs.Count - dialogs);
-                    RetryInitializers.Add(t);
-                }
-            }
-        }
-
-        static readonly List<Type> RetryInitializers = new List<Type>();
-
-        static void RunRetryInitializers()
-        {
-            foreach (Type t in RetryInitializers)
-            {
                 try
                 {
                     t.TypeInitializer.Invoke(null, null);
@@ -326,7 +304,6 @@ namespace ScriptingSystem
                 {
                 }
             }
-            RetryInitializers.Clear();
         }
     }
 }
