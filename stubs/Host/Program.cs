@@ -40,6 +40,44 @@ namespace Host
             return 0;
         }
 
+        // The editor window's own input (with -editor): open MAP, select CLASS, tool TEXT (a toolbar
+        // button), set NAME VALUE (the property grid), point X Y Z (the mouse over a world point).
+        static void Editor(string line)
+        {
+            string[] words = line.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            string arg = words.Length > 1 ? words[1].Trim() : "";
+            string verb = words.Length > 0 ? words[0] : "";
+            bool done = false;
+            if (verb == "open")
+            {
+                done = Engine.LoadMap(arg, true) != null;
+            }
+            else if (verb == "select")
+            {
+                MEditor.UnSelectAll();
+                done = MEditor.SelectActorOfClass(arg) != null;
+            }
+            else if (verb == "tool")
+            {
+                done = MEditor.ClickToolButton(arg);
+            }
+            else if (verb == "set")
+            {
+                string[] pair = arg.Split(new char[] { ' ' }, 2);
+                done = pair.Length == 2 && MEditor.SetGridProperty(pair[0], pair[1]);
+            }
+            else if (verb == "point")
+            {
+                MVector screen = MEditor.Project(MVector.FromString(arg));
+                MHelpers.HostSetMousePosition((int)screen.x, (int)screen.y);
+                done = screen.z > 0 && screen.z < 1;
+            }
+            if (!done)
+            {
+                Console.WriteLine("editor " + line + ": not done");
+            }
+        }
+
         // One input line; false to stop.
         static bool Run(string line)
         {
@@ -59,6 +97,9 @@ namespace Host
             {
                 case "quit":
                     return false;
+                case "editor":
+                    Editor(rest);
+                    return true;
                 case "wait":
                     int frames;
                     if (int.TryParse(rest, out frames))

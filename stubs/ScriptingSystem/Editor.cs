@@ -121,6 +121,23 @@ namespace ScriptingSystem
             }
         }
 
+        // Selects the first actor of a class (by name, without namespace), as clicking it in the view does.
+        public static MActor SelectActorOfClass(string className)
+        {
+            foreach (MWorld world in MWorld.AllWorlds)
+            {
+                foreach (MActor actor in world.MActors)
+                {
+                    if (actor.GetType().Name == className)
+                    {
+                        SelectActor(actor);
+                        return actor;
+                    }
+                }
+            }
+            return null;
+        }
+
         public static void UnSelectAll()
         {
             s_Selected.Clear();
@@ -157,14 +174,32 @@ namespace ScriptingSystem
             world.PostRender(camera);
         }
 
+        // A new start of the engine gets a new window.
+        internal static void ResetStatics()
+        {
+            s_Selected.Clear();
+            if (s_Form != null)
+            {
+                s_Form.Dispose();
+            }
+            s_Form = null;
+            s_ToolBarsContainer = null;
+            s_RenderPanel = null;
+            s_GeneralPropertyGrid = null;
+            s_XTextBox = s_YTextBox = s_ZTextBox = null;
+            s_Camera = null;
+            SelectionEnabled = TextInputEnabled = DrawEditorGraphics = MouseInBounds = true;
+            HasFocus = false;
+        }
+
         // Called when the world is unloaded.
         public static void Reset()
         {
             UnSelectAll();
         }
 
-        // Clicks a toolbar item (drop-down items included) with this text, looking through the most
-        // recently added toolbars first; false if there is none.
+        // Clicks a toolbar item (drop-down items included) with this text, looking through the shown
+        // toolbars, the most recently added first; false if there is none.
         public static bool ClickToolButton(string text)
         {
             ToolStripContainer container = ToolBarsContainer;
@@ -176,7 +211,7 @@ namespace ScriptingSystem
             for (int i = controls.Count - 1; i >= 0; i--)
             {
                 ToolStrip bar = controls[i] as ToolStrip;
-                ToolStripItem item = bar != null ? FindItem(bar.Items, text) : null;
+                ToolStripItem item = bar != null && bar.Visible ? FindItem(bar.Items, text) : null;
                 if (item != null)
                 {
                     item.PerformClick();

@@ -45,9 +45,10 @@ namespace ScriptingSystem
             {
                 Shutdown();
             }
-            if (startedBefore)
+            bool again = startedBefore;
+            if (again)
             {
-                ResetStatics(gameAssembly);
+                ResetStatics(null);
             }
             startedBefore = true;
 
@@ -89,6 +90,13 @@ namespace ScriptingSystem
             MHelpers.Seconds = 0;
             MHelpers.DeltaTime = FixedStep;
             MHelpers.UnscaledDeltaTime = FixedStep;
+
+            // The game's static initializers run again once the mode flags and configs are set,
+            // as they did the first time (the editor's toolbars are made there).
+            if (again)
+            {
+                ResetStatics(gameAssembly);
+            }
 
             Type coreType = FindCoreType(gameAssembly);
             if (coreType == null)
@@ -240,11 +248,11 @@ namespace ScriptingSystem
             }
         }
 
-        // Empties the stand-in's static state (every internal static ResetStatics() of this
-        // library), then runs the game assembly's static initializers again.
+        // Without a game assembly, empties the stand-in's static state (every internal static
+        // ResetStatics() of this library); with one, runs its static initializers again.
         static void ResetStatics(Assembly gameAssembly)
         {
-            foreach (Type t in typeof(Engine).Assembly.GetTypes())
+            foreach (Type t in gameAssembly == null ? typeof(Engine).Assembly.GetTypes() : new Type[0])
             {
                 if (t.IsGenericTypeDefinition)
                 {
@@ -269,19 +277,50 @@ namespace ScriptingSystem
             {
                 types = e.Types;
             }
+            HashSet<Type> done = new HashSet<Type>();
             foreach (Type t in types)
             {
-                if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer == null)
+                RunTypeInitializer(t, gameAssembly, done);
+            }
+        }
+
+        // As on first use: the types a static initializer uses get theirs run before it.
+        static void RunTypeInitializer(Type t, Assembly gameAssembly, HashSet<Type> done)
+        {
+            if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer == null || !done.Add(t))
+            {
+                return;
+            }
+            byte[] il = t.TypeInitializer.GetMethodBody() != null ? t.TypeInitializer.GetMethodBody().GetILAsByteArray() : new byte[0];
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                // ldsfld, ldsflda, stsfld, call, newobj and a field or method token after them.
+                byte op = il[i];
+                if (op != 0x7E && op != 0x7F && op != 0x80 && op != 0x28 && op != 0x73)
                 {
                     continue;
                 }
+                int token = BitConverter.ToInt32(il, i + 1);
+                MemberInfo used = null;
                 try
                 {
-                    t.TypeInitializer.Invoke(null, null);
+                    used = t.Module.ResolveMember(token);
                 }
-                catch (TargetInvocationException)
+                catch (ArgumentException)
                 {
                 }
+                Type owner = used != null ? used.DeclaringType : null;
+                if (owner != null && owner != t && owner.Assembly == gameAssembly)
+                {
+                    RunTypeInitializer(owner, gameAssembly, done);
+                }
+            }
+            try
+            {
+                t.TypeInitializer.Invoke(null, null);
+            }
+            catch (TargetInvocationException)
+            {
             }
         }
     }
