@@ -193,7 +193,9 @@ abstract class JointsEditor : MActor
         m_Frame1ID = Convert.ToInt32(props[1]);
         m_Frame2ID = Convert.ToInt32(props[2]);
 
-        // 0 = class type, 1 = frame1id, 2 = frame2id
+        // 0 = class type, 1 = frame1id, 2 = frame2id. Two passes, so a value that a setter checks
+        // against a later one (a high limit below the default low of 0) is set once that one is.
+        for (int pass = 0; pass < 2; pass++)
         for (int i = 3; i < props.Length; i++)
         {
             string prop = props[i];

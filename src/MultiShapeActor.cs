@@ -394,9 +394,9 @@ public class MultiShapeActor : MActor, MultiShapeInterface
         }
             
         // The setter replaces every shape. Entries are split on '|'. CR becomes a space, the text
-        // is trimmed, and LF is removed. The rest is split on single spaces. An entry needs at
-        // least 3 tokens with the type name at index 1. Unknown types and shorter entries are
-        // skipped. An empty value leaves no shapes, but the actor is still rebuilt.
+        // is trimmed, and each line end becomes one space. The rest is split on single spaces. An
+        // entry needs at least 3 tokens with the type name at index 1. Unknown types and shorter
+        // entries are skipped. An empty value leaves no shapes, but the actor is still rebuilt.
         set
         {
             m_LocalSpaceShapesData = value;
@@ -405,7 +405,7 @@ public class MultiShapeActor : MActor, MultiShapeInterface
             string[] entries = value.Split('|');
             foreach (string entry in entries)
             {
-                string newEntry = entry.Replace('\r', ' ').Trim().Replace("\n", "");
+                string newEntry = entry.Replace('\r', ' ').Trim().Replace(" \n", "\n").Replace('\n', ' ');
                 string[] data = newEntry.Split(' ');
                 if (data.Length >= 3)
                 {

@@ -734,7 +734,7 @@ public class NetMultiShapeActor : NetRigidBody , MultiShapeInterface
             {
                 // Field 1 holds the shape type name. A record with an unknown type is dropped
                 // without notice.
-                string[] strParts = str.Trim().Replace("\n", "").Split(' ');
+                string[] strParts = str.Trim().Replace(" \n", "\n").Replace('\n', ' ').Split(' ');
 
                 if (strParts.Length < 3)
                 {

@@ -70,14 +70,14 @@ namespace CellFactor
 
             other.High_Hardness = this.High_Hardness;
             other.High_Restitution = this.High_Restitution;
-            // High_Value is copied before Low_Value. The high setter rejects a value below the
-            // target's current low, and the low setter rejects one above its high, so some ranges
-            // can be refused.
+            // High_Value is copied before Low_Value and again after it: the high setter rejects a
+            // value below the target's current low, and the low setter rejects one above its high.
             other.High_Value = this.High_Value;
 
             other.Low_Hardness = this.Low_Hardness;
             other.Low_Restitution = this.Low_Restitution;
             other.Low_Value = this.Low_Value;
+            other.High_Value = this.High_Value;
 
             other.MaxForce = this.MaxForce;
             other.MaxTorque = this.MaxTorque;

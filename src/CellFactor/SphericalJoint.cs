@@ -63,8 +63,8 @@ namespace CellFactor
 
         /// <summary>
         /// ProjectionAngle is not among the copied settings. Twist values are copied through the
-        /// High_/Low_ properties, and High goes first, so the low-not-above-high check on the
-        /// target can refuse some ranges.
+        /// High_/Low_ properties; High goes first and again after Low, so the checks of one end
+        /// against the other on the target refuse no valid range.
         /// </summary>
         public override void Clone(MActor dest)
         {
@@ -78,6 +78,7 @@ namespace CellFactor
             other.Low_Hardness = this.Low_Hardness;
             other.Low_Restitution = this.Low_Restitution;
             other.Low_Value = this.Low_Value;
+            other.High_Value = this.High_Value;
 
             other.MaxForce = this.MaxForce;
             other.MaxTorque = this.MaxTorque;

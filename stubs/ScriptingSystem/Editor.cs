@@ -138,6 +138,24 @@ namespace ScriptingSystem
             return null;
         }
 
+        // The Copy button: a new actor of the selected one's class at its place, filled by its
+        // Clone, then selected instead of it.
+        public static MActor CopySelected()
+        {
+            MActor source = SelectedActor;
+            if (source == null || source.MyWorld == null)
+            {
+                return null;
+            }
+            MActor copy = MWorld.Instantiate(source.GetType(), source.MyWorld);
+            copy.Location = new MVector(source.Location);
+            copy.Rotation = new MMatrix(source.Rotation);
+            source.Clone(copy);
+            UnSelectAll();
+            SelectActor(copy);
+            return copy;
+        }
+
         public static void UnSelectAll()
         {
             s_Selected.Clear();
@@ -435,6 +453,7 @@ namespace ScriptingSystem
 
             ToolStrip fileBar = MakeToolBar("FileToolBar", 0, 0, "New", "Open", "Save");
             ToolStrip editBar = MakeToolBar("EditToolBar", 160, 0, "Delete", "Copy");
+            editBar.Items[1].Click += delegate { CopySelected(); };
             ToolStrip gizmoBar = MakeToolBar("GizmoToolBar", 300, 0);
             AddGizmoButton(gizmoBar, "Move", MGizmoMode.MOVE);
             AddGizmoButton(gizmoBar, "Rotate", MGizmoMode.ROTATE);

@@ -120,6 +120,114 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ShapesBodiesAndJointsSurviveSavingLoadingAndCopying()
+        {
+            string scene = Scene.Replace("</World>", "<Actor Class=\"NetMultiShapeActor\" Location=\"0 0 8\" /></World>");
+            using (GameRun run = StartEditor(scene))
+            {
+                MultiShapeActor multi = Find<MultiShapeActor>();
+                Select(run, multi);
+                Click("Box");
+                Click("Sphere");
+                NetMultiShapeActor net = Find<NetMultiShapeActor>();
+                Select(run, net);
+                Click("Capsule");
+                RigidActor rigid = Find<RigidActor>();
+                Select(run, rigid);
+                ClickAt(run, rigid.Location);
+                Click("Box");
+                Click("Revolute");
+                run.Frames(2);
+                Click("Actor 1");
+                ClickAt(run, rigid.Location);
+                Assert.True(MEditor.SetGridProperty("Low_Value", "-60"));
+                Assert.True(MEditor.SetGridProperty("High_Value", "-10"));
+                run.Frames(2);
+
+                // Copying (Clone) gives the same shapes, bodies and joint.
+                string[] saved = { multi.ShapesData, net.ShapesData, rigid.Data };
+                MActor[] copies = new MActor[3];
+                MActor[] sources = { multi, net, rigid };
+                for (int i = 0; i < 3; i++)
+                {
+                    Select(run, sources[i]);
+                    copies[i] = MEditor.CopySelected();
+                }
+                run.Frames(3);
+                Assert.Equal(saved[0], ((MultiShapeActor)copies[0]).ShapesData.Replace(" 0,0,8", " 0,0,0"));
+                Assert.Equal(2, ((MultiShapeActor)copies[0]).rigidBody.GetShapes().Count);
+                Assert.Contains("CapsuleShape", ((NetMultiShapeActor)copies[1]).ShapesData);
+                AssertRigidData(((RigidActor)copies[2]).Data);
+
+                // Saving writes the texts into the scene; loading reads them back (LF line ends here).
+                Assert.Contains("\n", saved[0]);
+                File.WriteAllText(Path.Combine(run.Folder, "Media", "Maps", "Saved.xml"), "<World>"
+                    + "<Actor Class=\"MultiShapeActor\" ShapesData=\"" + Xml(saved[0]) + "\" />"
+                    + "<Actor Class=\"NetMultiShapeActor\" Location=\"0 0 8\" ShapesData=\"" + Xml(saved[1]) + "\" />"
+                    + "<Actor Class=\"RigidActor\" Location=\"5 0 0\" ModelFileName=\"Crate.xml\" Data=\"" + Xml(saved[2]) + "\" /></World>");
+                Engine.LoadMap("Saved.xml", true);
+                run.Frames(3);
+                Assert.Equal(2, Find<MultiShapeActor>().rigidBody.GetShapes().Count);
+                Assert.Contains("CapsuleShape", Find<NetMultiShapeActor>().ShapesData);
+                AssertRigidData(Find<RigidActor>().Data);
+            }
+        }
+
+        [Fact]
+        public void JointRecordsKeepNegativeLimitsAndValuesHoldingSeparators()
+        {
+            using (GameRun run = StartEditor(Scene))
+            {
+                RigidActor rigid = Find<RigidActor>();
+                Select(run, rigid);
+                ClickAt(run, rigid.Location);
+                Click("Box");
+                Click("Spherical");
+                run.Frames(2);
+                Click("Actor 1");
+                ClickAt(run, rigid.Location);
+                Click("Actor 2");
+                ClickAt(run, Find<MultiShapeActor>().Location);
+                Click("Add");
+                Click("Add");
+                Assert.True(MEditor.SetGridProperty("Low_Value", "-1"));
+                Assert.True(MEditor.SetGridProperty("High_Value", "-0.5"));
+                // A name holding the record separator ends that record early.
+                Assert.True(MEditor.SetGridProperty("Name", "Hinge|Door"));
+
+                // Copy Joint clones the limits, both below zero.
+                Click("Copy Joint");
+                object copy = MEditor.GeneralPropertyGrid.SelectedObject;
+                Assert.Equal(-1.0f, (float)copy.GetType().GetProperty("Low_Value").GetValue(copy, null));
+                Assert.Equal(-0.5f, (float)copy.GetType().GetProperty("High_Value").GetValue(copy, null));
+
+                // The two limit planes, one line each, and the limits survive the actor's Data.
+                run.Frames(2);
+                Select(run, rigid);
+                RigidActor loaded = (RigidActor)MEditor.CopySelected();
+                run.Frames(3);
+                string data = loaded.Data;
+                Assert.Contains("LimitPlanesData:string:0,3,0 0,-1,0\n0,3,0 0,-1,0\n;", data);
+                Assert.Contains("SphericalJoint;\n0;\n-2;", data);
+                Assert.Contains("High_Value:float:-0.5;", data);
+                Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(data, "High_Value:float:-0.5;").Count);
+            }
+        }
+
+        static void AssertRigidData(string data)
+        {
+            Assert.Contains("BoxRigidBody;", data);
+            Assert.Contains("RevoluteJoint;\n0;", data);
+            Assert.Contains("Low_Value:float:-60;", data);
+            Assert.Contains("High_Value:float:-10;", data);
+        }
+
+        static string Xml(string text)
+        {
+            return System.Security.SecurityElement.Escape(text).Replace("\n", "&#10;").Replace("\r", "&#13;");
+        }
+
         static void Click(string button)
         {
             Assert.True(MEditor.ClickToolButton(button), button);
