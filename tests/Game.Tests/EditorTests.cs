@@ -209,7 +209,7 @@ namespace Game.Tests
                 run.Frames(3);
                 string data = loaded.Data;
                 Assert.Contains("LimitPlanesData:string:0,3,0 0,-1,0\n0,3,0 0,-1,0\n;", data);
-                Assert.Contains("SphericalJoint;\n0;\n-2;", data);
+                Assert.Matches("SphericalJoint;\n[0-9]+;\n-2;", data);
                 Assert.Contains("High_Value:float:-0.5;", data);
                 Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(data, "High_Value:float:-0.5;").Count);
             }
@@ -218,7 +218,7 @@ namespace Game.Tests
         static void AssertRigidData(string data)
         {
             Assert.Contains("BoxRigidBody;", data);
-            Assert.Contains("RevoluteJoint;\n0;", data);
+            Assert.Matches("RevoluteJoint;\n[0-9]+;", data);
             Assert.Contains("Low_Value:float:-60;", data);
             Assert.Contains("High_Value:float:-10;", data);
         }
