@@ -215,6 +215,39 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ServerWritesReadBackThroughClientHandlers()
+        {
+            using (GameRun run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                run.Start("CF_StartMap=Arena.xml");
+                run.Frames(30);
+                // The game state's join sync: team scores and the score limit.
+                GameState state = GameState.Instance;
+                state.Server_AddTeamPoints(1, 7);
+                int limit = state.ScoreLimit;
+                MNetworkActorPackets join = MServer.MakeJoinPackets(state, null);
+                state.TeamInfos[1].Score = 0;
+                state.ScoreLimit = -1;
+                MClient.ReceivePackets(state, join);
+                Assert.Equal(7, state.TeamInfos[1].Score);
+                Assert.Equal(limit, state.ScoreLimit);
+
+                // A player's crouch and psi pull state in its spawn messages.
+                Player player = (Player)Player.Players[0];
+                player.Crouch();
+                player.UsingPsiPull = true;
+                Assert.True(player.UsingPsiPull);
+                MNetworkActorPackets spawn = MServer.MakeSpawnPackets(player);
+                player.IsCrouched = false;
+                player.UsingPsiPull = false;
+                run.Frames(20);
+                MClient.ReceivePackets(player, spawn);
+                Assert.True(player.IsCrouched);
+                Assert.True(player.UsingPsiPull);
+            }
+        }
+
         static void AssertRigidData(string data)
         {
             Assert.Contains("BoxRigidBody;", data);
