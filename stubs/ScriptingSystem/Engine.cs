@@ -285,24 +285,59 @@ namespace ScriptingSystem
         }
 
         // Field initializers first, then explicit static constructors (which may make objects
-        // whose constructors set other types' statics).
+        // whose constructors set other types' statics); as on first use, the types a static
+        // initializer uses get theirs run before it.
         static void RunTypeInitializers(Type[] types, Type skip)
         {
             types = Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) != 0)
                 .Concat(Array.FindAll(types, t => t != null && (t.Attributes & TypeAttributes.BeforeFieldInit) == 0)).ToArray();
+            HashSet<Type> done = new HashSet<Type>();
+            if (skip != null)
+            {
+                done.Add(skip);
+            }
             foreach (Type t in types)
             {
-                if (t == null || t == skip || t.IsGenericTypeDefinition || t.TypeInitializer == null)
+                RunTypeInitializer(t, done);
+            }
+        }
+
+        static void RunTypeInitializer(Type t, HashSet<Type> done)
+        {
+            if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer == null || !done.Add(t))
+            {
+                return;
+            }
+            MethodBody body = t.TypeInitializer.GetMethodBody();
+            byte[] il = body != null ? body.GetILAsByteArray() : new byte[0];
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                // ldsfld, ldsflda, stsfld, call, newobj and a field or method token after them.
+                byte op = il[i];
+                if (op != 0x7E && op != 0x7F && op != 0x80 && op != 0x28 && op != 0x73)
                 {
                     continue;
                 }
+                MemberInfo used = null;
                 try
                 {
-                    t.TypeInitializer.Invoke(null, null);
+                    used = t.Module.ResolveMember(BitConverter.ToInt32(il, i + 1));
                 }
-                catch (TargetInvocationException)
+                catch (ArgumentException)
                 {
                 }
+                Type owner = used != null ? used.DeclaringType : null;
+                if (owner != null && owner != t && owner.Assembly == t.Assembly)
+                {
+                    RunTypeInitializer(owner, done);
+                }
+            }
+            try
+            {
+                t.TypeInitializer.Invoke(null, null);
+            }
+            catch (TargetInvocationException)
+            {
             }
         }
     }

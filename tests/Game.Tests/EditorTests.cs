@@ -1,0 +1,276 @@
+using System.IO;
+using CellFactor;
+using ScriptingSystem;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EditorTests
+    {
+        const string Scene = "<World>"
+            + "<Actor Class=\"RigidBodyObject\" Location=\"-6 0 0\" />"
+            + "<Actor Class=\"MultiShapeActor\" Location=\"0 0 0\" />"
+            + "<Actor Class=\"RigidActor\" Location=\"5 0 0\" ModelFileName=\"Crate.xml\" />"
+            + "</World>";
+
+        // Starts the editor and opens the scene, as the editor's File > Open does.
+        static GameRun StartEditor(string scene)
+        {
+            GameRun run = new GameRun("Scene.xml", scene);
+            Directory.CreateDirectory(Path.Combine(run.Folder, "Media", "Models"));
+            File.WriteAllText(Path.Combine(run.Folder, "Media", "Models", "Crate.xml"), "<Model />");
+            run.Start("-editor");
+            Engine.LoadMap("Scene.xml", true);
+            run.Frames(2);
+            return run;
+        }
+
+        static T Find<T>() where T : MActor
+        {
+            foreach (MActor actor in GameCore.Game.LoadedWorld.MActors)
+                if (actor is T)
+                    return (T)actor;
+            return null;
+        }
+
+        static void Select(GameRun run, MActor actor)
+        {
+            MEditor.UnSelectAll();
+            MEditor.SelectActor(actor);
+            run.Frames(2);
+        }
+
+        // Moves the mouse over a world point and clicks there in the editor view.
+        static void ClickAt(GameRun run, MVector point)
+        {
+            MVector screen = MEditor.Project(point);
+            MHelpers.HostSetMousePosition((int)screen.x, (int)screen.y);
+            MInput.HostPress("GUIClick");
+            run.Frames(2);
+            MInput.HostRelease("GUIClick");
+            run.Frames(1);
+        }
+
+        [Fact]
+        public void EditorToolsRebuildPropsShapesFramesAndJoints()
+        {
+            using (GameRun run = StartEditor(Scene))
+            {
+                // A physics prop's property change rebuilds its body.
+                RigidBodyObject prop = Find<RigidBodyObject>();
+                Assert.IsType<NxBox>(prop.rigidBody);
+                Select(run, prop);
+                Assert.True(MEditor.SetGridProperty("RigidBodyType", "SPHERE"));
+                Assert.IsType<NxSphere>(prop.rigidBody);
+
+                // A multi-shape actor's Box, Sphere, Clone and Remove buttons change its shapes.
+                MultiShapeActor multi = Find<MultiShapeActor>();
+                Select(run, multi);
+                Click("Box");
+                Click("Sphere");
+                ClickAt(run, multi.Location + new MVector(1, 1, 1));
+                Click("Clone");
+                Assert.Equal(3, multi.rigidBody.GetShapes().Count);
+                Click("Remove");
+                Assert.Equal(2, multi.rigidBody.GetShapes().Count);
+
+                // A rigid actor's frame gets a box body, and a revolute joint picks that body and
+                // the multi-shape actor, then a limit plane.
+                RigidActor rigid = Find<RigidActor>();
+                Select(run, rigid);
+                ClickAt(run, rigid.Location);
+                Click("Box");
+                FrameRigidBody body = rigid.m_Frames[0].m_LinkedRBody;
+                Assert.NotNull(body.m_NxActor);
+                Click("Revolute");
+                run.Frames(2);
+                Click("Actor 1");
+                ClickAt(run, rigid.Location);
+                Click("Actor 2");
+                ClickAt(run, multi.Location);
+                Click("Add");
+                MNxJoint joint = (MNxJoint)Member(Member(typeof(RigidActor).Assembly.GetType("JointsEditor"), "s_CurrentJoint"), "m_Joint");
+                Assert.Same(body.m_NxActor, joint.Actor1);
+                Assert.Same(multi.rigidBody, joint.Actor2);
+                Assert.Equal(1, joint.GetNumLimitPlanes());
+            }
+        }
+
+        [Fact]
+        public void PathDataToolsRunTheirStepsAndSaveTheGraph()
+        {
+            string scene = "<World><Actor Class=\"KynapsePathDataGenerator\" /><Actor Class=\"KynapsePathDataEditor\" /></World>";
+            using (GameRun run = StartEditor(scene))
+            {
+                Click("Start");
+                run.Frames(10);
+                MKynapseMapBuilder builder = (MKynapseMapBuilder)MKynapseAI.GetService(WorldServices.MAP_BUILDER);
+                Assert.True(builder.IsGraphGenCompleted());
+
+                MEditor.SelectActorOfClass("KynapsePathDataEditor");
+                string file = Path.Combine(run.Folder, "pathdata.pdl");
+                Assert.True(MEditor.SetGridProperty("GraphPath", file));
+                Click("Add Vertex");
+                Click("Add Vertex");
+                Click("Add Edge");
+                Click("Save");
+                string saved = File.ReadAllText(file);
+                Assert.Contains("vertex 1 ", saved);
+                Assert.Contains("edge 0 1", saved);
+            }
+        }
+
+        [Fact]
+        public void ShapesBodiesAndJointsSurviveSavingLoadingAndCopying()
+        {
+            string scene = Scene.Replace("</World>", "<Actor Class=\"NetMultiShapeActor\" Location=\"0 0 8\" /></World>");
+            using (GameRun run = StartEditor(scene))
+            {
+                MultiShapeActor multi = Find<MultiShapeActor>();
+                Select(run, multi);
+                Click("Box");
+                Click("Sphere");
+                NetMultiShapeActor net = Find<NetMultiShapeActor>();
+                Select(run, net);
+                Click("Capsule");
+                RigidActor rigid = Find<RigidActor>();
+                Select(run, rigid);
+                ClickAt(run, rigid.Location);
+                Click("Box");
+                Click("Revolute");
+                run.Frames(2);
+                Click("Actor 1");
+                ClickAt(run, rigid.Location);
+                Assert.True(MEditor.SetGridProperty("Low_Value", "-60"));
+                Assert.True(MEditor.SetGridProperty("High_Value", "-10"));
+                run.Frames(2);
+
+                // Copying (Clone) gives the same shapes, bodies and joint.
+                string[] saved = { multi.ShapesData, net.ShapesData, rigid.Data };
+                MActor[] copies = new MActor[3];
+                MActor[] sources = { multi, net, rigid };
+                for (int i = 0; i < 3; i++)
+                {
+                    Select(run, sources[i]);
+                    copies[i] = MEditor.CopySelected();
+                }
+                run.Frames(3);
+                Assert.Equal(saved[0], ((MultiShapeActor)copies[0]).ShapesData.Replace(" 0,0,8", " 0,0,0"));
+                Assert.Equal(2, ((MultiShapeActor)copies[0]).rigidBody.GetShapes().Count);
+                Assert.Contains("CapsuleShape", ((NetMultiShapeActor)copies[1]).ShapesData);
+                AssertRigidData(((RigidActor)copies[2]).Data);
+
+                // Saving writes the texts into the scene; loading reads them back (LF line ends here).
+                Assert.Contains("\n", saved[0]);
+                File.WriteAllText(Path.Combine(run.Folder, "Media", "Maps", "Saved.xml"), "<World>"
+                    + "<Actor Class=\"MultiShapeActor\" ShapesData=\"" + Xml(saved[0]) + "\" />"
+                    + "<Actor Class=\"NetMultiShapeActor\" Location=\"0 0 8\" ShapesData=\"" + Xml(saved[1]) + "\" />"
+                    + "<Actor Class=\"RigidActor\" Location=\"5 0 0\" ModelFileName=\"Crate.xml\" Data=\"" + Xml(saved[2]) + "\" /></World>");
+                Engine.LoadMap("Saved.xml", true);
+                run.Frames(3);
+                Assert.Equal(2, Find<MultiShapeActor>().rigidBody.GetShapes().Count);
+                Assert.Contains("CapsuleShape", Find<NetMultiShapeActor>().ShapesData);
+                AssertRigidData(Find<RigidActor>().Data);
+            }
+        }
+
+        [Fact]
+        public void JointRecordsKeepNegativeLimitsAndValuesHoldingSeparators()
+        {
+            using (GameRun run = StartEditor(Scene))
+            {
+                RigidActor rigid = Find<RigidActor>();
+                Select(run, rigid);
+                ClickAt(run, rigid.Location);
+                Click("Box");
+                Click("Spherical");
+                run.Frames(2);
+                Click("Actor 1");
+                ClickAt(run, rigid.Location);
+                Click("Actor 2");
+                ClickAt(run, Find<MultiShapeActor>().Location);
+                Click("Add");
+                Click("Add");
+                Assert.True(MEditor.SetGridProperty("Low_Value", "-1"));
+                Assert.True(MEditor.SetGridProperty("High_Value", "-0.5"));
+                // A name holding the record separator ends that record early.
+                Assert.True(MEditor.SetGridProperty("Name", "Hinge|Door"));
+
+                // Copy Joint clones the limits, both below zero.
+                Click("Copy Joint");
+                object copy = MEditor.GeneralPropertyGrid.SelectedObject;
+                Assert.Equal(-1.0f, (float)copy.GetType().GetProperty("Low_Value").GetValue(copy, null));
+                Assert.Equal(-0.5f, (float)copy.GetType().GetProperty("High_Value").GetValue(copy, null));
+
+                // The two limit planes, one line each, and the limits survive the actor's Data.
+                run.Frames(2);
+                Select(run, rigid);
+                RigidActor loaded = (RigidActor)MEditor.CopySelected();
+                run.Frames(3);
+                string data = loaded.Data;
+                Assert.Contains("LimitPlanesData:string:0,3,0 0,-1,0\n0,3,0 0,-1,0\n;", data);
+                Assert.Matches("SphericalJoint;\n[0-9]+;\n-2;", data);
+                Assert.Contains("High_Value:float:-0.5;", data);
+                Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(data, "High_Value:float:-0.5;").Count);
+            }
+        }
+
+        [Fact]
+        public void ServerWritesReadBackThroughClientHandlers()
+        {
+            using (GameRun run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                run.Start("CF_StartMap=Arena.xml");
+                run.Frames(30);
+                // The game state's join sync: team scores and the score limit.
+                GameState state = GameState.Instance;
+                state.Server_AddTeamPoints(1, 7);
+                int limit = state.ScoreLimit;
+                MNetworkActorPackets join = MServer.MakeJoinPackets(state, null);
+                state.TeamInfos[1].Score = 0;
+                state.ScoreLimit = -1;
+                MClient.ReceivePackets(state, join);
+                Assert.Equal(7, state.TeamInfos[1].Score);
+                Assert.Equal(limit, state.ScoreLimit);
+
+                // A player's crouch and psi pull state in its spawn messages.
+                Player player = (Player)Player.Players[0];
+                player.Crouch();
+                player.UsingPsiPull = true;
+                Assert.True(player.UsingPsiPull);
+                MNetworkActorPackets spawn = MServer.MakeSpawnPackets(player);
+                player.IsCrouched = false;
+                player.UsingPsiPull = false;
+                run.Frames(20);
+                MClient.ReceivePackets(player, spawn);
+                Assert.True(player.IsCrouched);
+                Assert.True(player.UsingPsiPull);
+            }
+        }
+
+        static void AssertRigidData(string data)
+        {
+            Assert.Contains("BoxRigidBody;", data);
+            Assert.Matches("RevoluteJoint;\n[0-9]+;", data);
+            Assert.Contains("Low_Value:float:-60;", data);
+            Assert.Contains("High_Value:float:-10;", data);
+        }
+
+        static string Xml(string text)
+        {
+            return System.Security.SecurityElement.Escape(text).Replace("\n", "&#10;").Replace("\r", "&#13;");
+        }
+
+        static void Click(string button)
+        {
+            Assert.True(MEditor.ClickToolButton(button), button);
+        }
+
+        // A field of an object, or a static field of a type (for the game's internal classes).
+        static object Member(object target, string name)
+        {
+            System.Type type = target as System.Type ?? target.GetType();
+            return type.GetField(name).GetValue(target is System.Type ? null : target);
+        }
+    }
+}
