@@ -107,8 +107,14 @@ namespace ScriptingSystem
 
         public bool IsFrozen { get; set; }
 
+        // The engine's character movement: an actor with character physics flags (falling or
+        // moveable) moves by its velocity over the frame. No gravity, no ground, no friction.
         public virtual void Tick()
         {
+            if ((PhysicsFlags & (PHYSICS_FLAGS.ASPF_FALLING | PHYSICS_FLAGS.ASPF_MOVEABLE)) != 0 && myWorld != null)
+            {
+                myWorld.RunPhysics(this);
+            }
         }
 
         public virtual void PreRender(MCamera camera)

@@ -1,0 +1,212 @@
+using System;
+using ScriptingSystem;
+using CellFactor;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PlayerTests
+    {
+        // Starts Arena.xml with AutoSpawn and runs past the first 5 s of game time (the run-fast
+        // cooldown and the rifle's alt-fire interval both count from time 0); gives the local player.
+        static Player Spawn(GameRun run)
+        {
+            run.Start("CF_StartMap=Arena.xml");
+            run.Frames(160);
+            return (Player)GameCore.Game.LocalAvatar;
+        }
+
+        static void Hold(GameRun run, string control, int frames)
+        {
+            MInput.HostPress(control);
+            run.Frames(frames);
+            MInput.HostRelease(control);
+        }
+
+        static T Find<T>(Func<T, bool> match) where T : MActor
+        {
+            foreach (MActor actor in GameCore.Game.LoadedWorld.MActors)
+                if (actor is T && match((T)actor))
+                    return (T)actor;
+            return null;
+        }
+
+        static T SpawnProp<T>(GameRun run) where T : MActor
+        {
+            var old = GameCore.Game.LoadedWorld.MActors.ToArray();
+            MClient.Say("/spawn " + typeof(T).Name);
+            run.Frames(3);
+            return Find<T>(a => Array.IndexOf(old, a) < 0);
+        }
+
+        static float Along(MVector from, MVector to, MVector dir)
+        {
+            return (to - from).Dot(dir);
+        }
+
+        [Fact]
+        public void WalkStrafeJumpCrouchAndRunFast()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                MVector dir = new MVector(p.Rotation.GetDir());
+                MVector right = new MVector(p.Rotation.GetRight());
+                MVector start = new MVector(p.Location);
+
+                Hold(run, "WALK_FORWARDS", 15);
+                Assert.True(Along(start, p.Location, dir) > 1.5f);
+
+                MVector before = new MVector(p.Location);
+                Hold(run, "STRAFE_LEFT", 15);
+                Assert.True(Along(before, p.Location, right) < -1.0f);
+
+                before = new MVector(p.Location);
+                Hold(run, "jump", 3);
+                run.Frames(5);
+                Assert.True(p.Location.y - before.y > 1.0f);
+
+                MInput.HostPress("Crouch");
+                run.Frames(10);
+                Assert.True(p.IsCrouched);
+                Assert.Equal(Pawn.MovementState.CROUCHING, p.GetMovementState());
+                MInput.HostRelease("Crouch");
+                run.Frames(10);
+                Assert.False(p.IsCrouched);
+
+                MInput.HostPress("RUN");
+                MInput.HostPress("WALK_FORWARDS");
+                run.Frames(30);
+                Assert.True(p.m_bIsRunningFast);
+                Assert.True(p.Velocity.Dot(dir) > 19.0f);
+                float drained = p.m_fRunningFastEnergy;
+                Assert.InRange(drained, 85f, 95f);
+                MInput.HostRelease("RUN");
+                MInput.HostRelease("WALK_FORWARDS");
+                run.Frames(30);
+                Assert.False(p.m_bIsRunningFast);
+                Assert.True(p.m_fRunningFastEnergy > drained + 5f);
+            }
+        }
+
+        [Fact]
+        public void PsiPullPushAndCacheMoveAPropAndOverchargeGivesFlight()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                MVector dir = new MVector(p.Rotation.GetDir());
+                MClient.Say("/login admin");
+                OilBarrel barrel = SpawnProp<OilBarrel>(run);
+                MVector start = new MVector(barrel.Location);
+
+                // Crouched, the eye ray meets the barrel on the floor in front.
+                MInput.HostPress("Crouch");
+                run.Frames(10);
+                Hold(run, "PsiPull", 20);
+                Assert.Equal(barrel.objectID, ((AssaultRifle)p.CurrentWeapon).LastHeldObjectID);
+                Assert.True(Along(start, barrel.Location, dir) > 1.0f);
+                MInput.HostRelease("Crouch");
+                run.Frames(20);
+
+                MVector held = new MVector(barrel.Location);
+                Hold(run, "PsiPush", 10);
+                run.Frames(10);
+                Assert.True(Along(held, barrel.Location, dir) > 2.0f);
+
+                OilBarrel second = SpawnProp<OilBarrel>(run);
+                MInput.HostPress("PsiPull");
+                MInput.HostPress("PsiPush");
+                run.Frames(70);
+                Assert.Equal(Pawn.PsiCacheState.Ready, p.m_PsiCacheState);
+                MInput.HostRelease("PsiPull");
+                MInput.HostRelease("PsiPush");
+                run.Frames(30);
+                Assert.True(second.GetNxActor().LinearVelocity.Dot(dir) > 10.0f);
+
+                SpawnProp<PickupInfinitePsiPower>(run);
+                run.Frames(20);
+                Hold(run, "WALK_FORWARDS", 40);
+                run.Frames(80);
+                Assert.True(p.HasInfinitePsi());
+                Assert.True(p.IsFlying);
+                MVector up = new MVector(p.Location);
+                Hold(run, "jump", 20);
+                Assert.True(p.Location.y - up.y > 1.0f);
+                run.Frames(60);
+                Assert.InRange(p.PsiPower, 90, 99);
+            }
+        }
+
+        [Fact]
+        public void DamageDeathDropAndRespawnWithFireAfterTheDelay()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                MClient.Say("/login admin");
+                Player target = SpawnProp<Player>(run);
+                AssaultRifle targetRifle = (AssaultRifle)target.CurrentWeapon;
+
+                Hold(run, "Fire", 4);
+                Assert.InRange(target.GetHealth(), 1, target.GetMaxHealth() - 1);
+                MInput.HostPress("Fire");
+                for (int i = 0; i < 150 && !target.IsDead(); i++)
+                    run.Frames(1);
+                MInput.HostRelease("Fire");
+                Assert.True(target.IsDead());
+                Assert.Empty(target.InventoryItems);
+                Assert.False(targetRifle.HasOwner());
+                Assert.Contains(targetRifle, GameCore.Game.LoadedWorld.MActors.ToArray());
+
+                MClient.Say("/killme");
+                run.Frames(3);
+                Assert.True(p.IsDead());
+                Assert.Empty(p.InventoryItems);
+                Hold(run, "Fire", 3);
+                Assert.True(p.IsDead());
+                run.Frames(100);
+                Hold(run, "Fire", 3);
+                Assert.False(p.IsDead());
+                Assert.Equal(p.GetMaxHealth(), p.GetHealth());
+                Assert.IsType<AssaultRifle>(p.CurrentWeapon);
+                Assert.NotNull(Find<PlayerSpawnPoint>(s => (s.Location - p.Location).Length() < 0.01f));
+            }
+        }
+
+        [Fact]
+        public void KillsScoresRanksAndADoubleKillAnnouncement()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                MClient.Say("/login admin");
+                Player first = SpawnProp<Player>(run);
+                Player second = SpawnProp<Player>(run);
+                // Both already hurt, so the two kills fall within one kill window (1 s after the first).
+                first.SetHealth(20);
+                second.SetHealth(20);
+
+                MInput.HostPress("Fire");
+                for (int i = 0; i < 60 && !(first.IsDead() && second.IsDead()); i++)
+                    run.Frames(1);
+                MInput.HostRelease("Fire");
+                Assert.True(first.IsDead() && second.IsDead());
+                Assert.Equal(2, p.Kills);
+                Assert.Equal(0, p.Deaths);
+                Assert.Equal(1, first.Deaths);
+                Assert.True(p.Score >= 2);
+                Assert.Equal(1, p.Rank);
+                Assert.True(first.Rank > 1 && second.Rank > 1);
+                Assert.Contains(" from Player.", run.Output);
+
+                Assert.Empty(p.m_Announcements);
+                for (int i = 0; i < 90 && p.m_Announcements.Count == 0; i++)
+                    run.Frames(1);
+                Assert.Single(p.m_Announcements);
+                run.Frames(70);
+                Assert.Empty(p.m_Announcements);
+            }
+        }
+    }
+}
