@@ -11,9 +11,19 @@ namespace Game.Tests
         // cooldown and the rifle's alt-fire interval both count from time 0); gives the local player.
         static Player Spawn(GameRun run)
         {
-            run.Start("CF_StartMap=Arena.xml");
-            run.Frames(160);
+            // As GameRun.Start, but the game's preferences are read again from this run's config:
+            // the preferences object outlives an in-process restart.
+            Engine.Start(typeof(GameCore).Assembly, new[] { "CF_StartMap=Arena.xml" });
+            Engine.Core.ReloadPreferences();
+            run.Frames(163);
             return (Player)GameCore.Game.LocalAvatar;
+        }
+
+        // Kept out of the test methods: the runtime makes the preferences when a method that names
+        // them is compiled, and they can only be made once the game runs.
+        static void Prefs(Action<GamePrefs> set)
+        {
+            set(GamePrefs.Instance);
         }
 
         static void Hold(GameRun run, string control, int frames)
@@ -206,6 +216,97 @@ namespace Game.Tests
                 Assert.Single(p.m_Announcements);
                 run.Frames(70);
                 Assert.Empty(p.m_Announcements);
+            }
+        }
+
+        [Fact]
+        public void FriendlyFireDecidesWhetherATeammateCanHurt()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                run.SetModule("TeamGame", "1");
+                Player p = Spawn(run);
+                MWorld world = GameCore.Game.LoadedWorld;
+                Player ally = new Player(world, p.Team);
+                Player enemy = new Player(world, 3 - p.Team);
+                run.Frames(3);
+
+                ally.Server_TakeDamage(DamageType.GENERIC, 10, p, ally.Location, null, 0f);
+                Assert.Equal(ally.GetMaxHealth(), ally.GetHealth());
+                enemy.Server_TakeDamage(DamageType.GENERIC, 10, p, enemy.Location, null, 0f);
+                Assert.Equal(enemy.GetMaxHealth() - 10, enemy.GetHealth());
+                p.Server_TakeDamage(DamageType.GENERIC, 10, p, p.Location, null, 0f);
+                Assert.Equal(p.GetMaxHealth() - 10, p.GetHealth());
+
+                Prefs(prefs => prefs.FriendlyFire = true);
+                ally.Server_TakeDamage(DamageType.GENERIC, 10, p, ally.Location, null, 0f);
+                Assert.Equal(ally.GetMaxHealth() - 10, ally.GetHealth());
+            }
+        }
+
+        [Fact]
+        public void HeadshotsMultiplyBulletDamageBySix()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                MClient.Say("/login admin");
+                Player target = SpawnProp<Player>(run);
+                MVector head = target.Location + new MVector(0f, 0.91f, 0f);
+
+                target.Server_TakeDamage(DamageType.BULLET, 7, p, target.Location, MHelpers.VectorForward, 1f);
+                Assert.Equal(target.GetMaxHealth() - 7, target.GetHealth());
+                target.Server_TakeDamage(DamageType.BULLET, 7, p, head, MHelpers.VectorForward, 1f);
+                Assert.Equal(target.GetMaxHealth() - 7 - 42, target.GetHealth());
+                // Only bullets count as headshots.
+                target.Server_TakeDamage(DamageType.EXPLOSIVE, 7, p, head, null, 1f);
+                Assert.Equal(target.GetMaxHealth() - 7 - 42 - 7, target.GetHealth());
+
+                target.Server_TakeDamage(DamageType.BULLET, 20, p, head, MHelpers.VectorForward, 1f);
+                Assert.True(target.IsDead());
+                Assert.Contains("took a bullet to the head from", run.Output);
+            }
+        }
+
+        [Fact]
+        public void RespawnWaitsThreeAndAHalfSecondsOrSevenInCaptureTheFlag()
+        {
+            foreach (bool ctf in new[] { false, true })
+            {
+                using (var run = new GameRun("Arena.xml", GameRun.Map()))
+                {
+                    run.SetModule("CTFGame", ctf ? "1" : "0");
+                    Player p = Spawn(run);
+                    MClient.Say("/killme");
+                    run.Frames(3);
+                    float delay = ctf ? 7f : 3.5f;
+                    run.Frames((int)(delay * 30) - 15);
+                    Hold(run, "Fire", 3);
+                    Assert.True(p.IsDead());
+                    run.Frames(15);
+                    Hold(run, "Fire", 3);
+                    Assert.False(p.IsDead());
+                }
+            }
+        }
+
+        [Fact]
+        public void LandingFasterThan27HurtsAndAFallKillsEvenInGodMode()
+        {
+            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            {
+                Player p = Spawn(run);
+                p.Landed(new MVector(0f, -27f, 0f));
+                Assert.Equal(p.GetMaxHealth(), p.GetHealth());
+                p.Landed(new MVector(0f, -30f, 0f));
+                Assert.Equal(p.GetMaxHealth() - 90, p.GetHealth());
+
+                Prefs(prefs => prefs.LocalGodMode = true);
+                p.Server_TakeDamage(DamageType.GENERIC, 100, null, p.Location, null, 0f);
+                Assert.False(p.IsDead());
+                p.Landed(new MVector(0f, -30f, 0f));
+                Assert.True(p.IsDead());
+                Assert.Contains("Player committed seppuku.", run.Output);
             }
         }
     }
