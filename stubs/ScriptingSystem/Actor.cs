@@ -107,8 +107,8 @@ namespace ScriptingSystem
 
         public bool IsFrozen { get; set; }
 
-        // The engine's movement step for the actor: a projectile flies (MoveProjectile), anything
-        // else moves by its Velocity (MWorld.RunPhysics).
+        // The engine's movement step: a projectile flies (MoveProjectile), anything else moves by
+        // its velocity over the frame (MWorld.RunPhysics). No gravity, no ground, no friction.
         public virtual void Tick()
         {
             if (!MoveProjectile() && myWorld != null)
