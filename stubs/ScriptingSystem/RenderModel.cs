@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Xml;
 
 namespace ScriptingSystem
 {
@@ -159,6 +160,10 @@ namespace ScriptingSystem
 
     // A model. No art is loaded: a model is a frame tree (frames are made when first asked for),
     // a bounding box (the user box, or a small default) and animations that run on the clock.
+    // An animation file found in the media (placeholder for missing art, plain XML:
+    // <Animation><Frame Name="f" Start="x y z" End="x y z" /></Animation>) moves each named
+    // frame's local translation from Start to End over the animation; Update poses the frames
+    // from the playing animations (weighted), and a frame keeps its last pose.
     public class MModel
     {
         // Length of an animation whose file gives none (no art is read).
@@ -201,6 +206,14 @@ namespace ScriptingSystem
             public bool Looping;
             public float Duration;
             public ArrayList FrameNames;
+            public readonly List<FrameKey> Keys = new List<FrameKey>();
+        }
+
+        class FrameKey
+        {
+            public string Frame;
+            public MVector Start;
+            public MVector End;
         }
 
         class Track
@@ -368,6 +381,7 @@ namespace ScriptingSystem
         // Recomputes every frame's world transform from the root transform.
         public void Update()
         {
+            PoseFrames();
             root.UpdateMatrices(rootTransform);
         }
 
@@ -473,8 +487,73 @@ namespace ScriptingSystem
             float duration;
             animation.Duration = animationDurations.TryGetValue(animation.FileName, out duration) ? duration : DefaultAnimationDuration;
             animation.FrameNames = frameNames != null ? new ArrayList(frameNames) : null;
+            ReadKeys(fileName, animation);
             animationSet.Animations.Add(animation);
             return animationSet.Animations.Count - 1;
+        }
+
+        static void ReadKeys(string fileName, Animation animation)
+        {
+            string path = fileName;
+            if (!MHelpers.FindFile(ref path, "Models"))
+                return;
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.Load(path);
+            }
+            catch (Exception e)
+            {
+                MHelpers.Printf("Can't read animation " + path + ": " + e.Message);
+                return;
+            }
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+            {
+                XmlElement element = node as XmlElement;
+                if (element == null || element.Name != "Frame")
+                    continue;
+                FrameKey key = new FrameKey();
+                key.Frame = element.GetAttribute("Name");
+                key.Start = MVector.FromString(element.GetAttribute("Start"));
+                key.End = MVector.FromString(element.GetAttribute("End"));
+                animation.Keys.Add(key);
+            }
+        }
+
+        // Sets the local translation of every frame a playing animation moves.
+        void PoseFrames()
+        {
+            Dictionary<string, MVector> sums = null;
+            Dictionary<string, float> weights = null;
+            foreach (KeyValuePair<int, Track> pair in tracks)
+            {
+                Animation animation = GetAnimation(pair.Key);
+                float weight = TrackWeight(pair.Value);
+                if (animation == null || animation.Keys.Count == 0 || weight <= 0f)
+                    continue;
+                float t = animation.Duration > 0 ? GetAnimPosition(pair.Key) / animation.Duration : 1f;
+                if (sums == null)
+                {
+                    sums = new Dictionary<string, MVector>();
+                    weights = new Dictionary<string, float>();
+                }
+                foreach (FrameKey key in animation.Keys)
+                {
+                    MVector p = (key.Start + (key.End - key.Start) * t) * weight;
+                    MVector sum;
+                    sums[key.Frame] = sums.TryGetValue(key.Frame, out sum) ? sum + p : p;
+                    float w;
+                    weights[key.Frame] = (weights.TryGetValue(key.Frame, out w) ? w : 0f) + weight;
+                }
+            }
+            if (sums == null)
+                return;
+            foreach (KeyValuePair<string, MVector> pair in sums)
+            {
+                MModelFrame frame = root.Find(pair.Key);
+                if (frame != null)
+                    (pair.Value * (1f / weights[pair.Key])).Copy(frame.TransformationMatrix.m3);
+            }
         }
 
         public int NumAnimations
