@@ -605,7 +605,7 @@ namespace ScriptingSystem
             IsLoading = true;
             try
             {
-                ReadScene(path, this, "Maps");
+                pendingDeserialization = ReadScene(path, this, "Maps", false);
             }
             finally
             {
@@ -614,7 +614,30 @@ namespace ScriptingSystem
             return true;
         }
 
+        // A map's actors get DeserializationComplete after the engine's WorldLoaded call (the game
+        // makes its GameState there, and the actors read it).
+        List<MActor> pendingDeserialization;
+
+        internal void CompleteDeserialization()
+        {
+            List<MActor> actors = pendingDeserialization;
+            pendingDeserialization = null;
+            if (actors == null)
+            {
+                return;
+            }
+            foreach (MActor actor in actors)
+            {
+                actor.DeserializationComplete();
+            }
+        }
+
         internal static List<MActor> ReadScene(string fileName, MWorld world, string folder)
+        {
+            return ReadScene(fileName, world, folder, true);
+        }
+
+        static List<MActor> ReadScene(string fileName, MWorld world, string folder, bool complete)
         {
             List<MActor> created = new List<MActor>();
             string path = fileName;
@@ -667,6 +690,10 @@ namespace ScriptingSystem
                 }
                 ApplyAttributes(actor, element);
                 created.Add(actor);
+            }
+            if (!complete)
+            {
+                return created;
             }
             foreach (MActor actor in created)
             {

@@ -218,6 +218,7 @@ namespace ScriptingSystem
             if (world != null && Core != null)
             {
                 Core.WorldLoaded(world);
+                world.CompleteDeserialization();
             }
             MHelpers.IsLoadingMap = false;
             return world;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CellFactor;
@@ -26,9 +27,11 @@ namespace Game.Tests
                 + Floor + "<Actor Class=\"CFHelicopter\" Location=\"0 1 13\" />" + more + "</World>";
         }
 
-        static GameRun Start(string map)
+        static GameRun Start(string map, params string[] module)
         {
             GameRun run = new GameRun("V.xml", map);
+            for (int i = 0; i + 1 < module.Length; i += 2)
+                run.SetModule(module[i], module[i + 1]);
             run.Start("CF_StartMap=V.xml");
             run.Frames(30);
             return run;
@@ -155,6 +158,134 @@ namespace Game.Tests
                 Assert.Single(All<CFHelicopter.DestroyedHeliHull>());
                 Assert.NotEmpty(All<CFHelicopter.DestroyedHeliPiece>());
                 Assert.True(me.IsDead());
+                Assert.False(me.IsInVehicle());
+            }
+        }
+
+        static float Platform(MModelFrame frame)
+        {
+            return frame.CombinedTransformationMatrix.m3.y;
+        }
+
+        [Fact]
+        public void ElevatorsRiseWithThePlayerOnTheTriggerHoldTenSecondsAndComeDown()
+        {
+            // The player spawns on the big lift's trigger, standing on its platform.
+            using (GameRun run = Start("<World><Actor Class=\"PlayerSpawnPoint\" Location=\"0 1 0\" Team=\"1\" />" + Floor
+                + "<Actor Class=\"BigElevator\" Location=\"0 0 0\" /></World>"))
+            {
+                BigElevator lift = All<BigElevator>().Single();
+                run.Frames(90);
+                Assert.True(lift.IsUp() && !lift.IsElevatorWorking());
+                Assert.Equal(lift.GetElevatorUpLevel(), Platform(lift.m_ElevatorModelFrame), 3);
+                Assert.Equal(lift.GetElevatorUpLevel() + 1, Me().Location.y, 1);
+                run.Frames(300);
+                Assert.True(lift.IsDown());
+                run.Frames(90);
+                Assert.Equal(0f, Platform(lift.m_ElevatorModelFrame), 3);
+            }
+            // The personal lift's fourth set rises to its own level.
+            using (GameRun run = Start("<World><Actor Class=\"PlayerSpawnPoint\" Location=\"-0.2 -0.2 0\" Team=\"1\" />" + Floor
+                + "<Actor Class=\"PersonalElevator\" Location=\"0 0 0\" Elevator=\"3\" /></World>"))
+            {
+                PersonalElevator lift = All<PersonalElevator>().Single();
+                run.Frames(90);
+                Assert.True(lift.IsUp());
+                Assert.Equal(14f, Platform(lift.m_ElevatorModelFrame), 3);
+                Assert.True(Me().Location.y > 13.5f);
+            }
+        }
+
+        // Team one's stand behind the spawn, team two's 10 ahead; the player joins team one.
+        static string CtfMap = "<World><Actor Class=\"PlayerSpawnPoint\" Location=\"0 0 10\" Team=\"1\" MyCTFTeam=\"1\" />"
+            + "<Actor Class=\"PlayerSpawnPoint\" Location=\"40 0 10\" Team=\"2\" MyCTFTeam=\"2\" />" + Floor
+            + "<Actor Class=\"CTF_FlagPoint\" Location=\"0 0 6\" MyTeam=\"1\" />"
+            + "<Actor Class=\"CTF_FlagPoint\" Location=\"0 0 20\" MyTeam=\"2\" /></World>";
+
+        static CTF_Flag Flag(int team)
+        {
+            return CTF_Flag.CTF_Flags.Single(f => f.Team == team);
+        }
+
+        // Runs frames with control held until done holds (at most max frames); false if it never did.
+        static bool HoldUntil(GameRun run, string control, Func<bool> done, int max)
+        {
+            MInput.HostPress(control);
+            for (int i = 0; i < max && !done(); i++)
+                run.Frames(1);
+            MInput.HostRelease(control);
+            return done();
+        }
+
+        [Fact]
+        public void CtfTakeTheEnemyFlagDropItTakeItAgainAndCaptureItAtTheOwnStand()
+        {
+            using (GameRun run = Start(CtfMap, "CTFGame", "1"))
+            {
+                Player me = Me();
+                CTF_Flag enemy = Flag(2);
+                Assert.Equal(1, me.Team);
+                Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me, 90));
+                run.Frames(30);
+                Assert.Same(enemy, me.CurrentWeapon);
+
+                MInput.HostPress("WALK_FORWARDS");
+                Tap(run, "DropFlag");
+                Assert.True(HoldUntil(run, "WALK_FORWARDS", () => !enemy.HasOwner(), 20));
+                Assert.False(enemy.IsAtHome);
+                Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me, 30));
+
+                Assert.True(HoldUntil(run, "WALK_BACKWARDS", () => GameState.Instance.TeamInfos[1].Score == 1, 200));
+                Assert.True(enemy.IsAtHome);
+                Assert.False(enemy.HasOwner());
+                Assert.Contains("Venom Flag Captured!", run.Output);
+            }
+        }
+
+        [Fact]
+        public void CtfCaptureWaitsForTheOwnFlagWhichReturnsTwentyFiveSecondsAfterItWasLost()
+        {
+            using (GameRun run = Start(CtfMap, "CTFGame", "1"))
+            {
+                Player me = Me();
+                CTF_Flag own = Flag(1), enemy = Flag(2);
+                // Our flag lies away from its stand, as an enemy dropped it.
+                own.IsAtHome = false;
+                own.Location.Set(10, 0.74f, 6);
+                me.Location.Set(0, 0, 19);
+                run.Frames(5);
+                Assert.Same(me, enemy.Owner);
+                me.Location.Set(0, 0, 6);
+                run.Frames(5);
+                Assert.Same(me, enemy.Owner);
+                Assert.Equal(0, GameState.Instance.TeamInfos[1].Score);
+
+                run.Frames(25 * 30 - 20);
+                Assert.False(own.IsAtHome);
+                run.Frames(20);
+                Assert.True(own.IsAtHome);
+                Assert.Contains("Viper Flag Returned!", run.Output);
+                Assert.Equal(1, GameState.Instance.TeamInfos[1].Score);
+                Assert.Equal(0, GameState.Instance.TeamInfos[2].Score);
+                Assert.Equal(5, me.Score);
+                Assert.True(enemy.IsAtHome);
+            }
+        }
+
+        [Fact]
+        public void BoardingIsRefusedWhileAnEnemyIsAboard()
+        {
+            // A bot of the other team takes a seat (bots don't board by themselves).
+            using (GameRun run = Start(TruckMap("-90"), "TeamGame", "1", "BotsInMultiplayer", "1", "VenomSquadAIBots", "1"))
+            {
+                Player me = Me();
+                KynapseHSBot bot = All<KynapseHSBot>().Single();
+                CFTruck truck = All<CFTruck>().Single();
+                Assert.NotEqual(me.Team, bot.Team);
+                Assert.True(truck.Server_BoardPawn(bot));
+                run.Frames(2);
+                // The driver's seat is open and in reach, but the truck is the enemy's now.
+                Assert.False(truck.Server_BoardPawn(me));
                 Assert.False(me.IsInVehicle());
             }
         }
