@@ -242,6 +242,23 @@ namespace Game.Tests
             }
         }
 
+        // Job 14: the flag takes slot 2 beside the rifle in slot 1; while it is held the slot keys
+        // are refused, dropping it switches back to the rifle, and the HUD draws each frame.
+        [Fact]
+        public void WeaponSlotKeysAreRefusedWhileAFlagIsHeldAndDroppingItSwitchesToTheRifle()
+        {
+            using (GameRun run = Start(CtfMap, "CTFGame", "1"))
+            {
+                Player me = Me();
+                CTF_Flag enemy = Flag(2);
+                Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me, 90));
+                run.Frames(30);
+                Assert.False(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon != enemy, 30));
+                Tap(run, "DropFlag");
+                Assert.True(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon is AssaultRifle, 60));
+            }
+        }
+
         [Fact]
         public void CtfCaptureWaitsForTheOwnFlagWhichReturnsTwentyFiveSecondsAfterItWasLost()
         {
