@@ -339,8 +339,8 @@ public class Weapon : InventoryItem
 		if (MyWorld.IsServer)
 		{
 			WriteMessageType(MSGID_WEAPON_STOP_ALTFIRING, MNetworkActor.PACKET_RELIABLE);
-			WriteMessageType(MSGID_WEAPON_AMMO, MNetworkActor.PACKET_RELIABLE);
-			WriteInt(Ammo, MNetworkActor.PACKET_RELIABLE);	// whole!
+			WriteMessageType(MSGID_WEAPON_ALTAMMO, MNetworkActor.PACKET_RELIABLE);
+			WriteInt(AltAmmo, MNetworkActor.PACKET_RELIABLE);	// whole!
 		}
 	}
 	protected virtual void StartThirdFiring()

@@ -1,4 +1,6 @@
+using System.Collections;
 using System.IO;
+using System.Linq;
 using CellFactor;
 using ScriptingSystem;
 using Xunit;
@@ -245,6 +247,60 @@ namespace Game.Tests
                 MClient.ReceivePackets(player, spawn);
                 Assert.True(player.IsCrouched);
                 Assert.True(player.UsingPsiPull);
+            }
+        }
+
+        [Fact]
+        public void WeaponBodyAndTruckWritesReadBackOnAClientCopy()
+        {
+            // What a server actor writes is read by a second actor of its class: the client's copy.
+            string map = GameRun.Map("<Actor Class=\"CFTruck\" Location=\"0 0.3 13\" /><Actor Class=\"CFTruck\" Location=\"0 0.3 40\" />"
+                + "<Actor Class=\"NetRigidBody\" Location=\"10 2 20\" Rotation=\"0 30 0\" /><Actor Class=\"NetRigidBody\" Location=\"-10 2 20\" />");
+            using (GameRun run = new GameRun("Arena.xml", map))
+            {
+                run.Start("CF_StartMap=Arena.xml");
+                run.Frames(30);
+                Player player = (Player)Player.Players[0];
+                ArrayList actors = GameCore.Game.LoadedWorld.MActors;
+
+                // The rifle's ammo counts, owner and selection in its join messages.
+                AssaultRifle rifle = (AssaultRifle)player.CurrentWeapon;
+                rifle.Server_AddAmmo(-5, true);
+                rifle.Server_AddAmmo(-20, false);
+                rifle.Server_AddAltAmmo(-1);
+                rifle.Server_AltUsing();
+                AssaultRifle rifleCopy = new AssaultRifle(GameCore.Game.LoadedWorld);
+                MClient.ReceivePackets(rifleCopy, MServer.MakeJoinPackets(rifle, null));
+                Assert.Equal(rifle.GetAmmo(), rifleCopy.GetAmmo());
+                Assert.Equal(rifle.GetTotalAmmo(), rifleCopy.GetTotalAmmo());
+                Assert.Equal(rifle.GetTotalAltAmmo(), rifleCopy.GetTotalAltAmmo());
+                Assert.Same(player, rifleCopy.Owner);
+                Assert.Same(rifleCopy, player.CurrentWeapon);
+                // An alt ammo update lost while alt firing: stopping sends the whole count again.
+                rifle.Server_AddAltAmmo(-1);
+                MServer.MakeTickPackets(rifle);
+                rifle.Server_NotAltUsing();
+                MClient.ReceivePackets(rifleCopy, MServer.MakeTickPackets(rifle));
+                Assert.Equal(rifle.GetTotalAltAmmo(), rifleCopy.GetTotalAltAmmo());
+
+                // A pushed body's location, rotation and waking in its join messages.
+                NetRigidBody[] bodies = actors.OfType<NetRigidBody>().ToArray();
+                bodies[0].AddImpulse(new MVector(0, 0, 5));
+                run.Frames(2);
+                MClient.ReceivePackets(bodies[1], MServer.MakeJoinPackets(bodies[0], null));
+                Assert.Equal(bodies[0].Location.ToString(), bodies[1].Location.ToString());
+                Assert.Equal(bodies[0].Rotation.m0.ToString(), bodies[1].Rotation.m0.ToString());
+                Assert.False((bool)typeof(NetRigidBody).GetField("m_IsSleeping", System.Reflection.BindingFlags.NonPublic
+                    | System.Reflection.BindingFlags.Instance).GetValue(bodies[1]));
+
+                // The truck's seats in its join messages, its health in a tick.
+                CFTruck[] trucks = actors.OfType<CFTruck>().ToArray();
+                Assert.True(trucks[0].Server_BoardPawn(player));
+                MClient.ReceivePackets(trucks[1], MServer.MakeJoinPackets(trucks[0], null));
+                Assert.Equal(trucks[0].GetSeatOfPawn(player).Index(), trucks[1].GetSeatOfPawn(player).Index());
+                trucks[0].SetHealth(trucks[0].GetHealth() - 100);
+                MClient.ReceivePackets(trucks[1], MServer.MakeTickPackets(trucks[0]));
+                Assert.Equal(trucks[0].GetHealth(), trucks[1].GetHealth());
             }
         }
 
