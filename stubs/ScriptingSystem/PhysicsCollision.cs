@@ -335,7 +335,7 @@ namespace ScriptingSystem
                 {
                     continue;
                 }
-                if (min.x > boxMax.x || max.x < boxMin.x || min.y > boxMax.y || max.y < boxMin.y || min.z > boxMax.z || max.z < boxMin.z)
+                if (!BoxesOverlap(min, max, boxMin, boxMax))
                 {
                     continue;
                 }
@@ -367,8 +367,8 @@ namespace ScriptingSystem
         }
 
         // The engine's touch events, once a frame: an actor that reports hits (EventOnHit), is swept
-        // (CF_SWEPT_OBJECT) or that pawns pass through (NO_PAWN_COLLISION) is Touched by each character (IC_CHARACTER) whose
-        // bounds overlap its own (its IgnoreActor excepted).
+        // (CF_SWEPT_OBJECT) or that pawns pass through (NO_PAWN_COLLISION) is Touched by each
+        // character (IC_CHARACTER) whose bounds overlap its own (its IgnoreActor excepted).
         internal void TouchOverlaps()
         {
             object[] all = MActors.ToArray();
@@ -387,11 +387,13 @@ namespace ScriptingSystem
                     MActor other = otherItem as MActor;
                     MVector otherMin;
                     MVector otherMax;
-                    if (other == null || other == actor || other == actor.IgnoreActor || actor.LifeTime == 0.0f
+                    if (actor.LifeTime == 0.0f)
+                    {
+                        break;
+                    }
+                    if (other == null || other == actor || other == actor.IgnoreActor
                         || (other.CollisionFlags & COLLISION_FLAGS.IC_CHARACTER) == 0 || other.IsDisposed || other.GhostObject
-                        || !other.GetWorldBounds(out otherMin, out otherMax)
-                        || otherMin.x > max.x || otherMax.x < min.x || otherMin.y > max.y || otherMax.y < min.y
-                        || otherMin.z > max.z || otherMax.z < min.z)
+                        || !other.GetWorldBounds(out otherMin, out otherMax) || !BoxesOverlap(min, max, otherMin, otherMax))
                     {
                         continue;
                     }
@@ -402,6 +404,12 @@ namespace ScriptingSystem
                     actor.Touched(other, info);
                 }
             }
+        }
+
+        static bool BoxesOverlap(MVector min, MVector max, MVector otherMin, MVector otherMax)
+        {
+            return min.x <= otherMax.x && max.x >= otherMin.x && min.y <= otherMax.y && max.y >= otherMin.y
+                && min.z <= otherMax.z && max.z >= otherMin.z;
         }
 
         // Actors whose bounds (or, without bounds, whose Location) lie within radius of center.
