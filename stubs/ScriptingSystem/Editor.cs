@@ -79,16 +79,6 @@ namespace ScriptingSystem
         }
 
         // Test-facing: the window, the selection, and driving toolbars and the property grid.
-        public static bool IsWindowCreated
-        {
-            get { return s_Form != null; }
-        }
-
-        public static ReadOnlyCollection<MActor> SelectedActors
-        {
-            get { return s_Selected.AsReadOnly(); }
-        }
-
         public static MActor SelectedActor
         {
             get { return s_Selected.Count > 0 ? s_Selected[s_Selected.Count - 1] : null; }

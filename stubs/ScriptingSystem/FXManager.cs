@@ -155,11 +155,6 @@ namespace ScriptingSystem
             get { return effects.AsReadOnly(); }
         }
 
-        public static int NumEffects
-        {
-            get { return effects.Count; }
-        }
-
         internal static void ResetStatics()
         {
             foreach (FXSystemHash e in effects)

@@ -668,20 +668,6 @@ namespace ScriptingSystem
         public uint NormalFontColor { get; set; }
         public uint SelectedFontColor { get; set; }
 
-        /// <summary>
-        /// Double-clicks the selected item as the user would. Returns null when done, else why not.
-        /// </summary>
-        public string DoubleClick()
-        {
-            string reason = Blocker(Parent, true);
-            if (reason != null || SelectedIndex < 0)
-            {
-                return "list box " + ControlID + " can't be double-clicked";
-            }
-            Raise(OnItemDBClicked, EventListBoxItemDoubleClick);
-            return null;
-        }
-
         protected override SSystem_ControlEvent SelectionHandler
         {
             get { return OnSelectionChanged; }

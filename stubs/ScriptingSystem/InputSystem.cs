@@ -38,13 +38,6 @@ namespace ScriptingSystem
         public static float MouseSensitivity { get; set; }
         public static bool MouseInvertPitch { get; set; }
 
-        /// <summary>
-        /// The last key sent through Client_SendKey, and how many mouse updates were sent.
-        /// </summary>
-        public static int LastSentKeyHandle { get; private set; }
-        public static bool LastSentKeyDown { get; private set; }
-        public static int SentMouseUpdates { get; private set; }
-
         public static int GetControlHandle(string controlName)
         {
             int handle;
@@ -111,15 +104,6 @@ namespace ScriptingSystem
             }
         }
 
-        public static void HostReleaseAll()
-        {
-            foreach (InputControl control in controls)
-            {
-                control.Down = false;
-                control.JustPressed = false;
-            }
-        }
-
         public static string GetBinding(int handle)
         {
             InputControl control = Find(handle);
@@ -183,8 +167,6 @@ namespace ScriptingSystem
         /// </summary>
         public static void Client_SendKey(int networkHandle, bool isDown)
         {
-            LastSentKeyHandle = networkHandle;
-            LastSentKeyDown = isDown;
             MActor avatar = LocalAvatar();
             if (avatar != null)
             {
@@ -203,7 +185,6 @@ namespace ScriptingSystem
         /// </summary>
         public static void Client_SendMouseUpdate(MActor avatar)
         {
-            SentMouseUpdates++;
             MActor target = avatar ?? LocalAvatar();
             if (target != null)
             {

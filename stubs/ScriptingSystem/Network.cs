@@ -140,25 +140,9 @@ namespace ScriptingSystem
             return taken;
         }
 
-        internal void SendPackets(bool loopback)
+        internal void DropPackets()
         {
-            if (actorPackets.Count == 0)
-            {
-                return;
-            }
-            List<KeyValuePair<MNetworkActor, MNetworkActorPackets>> pending = new List<KeyValuePair<MNetworkActor, MNetworkActorPackets>>(actorPackets);
             actorPackets.Clear();
-            if (!loopback)
-            {
-                return;
-            }
-            foreach (KeyValuePair<MNetworkActor, MNetworkActorPackets> entry in pending)
-            {
-                if (entry.Key.IsNetworkAlive())
-                {
-                    entry.Value.DeliverTo(entry.Key);
-                }
-            }
         }
 
         public MRakNetStatisticsStruct GetServerStatistics()
@@ -184,13 +168,6 @@ namespace ScriptingSystem
         static string sessionName;
         static MReadPacketBuffer clientData;
         static string broadcastName = "";
-
-        /// <summary>
-        /// When true, each PostWorldTick hands what server actors write (spawn messages of new
-        /// actors, tick messages at their tick rate, other writes) to the actors' own client
-        /// handlers. Off by default: the host's player receives nothing from its own server.
-        /// </summary>
-        public static bool Loopback { get; set; }
 
         public static bool IsMultiplayer { get; private set; }
 
@@ -388,21 +365,13 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// End of the frame: the network step of every server world (see Loopback).
+        /// End of the frame: the host's player receives nothing from its own server, so what
+        /// server actors wrote this frame is dropped.
         /// </summary>
         public static void PostWorldTick()
         {
-            float dt = MHelpers.DeltaTime;
-            List<MWorld> worlds = new List<MWorld>();
-            foreach (MWorld world in MWorld.AllWorlds)
-            {
-                if (world.IsServer)
-                {
-                    worlds.Add(world);
-                }
-            }
-            MNetworkActor.Server_NetworkStep(worlds, Loopback, dt);
-            MNetworkClient.ServerNetworkClient.SendPackets(Loopback);
+            MNetworkActor.Server_DropPendingPackets();
+            MNetworkClient.ServerNetworkClient.DropPackets();
         }
 
         internal static void ResetStatics()
@@ -413,7 +382,6 @@ namespace ScriptingSystem
             sessionName = null;
             clientData = null;
             broadcastName = "";
-            Loopback = false;
             IsMultiplayer = false;
             IsBroadcasting = false;
             MNetworkActor.ResetNetworkStatics();
@@ -602,26 +570,6 @@ namespace ScriptingSystem
                 return;
             }
             MServer.SendChatLine(local, text);
-        }
-
-        /// <summary>A key state for the server: reaches the local avatar.</summary>
-        public static void Client_SendKey(int networkHandle, bool isDown)
-        {
-            MActor avatar = MNetworkClient.ServerNetworkClient.ActorAvatar;
-            if (avatar != null)
-            {
-                avatar.Server_HandleNetworkKeyInput(isDown, networkHandle);
-            }
-        }
-
-        /// <summary>Mouse angles for the server: reach the local avatar.</summary>
-        public static void Client_SendMouseUpdate(float mouseYaw, float mousePitch)
-        {
-            MActor avatar = MNetworkClient.ServerNetworkClient.ActorAvatar;
-            if (avatar != null)
-            {
-                avatar.Server_HandleNetworkMouseUpdate(mouseYaw, mousePitch);
-            }
         }
 
         // ---- client data (reliable and unreliable go the same way, in order) ----

@@ -50,8 +50,6 @@ namespace ScriptingSystem
         ushort m_NetworkID = NoNetworkID;
         MNetworkActorPackets m_ServerPackets;
         MNetworkActorPackets m_TickPackets;
-        bool m_NetworkSpawned;
-        float m_NetworkTickTimer;
         float m_NetworkTickRate = 1.0f;
 
         MVector m_InterpLocationFrom;
@@ -678,7 +676,6 @@ namespace ScriptingSystem
 
         internal MNetworkActorPackets MakeSpawnPackets()
         {
-            m_NetworkSpawned = true;
             Server_MakeSpawnMessages();
             return TakeServerPackets();
         }
@@ -694,63 +691,13 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// One network step of a server world: with loopback on, new actors make their spawn
-        /// messages, actors due a tick make their tick messages, and everything written is handed
-        /// to the actor's own client handlers; with loopback off nobody receives, so what was
-        /// written is dropped.
+        /// Drops what server actors wrote since the last step (nobody receives it).
         /// </summary>
-        internal static void Server_NetworkStep(List<MWorld> worlds, bool loopback, float dt)
+        internal static void Server_DropPendingPackets()
         {
-            List<object> present = new List<object>();
-            if (loopback)
+            foreach (MNetworkActor actor in PendingSenders.ToArray())
             {
-                foreach (MWorld world in worlds)
-                {
-                    present.AddRange(world.MActors.ToArray());
-                }
-            }
-            foreach (object o in present)
-            {
-                MNetworkActor actor = o as MNetworkActor;
-                if (actor == null || !actor.IsNetworked || !actor.IsNetworkAlive())
-                {
-                    continue;
-                }
-                MNetworkActorPackets packets;
-                if (!actor.m_NetworkSpawned)
-                {
-                    actor.m_NetworkSpawned = true;
-                    if (actor.ServerSupressFirstSpawnPackets)
-                    {
-                        continue;
-                    }
-                    packets = actor.MakeSpawnPackets();
-                }
-                else
-                {
-                    if (actor.m_NetworkTickRate <= 0.0f)
-                    {
-                        continue;
-                    }
-                    actor.m_NetworkTickTimer += dt;
-                    if (actor.m_NetworkTickTimer < 0.1f / actor.m_NetworkTickRate)
-                    {
-                        continue;
-                    }
-                    actor.m_NetworkTickTimer = 0.0f;
-                    packets = actor.MakeTickPackets();
-                }
-                packets.DeliverTo(actor);
-            }
-
-            MNetworkActor[] senders = PendingSenders.ToArray();
-            foreach (MNetworkActor actor in senders)
-            {
-                MNetworkActorPackets packets = actor.TakeServerPackets();
-                if (loopback && actor.IsNetworkAlive())
-                {
-                    packets.DeliverTo(actor);
-                }
+                actor.TakeServerPackets();
             }
             PendingSenders.Clear();
         }

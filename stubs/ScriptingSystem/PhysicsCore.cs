@@ -859,16 +859,6 @@ namespace ScriptingSystem
             desc.SleepAngularVelocity = SleepAngularVelocity;
         }
 
-        // Calls the OnCollision handlers (a host or a test reporting a contact).
-        public void RaiseCollision(int pairIndex, MNxActor other, MVector normalForce)
-        {
-            CollisionNotify handler = OnCollision;
-            if (handler != null)
-            {
-                handler(pairIndex, other, normalForce ?? new MVector());
-            }
-        }
-
         // World box of the body's shapes.
         internal bool GetBounds(out MVector min, out MVector max)
         {

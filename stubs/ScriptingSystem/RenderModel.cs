@@ -171,19 +171,11 @@ namespace ScriptingSystem
         // Half size of the box of a model whose bounds were never set.
         public static float DefaultBoxHalfSize = 0.5f;
 
-        static readonly Dictionary<string, float> animationDurations = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
 
         internal static void ResetStatics()
         {
-            animationDurations.Clear();
             DefaultAnimationDuration = 2.0f;
             DefaultBoxHalfSize = 0.5f;
-        }
-
-        // Lets a host or test give an animation file its length in seconds.
-        public static void SetAnimationDuration(string fileName, float seconds)
-        {
-            animationDurations[NormalizeName(fileName)] = seconds;
         }
 
         internal static string NormalizeName(string fileName)
@@ -484,8 +476,7 @@ namespace ScriptingSystem
             Animation animation = new Animation();
             animation.FileName = NormalizeName(fileName);
             animation.Looping = looping;
-            float duration;
-            animation.Duration = animationDurations.TryGetValue(animation.FileName, out duration) ? duration : DefaultAnimationDuration;
+            animation.Duration = DefaultAnimationDuration;
             animation.FrameNames = frameNames != null ? new ArrayList(frameNames) : null;
             ReadKeys(fileName, animation);
             animationSet.Animations.Add(animation);
@@ -940,16 +931,6 @@ namespace ScriptingSystem
             types.Clear();
             types.Add("none");
             types.Add(DefaultMaterialType);
-        }
-
-        // Lets a host or test add a surface type.
-        public static int AddMaterialType(string name)
-        {
-            int index = types.IndexOf(name);
-            if (index >= 0)
-                return index;
-            types.Add(name);
-            return types.Count - 1;
         }
     }
 }
