@@ -129,16 +129,7 @@ namespace ScriptingSystem
 
         static Type FindCoreType(Assembly assembly)
         {
-            Type[] types;
-            try
-            {
-                types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                types = e.Types;
-            }
-            foreach (Type t in types)
+            foreach (Type t in GameTypes(assembly))
             {
                 if (t != null && !t.IsAbstract && typeof(LogicCore).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
                 {
@@ -165,8 +156,8 @@ namespace ScriptingSystem
             }
         }
 
-        // One frame: advance time, TickApplication, then (except on a dedicated server) FrameRender
-        // and the dialogs' OnRender.
+        // One frame: advance time, TickApplication, then (except on a dedicated server) FrameRender,
+        // where the game has the world PostRender, and so draws its dialogs.
         public static void Frame()
         {
             if (!IsRunning || Core == null)
