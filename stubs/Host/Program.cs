@@ -1,6 +1,9 @@
 // Stand-in for the game engine's executable (not the engine): starts the game and hands typed input on.
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using ScriptingSystem;
 
 namespace Host
@@ -10,11 +13,19 @@ namespace Host
         // Frames run after each input line.
         const int FramesPerLine = 3;
 
+        static readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
+        static readonly Stopwatch Clock = Stopwatch.StartNew();
+        static double nextFrameTime;
+
         public static int Main(string[] args)
         {
+            Thread reader = new Thread(ReadInput);
+            reader.IsBackground = true;
+            reader.Start();
+
             Assembly game = Assembly.Load("Game");
             Engine.Start(game, args);
-            Engine.Frames(FramesPerLine);
+            RunFrames(FramesPerLine);
 
             while (true)
             {
@@ -22,22 +33,81 @@ namespace Host
                 {
                     Engine.Shutdown();
                     Engine.Start(game, args);
-                    Engine.Frames(FramesPerLine);
+                    RunFrames(FramesPerLine);
                     continue;
                 }
                 if (Engine.ShutdownRequested)
                 {
                     break;
                 }
-                string line = Console.ReadLine();
+                string line = NextLine();
                 if (line == null || !Run(line.Trim()))
                 {
                     break;
                 }
-                Engine.Frames(FramesPerLine);
+                RunFrames(FramesPerLine);
             }
             Engine.Shutdown();
             return 0;
+        }
+
+        static void ReadInput()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                Lines.Add(line);
+            }
+            Lines.CompleteAdding();
+        }
+
+        // The next typed line (null at the end of input). While a server listens or a client is
+        // connected, frames go on in real time until it comes.
+        static string NextLine()
+        {
+            string line;
+            while (Engine.IsNetworked && !Engine.ShutdownRequested)
+            {
+                if (Lines.TryTake(out line))
+                {
+                    return line;
+                }
+                if (Lines.IsCompleted)
+                {
+                    return null;
+                }
+                RunFrames(1);
+            }
+            if (Engine.ShutdownRequested)
+            {
+                return "";
+            }
+            try
+            {
+                return Lines.Take();
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
+
+        // Runs frames, one each fixed step of real time while networked.
+        static void RunFrames(int count)
+        {
+            for (int i = 0; i < count && Engine.IsRunning && !Engine.ShutdownRequested; i++)
+            {
+                if (Engine.IsNetworked)
+                {
+                    nextFrameTime = Math.Max(nextFrameTime + Engine.FixedStep, Clock.Elapsed.TotalSeconds);
+                    int wait = (int)((nextFrameTime - Clock.Elapsed.TotalSeconds) * 1000);
+                    if (wait > 0)
+                    {
+                        Thread.Sleep(wait);
+                    }
+                }
+                Engine.Frame();
+            }
         }
 
         // The editor window's own input (with -editor): open MAP, select CLASS, tool TEXT (a toolbar
@@ -104,7 +174,7 @@ namespace Host
                     int frames;
                     if (int.TryParse(rest, out frames))
                     {
-                        Engine.Frames(frames);
+                        RunFrames(frames);
                     }
                     else
                     {

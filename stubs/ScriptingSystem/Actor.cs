@@ -611,6 +611,21 @@ namespace ScriptingSystem
             {
                 IsLoading = false;
             }
+            // A client keeps the network actors that the server spawns by name and leaves the
+            // others to the server's spawn messages.
+            for (int i = 0; i < pendingDeserialization.Count; i++)
+            {
+                MNetworkActor actor = pendingDeserialization[i] as MNetworkActor;
+                if (actor != null)
+                {
+                    actor.MapKey = actor.Name.Length > 0 ? actor.Name : "#" + i;
+                    if (!IsServer && MClient.IsConnected && actor.IsNetworked && !actor.SpawnByName)
+                    {
+                        actor.Destroy();
+                    }
+                }
+            }
+            pendingDeserialization.RemoveAll(a => a.IsDisposed);
             return true;
         }
 

@@ -31,6 +31,12 @@ namespace ScriptingSystem
 
         public static int FrameCount { get; private set; }
 
+        // A server listens or a client is connected: the engine's frames then go on in real time.
+        public static bool IsNetworked
+        {
+            get { return MServer.IsListening || MClient.IsConnected; }
+        }
+
         // Set by MHelpers.ShutdownApp / RestartApp / ChangeModule; the host then calls Shutdown.
         public static bool ShutdownRequested { get; internal set; }
 
@@ -243,6 +249,8 @@ namespace ScriptingSystem
             finally
             {
                 Core = null;
+                MClient.Disconnect();
+                MServer.Disconnect();
             }
         }
 

@@ -106,12 +106,12 @@ namespace ScriptingSystem
 
         public static bool IsPlayback()
         {
-            return false;
+            return MClient.IsPlayback;
         }
 
         public static bool IsRecording()
         {
-            return false;
+            return MClient.IsRecording;
         }
 
         public static bool VideoActivelyRecording()

@@ -162,13 +162,16 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// A client's key state for the server; in one process it reaches the local avatar's
-        /// Server_HandleNetworkKeyInput.
+        /// A client's key state for the server: it reaches its avatar's
+        /// Server_HandleNetworkKeyInput (the local avatar while not connected to another process).
         /// </summary>
         public static void Client_SendKey(int networkHandle, bool isDown)
         {
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Key);
+            frame.WriteBool(isDown);
+            frame.WriteInt(networkHandle);
             MActor avatar = LocalAvatar();
-            if (avatar != null)
+            if (!MClient.SendToServer(frame) && avatar != null)
             {
                 avatar.Server_HandleNetworkKeyInput(isDown, networkHandle);
             }
@@ -181,12 +184,15 @@ namespace ScriptingSystem
 
         /// <summary>
         /// Sends mouseYaw and mousePitch to the avatar's Server_HandleNetworkMouseUpdate (null: the
-        /// local avatar).
+        /// local avatar; on a server of another process, the client's avatar).
         /// </summary>
         public static void Client_SendMouseUpdate(MActor avatar)
         {
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Mouse);
+            frame.WriteFloat(mouseYaw);
+            frame.WriteFloat(mousePitch);
             MActor target = avatar ?? LocalAvatar();
-            if (target != null)
+            if (!MClient.SendToServer(frame) && target != null)
             {
                 target.Server_HandleNetworkMouseUpdate(mouseYaw, mousePitch);
             }

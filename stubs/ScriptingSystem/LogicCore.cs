@@ -77,7 +77,8 @@ namespace ScriptingSystem
         {
         }
 
-        // Null lets the client in; otherwise the reason it is refused.
+        // Null or "" lets the client in (unless it was refused with Authorize(false)); otherwise
+        // the reason it is refused.
         public virtual string NetworkClientAuthorize(MNetworkClient client)
         {
             return null;

@@ -1,11 +1,14 @@
-// Stand-in for the game engine's scripting API (not the engine): the listen server, its client and the network clients.
+// Stand-in for the game engine's scripting API (not the engine): the server, its client and the network clients.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 
 namespace ScriptingSystem
 {
     /// <summary>
-    /// Network input handlers the engine calls on an avatar (the local one in one process).
+    /// Network input handlers the engine calls on a client's avatar.
     /// </summary>
     public partial class MActor
     {
@@ -20,7 +23,7 @@ namespace ScriptingSystem
 
     /// <summary>
     /// A player connected to the server. ServerNetworkClient is the local player of the listen
-    /// server (IsServer true); remote clients are not rebuilt.
+    /// server (IsServer true); the others joined from another process (MClient.Connect).
     /// </summary>
     public class MNetworkClient
     {
@@ -86,10 +89,21 @@ namespace ScriptingSystem
             Clients.Clear();
         }
 
+        internal static void AddClient(MNetworkClient client)
+        {
+            Clients.Add(client);
+        }
+
         internal static void RemoveClient(MNetworkClient client)
         {
             Clients.Remove(client);
         }
+
+        // A remote client's connection; Joined once it has loaded the map (it then gets the actors
+        // in Spawned, by network id).
+        internal NetConnection Connection;
+        internal bool Joined;
+        internal readonly Dictionary<ushort, MNetworkActor> Spawned = new Dictionary<ushort, MNetworkActor>();
 
         public string m_Name;
 
@@ -157,8 +171,10 @@ namespace ScriptingSystem
     }
 
     /// <summary>
-    /// The listen server in this process. Client data from MClient is read back, in the order
-    /// written, inside LogicCore.Server_ProcessClientMessage on the next PreWorldTick.
+    /// The server in this process. A multiplayer server listens on the main config's
+    /// DefaultServerPort of the loopback address for clients of other processes. Client data is
+    /// read back, in the order written, inside LogicCore.Server_ProcessClientMessage on the next
+    /// PreWorldTick (the local player's from MClient, a remote player's from its connection).
     /// </summary>
     public static class MServer
     {
@@ -168,6 +184,10 @@ namespace ScriptingSystem
         static string sessionName;
         static MReadPacketBuffer clientData;
         static string broadcastName = "";
+        static TcpListener listener;
+        static UdpClient broadcastSocket;
+        static uint nextClientID = 1;
+        static readonly List<MNetworkClient> remoteClients = new List<MNetworkClient>();
 
         public static bool IsMultiplayer { get; private set; }
 
@@ -195,6 +215,11 @@ namespace ScriptingSystem
 
         public static bool IsBroadcasting { get; private set; }
 
+        internal static bool IsListening
+        {
+            get { return listener != null; }
+        }
+
         public static void LoadPreferences()
         {
             string name = "";
@@ -208,7 +233,8 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Starts the server on a map: the logic core loads it (Engine.LoadMap(map, true)).
+        /// Starts the server on a map: the logic core loads it (Engine.LoadMap(map, true)); a
+        /// multiplayer server listens for clients, and the clients it has load the map too.
         /// </summary>
         public static void NewMap(string map, bool multiplayer)
         {
@@ -218,6 +244,19 @@ namespace ScriptingSystem
             mapLoaded = false;
             Engine.LoadMap(mapName, true);
             MNetworkActor.PruneNetworkActors();
+            if (!IsMultiplayer)
+            {
+                StopListening();
+                return;
+            }
+            Listen();
+            foreach (MNetworkClient client in remoteClients)
+            {
+                if (client.Authorized)
+                {
+                    SendMap(client);
+                }
+            }
         }
 
         /// <summary>
@@ -263,7 +302,7 @@ namespace ScriptingSystem
 
         /// <summary>
         /// Stops the server: no map, single player, its worlds no longer server worlds; remote
-        /// clients would be dropped.
+        /// clients are dropped.
         /// </summary>
         public static void Disconnect()
         {
@@ -275,15 +314,64 @@ namespace ScriptingSystem
             mapLoaded = false;
             mapName = "";
             IsMultiplayer = false;
-            IsBroadcasting = false;
+            StopListening();
+            StopServerBroadcasting();
+        }
+
+        static void Listen()
+        {
+            if (listener != null)
+            {
+                return;
+            }
+            int port = MConfigFile.MainConfig.GetInt("DefaultServerPort");
+            try
+            {
+                listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                listener.Start();
+            }
+            catch (SocketException e)
+            {
+                listener = null;
+                Console.WriteLine("Can't listen on port " + port + ": " + e.Message);
+            }
+        }
+
+        static void StopListening()
+        {
+            if (listener != null)
+            {
+                listener.Stop();
+                listener = null;
+            }
+            foreach (MNetworkClient client in remoteClients)
+            {
+                client.Connection.Close();
+                MNetworkClient.RemoveClient(client);
+            }
+            remoteClients.Clear();
         }
 
         /// <summary>
-        /// Prints a game message (client null: to everybody) as one line on standard output.
+        /// Prints a game message (client null: to everybody) as one line on standard output; a
+        /// remote client's line goes to its process.
         /// </summary>
         public static void SendGameMessage(MNetworkClient client, string text)
         {
-            Console.WriteLine(text ?? "");
+            if (client == null || client.Connection == null)
+            {
+                Console.WriteLine(text ?? "");
+            }
+            foreach (MNetworkClient remote in remoteClients)
+            {
+                if (remote.Authorized && (client == null || client == remote))
+                {
+                    MMessagePacket frame = NetConnection.Frame(NetFrame.Text);
+                    frame.WriteString(text ?? "");
+                    remote.Connection.Send(frame);
+                }
+            }
         }
 
         /// <summary>
@@ -292,7 +380,7 @@ namespace ScriptingSystem
         internal static void SendChatLine(MNetworkClient client, string text)
         {
             string from = client != null ? client.m_Name : SessionName;
-            Console.WriteLine(from + ": " + text);
+            SendGameMessage(null, from + ": " + text);
         }
 
         public static void Kick(MNetworkClient client)
@@ -301,9 +389,20 @@ namespace ScriptingSystem
             {
                 return;
             }
+            Drop(client);
+        }
+
+        // A remote client leaves: its connection closes and the logic core hears of it.
+        static void Drop(MNetworkClient client)
+        {
+            if (client.Connection != null)
+            {
+                client.Connection.Close();
+            }
+            remoteClients.Remove(client);
             MNetworkClient.RemoveClient(client);
             LogicCore core = Engine.Core;
-            if (core != null)
+            if (core != null && client.Authorized)
             {
                 core.NetworkClientLeft(client);
             }
@@ -313,25 +412,66 @@ namespace ScriptingSystem
         {
         }
 
+        /// <summary>
+        /// Answers the LAN discovery queries that have come (MClient.TalkToServers) with the
+        /// server's address, port and broadcast name.
+        /// </summary>
         public static void ListenForClient(bool block)
         {
+            while (broadcastSocket != null && broadcastSocket.Available > 0)
+            {
+                IPEndPoint from = new IPEndPoint(IPAddress.Loopback, 0);
+                try
+                {
+                    broadcastSocket.Receive(ref from);
+                    MMessagePacket answer = new MMessagePacket();
+                    answer.WriteString(IPAddress.Loopback.ToString());
+                    answer.WriteUShort((ushort)MConfigFile.MainConfig.GetInt("DefaultServerPort"));
+                    answer.WriteString(broadcastName);
+                    byte[] bytes = answer.GetBytes();
+                    broadcastSocket.Send(bytes, bytes.Length, from);
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
 
-        /// <summary>LAN discovery is not rebuilt: no socket is opened.</summary>
+        /// <summary>
+        /// LAN discovery answers on the loopback address only: a UDP socket on 127.0.0.1:port.
+        /// </summary>
         public static void SetupServerBroadcasting(ushort port, string name)
         {
+            StopServerBroadcasting();
             broadcastName = name ?? "";
-            IsBroadcasting = true;
+            try
+            {
+                broadcastSocket = new UdpClient();
+                broadcastSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                broadcastSocket.Client.Bind(new IPEndPoint(IPAddress.Loopback, port));
+                IsBroadcasting = true;
+            }
+            catch (SocketException e)
+            {
+                StopServerBroadcasting();
+                Console.WriteLine("Can't answer LAN queries on port " + port + ": " + e.Message);
+            }
         }
 
         public static void StopServerBroadcasting()
         {
+            if (broadcastSocket != null)
+            {
+                broadcastSocket.Close();
+                broadcastSocket = null;
+            }
             IsBroadcasting = false;
         }
 
         /// <summary>
-        /// Start of the frame: a pending map reload, then the client data written since the last
-        /// call, message by message, through LogicCore.Server_ProcessClientMessage.
+        /// Start of the frame: a pending map reload, then what has come from remote clients
+        /// (joining, client data, keys, mouse, chat), then the local client's data written since
+        /// the last call, message by message, through LogicCore.Server_ProcessClientMessage.
         /// </summary>
         public static void PreWorldTick()
         {
@@ -340,93 +480,241 @@ namespace ScriptingSystem
                 NewMap(mapName, IsMultiplayer);
             }
 
-            List<MClient.ClientMessage> messages = MClient.TakeClientData();
             LogicCore core = Engine.Core;
-            MNetworkClient local = MNetworkClient.ServerNetworkClient;
-            foreach (MClient.ClientMessage message in messages)
+            while (listener != null && listener.Pending())
             {
-                if (!message.HasType)
-                {
-                    continue;
-                }
-                clientData = new MReadPacketBuffer(message.Data);
-                try
+                MNetworkClient client = new MNetworkClient("", false, nextClientID++);
+                client.Connection = new NetConnection(listener.AcceptTcpClient());
+                remoteClients.Add(client);
+            }
+            foreach (MNetworkClient client in remoteClients.ToArray())
+            {
+                foreach (byte[] bytes in client.Connection.Receive())
                 {
                     if (core != null)
                     {
-                        core.Server_ProcessClientMessage(local, message.Type);
+                        ReceiveFrame(core, client, new MReadPacketBuffer(bytes));
                     }
                 }
-                finally
+                if (client.Connection.IsClosed && remoteClients.Contains(client))
                 {
-                    clientData = null;
+                    Drop(client);
+                }
+            }
+
+            foreach (MClient.ClientMessage message in MClient.TakeClientData())
+            {
+                if (message.HasType && core != null)
+                {
+                    ProcessClientMessage(core, MNetworkClient.ServerNetworkClient, message.Type, message.Data);
                 }
             }
         }
 
+        static void ProcessClientMessage(LogicCore core, MNetworkClient client, byte type, byte[] data)
+        {
+            clientData = new MReadPacketBuffer(data);
+            try
+            {
+                core.Server_ProcessClientMessage(client, type);
+            }
+            finally
+            {
+                clientData = null;
+            }
+        }
+
+        static void ReceiveFrame(LogicCore core, MNetworkClient client, MReadPacketBuffer frame)
+        {
+            NetFrame kind = (NetFrame)frame.ReadByte();
+            if (kind == NetFrame.Hello)
+            {
+                client.m_Name = frame.ReadString();
+                string refusal = core.NetworkClientAuthorize(client);
+                if (!mapLoaded || !client.Authorized || !string.IsNullOrEmpty(refusal))
+                {
+                    MMessagePacket refuse = NetConnection.Frame(NetFrame.Refuse);
+                    refuse.WriteString(!string.IsNullOrEmpty(refusal) ? refusal : mapLoaded ? "not allowed to join" : "no game is running");
+                    client.Connection.Send(refuse);
+                    client.Authorize(false);
+                    Drop(client);
+                    return;
+                }
+                MNetworkClient.AddClient(client);
+                SendMap(client);
+                return;
+            }
+            if (!client.Authorized)
+            {
+                return;
+            }
+            MActor avatar = client.ActorAvatar;
+            switch (kind)
+            {
+                case NetFrame.Ready:
+                    client.Joined = true;
+                    core.NetworkClientJoined(client);
+                    break;
+                case NetFrame.ClientData:
+                    byte type = frame.ReadByte();
+                    ProcessClientMessage(core, client, type, frame.ReadBytes());
+                    break;
+                case NetFrame.Key:
+                    bool isDown = frame.ReadBool();
+                    int handle = frame.ReadInt();
+                    if (avatar != null)
+                    {
+                        avatar.Server_HandleNetworkKeyInput(isDown, handle);
+                    }
+                    break;
+                case NetFrame.Mouse:
+                    float yaw = frame.ReadFloat();
+                    float pitch = frame.ReadFloat();
+                    if (avatar != null)
+                    {
+                        avatar.Server_HandleNetworkMouseUpdate(yaw, pitch);
+                    }
+                    break;
+                case NetFrame.Say:
+                    Said(core, client, frame.ReadString());
+                    break;
+            }
+        }
+
+        // A client says text: "/command" is a console command for the server, anything else a
+        // chat line to all.
+        internal static void Said(LogicCore core, MNetworkClient client, string text)
+        {
+            if (text.StartsWith("/"))
+            {
+                core.ProcessConsoleCommand(client, text.Substring(1));
+            }
+            else if (text.Trim().Length > 0)
+            {
+                SendChatLine(client, text);
+            }
+        }
+
+        // Tells a client the map (and its id); it loads it and answers Ready.
+        static void SendMap(MNetworkClient client)
+        {
+            client.Joined = false;
+            client.Spawned.Clear();
+            client.DropPackets();
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Map);
+            frame.WriteUInt(client.NetworkID);
+            frame.WriteString(mapName);
+            client.Connection.Send(frame);
+        }
+
         /// <summary>
-        /// End of the frame: the host's player receives nothing from its own server, so what
-        /// server actors wrote this frame is dropped.
+        /// End of the frame, the network step: each joined client gets the spawn messages and join
+        /// synch of the live network actors it doesn't have yet (by m_NetworkSynchOrder), what
+        /// the others wrote since the last step and their due tick messages, its own packets,
+        /// and the removal of those that are gone. What nobody receives is dropped.
         /// </summary>
         public static void PostWorldTick()
         {
+            List<MNetworkClient> joined = remoteClients.FindAll(c => c.Joined);
+            if (joined.Count > 0)
+            {
+                SendActors(joined);
+            }
             MNetworkActor.Server_DropPendingPackets();
             MNetworkClient.ServerNetworkClient.DropPackets();
+            MClient.Flush();
+        }
+
+        static void SendActors(List<MNetworkClient> joined)
+        {
+            List<MNetworkActor> actors = new List<MNetworkActor>();
+            foreach (MWorld world in MWorld.AllWorlds)
+            {
+                foreach (MActor actor in world.MActors)
+                {
+                    MNetworkActor networkActor = actor as MNetworkActor;
+                    if (world.IsServer && networkActor != null && networkActor.IsNetworked && networkActor.IsNetworkAlive())
+                    {
+                        actors.Add(networkActor);
+                    }
+                }
+            }
+            List<MNetworkActor> ordered = new List<MNetworkActor>(actors);
+            ordered.Sort((a, b) => a.m_NetworkSynchOrder != b.m_NetworkSynchOrder ? a.m_NetworkSynchOrder.CompareTo(b.m_NetworkSynchOrder) : actors.IndexOf(a).CompareTo(actors.IndexOf(b)));
+            foreach (MNetworkActor actor in ordered)
+            {
+                ushort id = actor.objectID;
+                bool fresh = actor.Server_FirstNetworkStep();
+                MNetworkActorPackets written = actor.TakeServerPackets();
+                if (actor.Server_TickDue() && joined.Exists(c => c.Spawned.ContainsKey(id)))
+                {
+                    written.Append(actor.MakeTickPackets());
+                }
+                foreach (MNetworkClient client in joined)
+                {
+                    MNetworkActorPackets packets;
+                    if (!client.Spawned.ContainsKey(id))
+                    {
+                        client.Spawned[id] = actor;
+                        if (fresh && actor.ServerSupressFirstSpawnPackets)
+                        {
+                            continue;
+                        }
+                        MMessagePacket spawn = NetConnection.Frame(NetFrame.Spawn);
+                        spawn.WriteUShort(id);
+                        spawn.WriteString(actor.GetType().FullName);
+                        spawn.WriteString(actor.SpawnByName && actor.MapKey != null ? actor.MapKey : "");
+                        actor.MakeJoinPackets(client).WriteTo(spawn);
+                        client.Connection.Send(spawn);
+                        if (!fresh)
+                        {
+                            continue;
+                        }
+                        packets = written;
+                    }
+                    else
+                    {
+                        packets = new MNetworkActorPackets(actor);
+                        packets.Append(written);
+                        packets.Append(client.TakeNetworkActorPackets(actor));
+                    }
+                    if (!packets.IsEmpty)
+                    {
+                        MMessagePacket data = NetConnection.Frame(NetFrame.Data);
+                        data.WriteUShort(id);
+                        packets.WriteTo(data);
+                        client.Connection.Send(data);
+                    }
+                }
+            }
+            foreach (MNetworkClient client in joined)
+            {
+                foreach (KeyValuePair<ushort, MNetworkActor> spawned in new List<KeyValuePair<ushort, MNetworkActor>>(client.Spawned))
+                {
+                    if (!spawned.Value.IsNetworkAlive() || spawned.Value.objectID != spawned.Key)
+                    {
+                        client.Spawned.Remove(spawned.Key);
+                        MMessagePacket remove = NetConnection.Frame(NetFrame.Remove);
+                        remove.WriteUShort(spawned.Key);
+                        client.Connection.Send(remove);
+                    }
+                }
+            }
         }
 
         internal static void ResetStatics()
         {
+            StopListening();
+            StopServerBroadcasting();
             mapName = "";
             mapLoaded = false;
             reloadPending = false;
             sessionName = null;
             clientData = null;
             broadcastName = "";
+            nextClientID = 1;
             IsMultiplayer = false;
-            IsBroadcasting = false;
             MNetworkActor.ResetNetworkStatics();
-        }
-
-        // ---- test-facing: make what a client would receive, and hand it to a client actor ----
-
-        /// <summary>
-        /// The spawn packet of an actor: what Server_MakeSpawnMessages writes, with any other
-        /// writes not sent yet.
-        /// </summary>
-        public static MNetworkActorPackets MakeSpawnPackets(MNetworkActor actor)
-        {
-            return actor.MakeSpawnPackets();
-        }
-
-        /// <summary>
-        /// What a client joining now gets for an actor: the spawn messages, then the
-        /// actor's Server_MakeOnJoinSynchMessages(client), in the same spawn packet.
-        /// </summary>
-        public static MNetworkActorPackets MakeJoinPackets(MNetworkActor actor, MNetworkClient client)
-        {
-            if (client == null)
-            {
-                client = MNetworkClient.ServerNetworkClient;
-            }
-            MNetworkActorPackets packets = actor.MakeSpawnPackets();
-            MNetworkActorPackets own = client.GetOrCreateNetworkActorPackets(actor);
-            MNetworkActorPackets synch = actor.Server_MakeOnJoinSynchMessages(client);
-            if (synch != null && synch != own)
-            {
-                packets.Append(synch);
-                synch.Clear();
-            }
-            packets.Append(client.TakeNetworkActorPackets(actor));
-            packets.Append(actor.TakeServerPackets());
-            return packets;
-        }
-
-        /// <summary>
-        /// One tick packet of an actor: Server_MakeTickMessages, with any other writes not sent yet.
-        /// </summary>
-        public static MNetworkActorPackets MakeTickPackets(MNetworkActor actor)
-        {
-            return actor.MakeTickPackets();
         }
 
         // ---- client data read back ----
@@ -463,9 +751,10 @@ namespace ScriptingSystem
     }
 
     /// <summary>
-    /// The local player's client. Remote machines, LAN discovery and recordings are not rebuilt:
-    /// Connect fails, broadcasting keeps no socket. Client data goes to the server in this process
-    /// whether or not the client is connected.
+    /// The local player's client. Connect joins a server of another process over the loopback
+    /// address ("address" or "address:port"; the port defaults to the main config's
+    /// DefaultServerPort), or replays a recording ("NAME.rec"). While it is not connected, its
+    /// data goes to the server in this process.
     /// </summary>
     public static class MClient
     {
@@ -478,14 +767,39 @@ namespace ScriptingSystem
         }
 
         static readonly List<ClientMessage> outgoing = new List<ClientMessage>();
-        static bool clientBroadcasting;
+        static readonly List<KeyValuePair<MNetworkActor, MMessagePacket>> recordingPackets = new List<KeyValuePair<MNetworkActor, MMessagePacket>>();
+        static readonly List<string[]> servers = new List<string[]>();
+        static NetConnection server;
+        static string serverAddress = "";
+        static uint myServerID;
+        static bool connectedCalled;
+        static BinaryWriter recording;
+        static float recordingStart;
+        static BinaryReader playback;
+        static UdpClient broadcastSocket;
+        static int broadcastPort;
 
         public static bool IsConnected { get; private set; }
 
         public static string LastError { get; private set; }
 
+        internal static bool IsRecording
+        {
+            get { return recording != null; }
+        }
+
+        internal static bool IsPlayback
+        {
+            get { return playback != null; }
+        }
+
+        // The local data goes to a server of another process (it is sent at the frame's end).
         internal static List<ClientMessage> TakeClientData()
         {
+            if (IsConnected)
+            {
+                return new List<ClientMessage>();
+            }
             List<ClientMessage> taken = new List<ClientMessage>(outgoing);
             outgoing.Clear();
             foreach (ClientMessage message in taken)
@@ -497,8 +811,10 @@ namespace ScriptingSystem
 
         internal static void ResetStatics()
         {
+            Disconnect();
+            StopClientBroadcasting();
             outgoing.Clear();
-            clientBroadcasting = false;
+            servers.Clear();
             IsConnected = false;
             LastError = null;
         }
@@ -514,27 +830,298 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Fails plainly: there is no remote server and no recording playback.
+        /// Joins a server of this machine: it authorizes the player, then tells the map, which
+        /// the client loads (then Client_ConnectedToServer); an address that doesn't answer
+        /// fails plainly. "NAME.rec" replays a recording of the game module's Recordings folder.
         /// </summary>
         public static bool Connect(string address)
         {
-            LastError = "Can't connect to " + (address ?? "") + ": remote servers are not available.";
+            Disconnect();
+            address = (address ?? "").Trim();
+            if (address.EndsWith(".rec", StringComparison.OrdinalIgnoreCase))
+            {
+                string path = address;
+                if (!MHelpers.FindFile(ref path, "Recordings"))
+                {
+                    return Fail(address, "no such recording");
+                }
+                playback = new BinaryReader(File.OpenRead(path));
+                MHelpers.PlaybackTime = 0;
+                serverAddress = address;
+                IsConnected = true;
+                return true;
+            }
+            string host = address;
+            int port = MConfigFile.MainConfig.GetInt("DefaultServerPort");
+            int colon = address.LastIndexOf(':');
+            if (colon > 0 && int.TryParse(address.Substring(colon + 1), out port))
+            {
+                host = address.Substring(0, colon);
+            }
+            try
+            {
+                server = NetConnection.Connect(host, port);
+            }
+            catch (SocketException e)
+            {
+                return Fail(address, e.Message);
+            }
+            MServer.Disconnect();
+            serverAddress = address;
+            IsConnected = true;
+            if (MConfigFile.MainConfig.GetBool("RecordGame"))
+            {
+                string folder = MHelpers.ResolveMediaPath(MConfigFile.MainConfig.GetString("SearchPath") + "/" + MHelpers.GameModuleName + "/Recordings");
+                Directory.CreateDirectory(folder);
+                recording = new BinaryWriter(File.Create(folder + "/" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".rec"));
+                recordingStart = MHelpers.Seconds;
+            }
+            MMessagePacket hello = NetConnection.Frame(NetFrame.Hello);
+            hello.WriteString(MNetworkClient.ConfiguredPlayerName());
+            server.Send(hello);
+            return true;
+        }
+
+        static bool Fail(string address, string reason)
+        {
+            LastError = "Can't connect to " + address + ": " + reason + ".";
             Console.WriteLine(LastError);
             IsConnected = false;
             return false;
         }
 
+        /// <summary>
+        /// Leaves the server (or the replay) without Client_LostServer.
+        /// </summary>
         public static void Disconnect()
         {
+            if (server != null)
+            {
+                server.Close();
+                server = null;
+            }
+            if (recording != null)
+            {
+                recording.Close();
+                recording = null;
+            }
+            if (playback != null)
+            {
+                playback.Close();
+                playback = null;
+            }
+            recordingPackets.Clear();
+            connectedCalled = false;
+            myServerID = 0;
             IsConnected = false;
         }
 
+        // The server is gone (closed, kicked, refused) or the replay has ended.
+        static void Lost()
+        {
+            Disconnect();
+            LogicCore core = Engine.Core;
+            if (core != null)
+            {
+                core.Client_LostServer();
+            }
+        }
+
         /// <summary>
-        /// Advances client-side interpolations by the frame's DeltaTime.
+        /// Advances client-side interpolations by the frame's DeltaTime, then hands on what the
+        /// server sent (or the replay holds up to PlaybackTime).
         /// </summary>
         public static void Tick()
         {
             MNetworkActor.UpdateInterpolations(MHelpers.DeltaTime);
+            if (playback != null)
+            {
+                MHelpers.PlaybackTime += MHelpers.DeltaTime;
+                while (playback != null)
+                {
+                    if (playback.BaseStream.Position >= playback.BaseStream.Length)
+                    {
+                        Lost();
+                        return;
+                    }
+                    if (playback.ReadSingle() > MHelpers.PlaybackTime)
+                    {
+                        playback.BaseStream.Position -= 4;
+                        return;
+                    }
+                    Receive(playback.ReadBytes(playback.ReadInt32()));
+                }
+            }
+            if (server == null)
+            {
+                return;
+            }
+            foreach (byte[] frame in server.Receive())
+            {
+                Record(frame);
+                Receive(frame);
+                if (server == null)
+                {
+                    return;
+                }
+            }
+            if (server.IsClosed)
+            {
+                Lost();
+            }
+        }
+
+        static void Record(byte[] frame)
+        {
+            if (recording != null)
+            {
+                recording.Write(MHelpers.Seconds - recordingStart);
+                recording.Write(frame.Length);
+                recording.Write(frame);
+            }
+        }
+
+        static void Receive(byte[] bytes)
+        {
+            MReadPacketBuffer frame = new MReadPacketBuffer(bytes);
+            LogicCore core = Engine.Core;
+            switch ((NetFrame)frame.ReadByte())
+            {
+                case NetFrame.Map:
+                    myServerID = frame.ReadUInt();
+                    Engine.LoadMap(frame.ReadString(), false);
+                    if (server != null && core != null && Engine.Core == core)
+                    {
+                        if (!connectedCalled)
+                        {
+                            connectedCalled = true;
+                            core.Client_ConnectedToServer(serverAddress);
+                        }
+                        server.Send(NetConnection.Frame(NetFrame.Ready));
+                    }
+                    break;
+                case NetFrame.Refuse:
+                    Fail(serverAddress, frame.ReadString());
+                    Disconnect();
+                    break;
+                case NetFrame.Spawn:
+                    ushort id = frame.ReadUShort();
+                    string className = frame.ReadString();
+                    MNetworkActorPackets.DeliverFrom(frame, Spawn(id, className, frame.ReadString()));
+                    break;
+                case NetFrame.Data:
+                    MNetworkActorPackets.DeliverFrom(frame, MNetworkActor.FindFromID(frame.ReadUShort()));
+                    break;
+                case NetFrame.Remove:
+                    MNetworkActor gone = MNetworkActor.FindFromID(frame.ReadUShort());
+                    if (gone != null)
+                    {
+                        gone.Destroy();
+                    }
+                    break;
+                case NetFrame.Text:
+                    Console.WriteLine(frame.ReadString());
+                    break;
+            }
+        }
+
+        // The client's copy of a server actor: the map's own (by its name in the map) or a new one
+        // of its class, under the server's network id.
+        static MNetworkActor Spawn(ushort id, string className, string mapKey)
+        {
+            LogicCore core = Engine.Core;
+            MWorld world = null;
+            foreach (MWorld w in MWorld.AllWorlds)
+            {
+                if (!w.IsServer && w.FileName.Length > 0)
+                {
+                    world = w;
+                }
+            }
+            if (world == null)
+            {
+                return null;
+            }
+            MNetworkActor actor = null;
+            if (mapKey.Length > 0)
+            {
+                foreach (MActor a in world.MActors)
+                {
+                    if (a is MNetworkActor && ((MNetworkActor)a).MapKey == mapKey)
+                    {
+                        actor = (MNetworkActor)a;
+                    }
+                }
+            }
+            if (actor == null)
+            {
+                actor = MHelpers.CreateActor(world, className) as MNetworkActor;
+            }
+            if (actor != null)
+            {
+                actor.objectID = id;
+            }
+            return actor;
+        }
+
+        /// <summary>
+        /// Sends what the client wrote this frame (client data, keys, mouse, chat) to the server,
+        /// and writes the actors' recording packets into the recording.
+        /// </summary>
+        internal static void Flush()
+        {
+            foreach (KeyValuePair<MNetworkActor, MMessagePacket> written in recordingPackets)
+            {
+                MMessagePacket data = NetConnection.Frame(NetFrame.Data);
+                data.WriteUShort(written.Key.objectID);
+                data.WriteBytes(new byte[0]);
+                data.WriteBytes(written.Value.GetBytes());
+                data.WriteBytes(new byte[0]);
+                Record(data.GetBytes());
+            }
+            recordingPackets.Clear();
+            if (server == null)
+            {
+                return;
+            }
+            foreach (ClientMessage message in outgoing)
+            {
+                if (message.HasType)
+                {
+                    MMessagePacket frame = NetConnection.Frame(NetFrame.ClientData);
+                    frame.WriteByte(message.Type);
+                    frame.WriteBytes(message.Packet.GetBytes());
+                    server.Send(frame);
+                }
+            }
+            outgoing.Clear();
+        }
+
+        // A frame for the server after the client data written before it; false while not
+        // connected to one.
+        internal static bool SendToServer(MMessagePacket frame)
+        {
+            if (!IsConnected)
+            {
+                return false;
+            }
+            Flush();
+            if (server != null)
+            {
+                server.Send(frame);
+            }
+            return true;
+        }
+
+        // An actor's packet for the recording (GetClientRecordingPacket), written at the frame's end.
+        internal static MMessagePacket RecordingPacket(MNetworkActor actor)
+        {
+            MMessagePacket packet = new MMessagePacket();
+            if (recording != null)
+            {
+                recordingPackets.Add(new KeyValuePair<MNetworkActor, MMessagePacket>(actor, packet));
+            }
+            return packet;
         }
 
         public static void LoadPreferences()
@@ -545,7 +1132,7 @@ namespace ScriptingSystem
         /// <summary>The local player's id on its server.</summary>
         public static uint WhatIsMyServerID()
         {
-            return MNetworkClient.ServerNetworkClient.NetworkID;
+            return IsConnected ? myServerID : MNetworkClient.ServerNetworkClient.NetworkID;
         }
 
         /// <summary>
@@ -555,21 +1142,13 @@ namespace ScriptingSystem
         public static void Say(string text)
         {
             text = text ?? "";
-            MNetworkClient local = MNetworkClient.ServerNetworkClient;
-            if (text.StartsWith("/"))
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Say);
+            frame.WriteString(text);
+            LogicCore core = Engine.Core;
+            if (!SendToServer(frame) && core != null)
             {
-                LogicCore core = Engine.Core;
-                if (core != null)
-                {
-                    core.ProcessConsoleCommand(local, text.Substring(1));
-                }
-                return;
+                MServer.Said(core, MNetworkClient.ServerNetworkClient, text);
             }
-            if (text.Trim().Length == 0)
-            {
-                return;
-            }
-            MServer.SendChatLine(local, text);
         }
 
         // ---- client data (reliable and unreliable go the same way, in order) ----
@@ -617,53 +1196,78 @@ namespace ScriptingSystem
             Current().WriteUShort(value);
         }
 
-        // ---- test-facing: hand packets to a client-side actor ----
-
-        /// <summary>
-        /// Hands packets to an actor's client handlers (spawn through Client_HandleSpawnMessage,
-        /// reliable and unreliable through Client_HandleTickMessage).
-        /// </summary>
-        public static void ReceivePackets(MNetworkActor target, MNetworkActorPackets packets)
-        {
-            if (packets != null)
-            {
-                packets.DeliverTo(target);
-            }
-        }
-
-        // ---- LAN discovery: no socket, no servers found ----
+        // ---- LAN discovery: queries to the servers' port of the loopback address ----
 
         public static void SetupClientBroadcasting(int port, int maxServers)
         {
-            clientBroadcasting = true;
+            StopClientBroadcasting();
+            broadcastPort = port;
+            broadcastSocket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         }
 
         public static void StopClientBroadcasting()
         {
-            clientBroadcasting = false;
+            if (broadcastSocket != null)
+            {
+                broadcastSocket.Close();
+                broadcastSocket = null;
+            }
         }
 
         public static bool IsBroadcasting()
         {
-            return clientBroadcasting;
+            return broadcastSocket != null;
         }
 
         public static void TalkToServers()
         {
+            if (broadcastSocket != null)
+            {
+                broadcastSocket.Send(new byte[] { 0 }, 1, new IPEndPoint(IPAddress.Loopback, broadcastPort));
+            }
         }
 
+        /// <summary>
+        /// Takes the servers' answers: address, port and broadcast name (server name and map).
+        /// </summary>
         public static void ListenForServers(bool block, int maxServers)
         {
+            while (broadcastSocket != null && broadcastSocket.Available > 0)
+            {
+                IPEndPoint from = new IPEndPoint(IPAddress.Loopback, 0);
+                MReadPacketBuffer answer;
+                try
+                {
+                    answer = new MReadPacketBuffer(broadcastSocket.Receive(ref from));
+                }
+                catch (SocketException)
+                {
+                    continue;
+                }
+                string[] found = new string[] { answer.ReadString(), answer.ReadUShort().ToString(), answer.ReadString() };
+                servers.RemoveAll(s => s[0] == found[0] && s[1] == found[1]);
+                if (servers.Count < maxServers)
+                {
+                    servers.Add(found);
+                }
+            }
         }
 
         public static int GetNumServers()
         {
-            return 0;
+            return servers.Count;
         }
 
         public static bool GetServer(int index, ref string name, ref ushort port, ref string map)
         {
-            return false;
+            if (index < 0 || index >= servers.Count)
+            {
+                return false;
+            }
+            name = servers[index][0];
+            port = ushort.Parse(servers[index][1]);
+            map = servers[index][2];
+            return true;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace ScriptingSystem
         public const byte MSGID_ACTOR_ROTATION = 2;
         public const byte MSGID_ACTOR_VELOCITY = 3;
 
-        // Recorded camera transform of a client (recordings are not rebuilt).
+        // Recorded camera transform of a client.
         public const byte MSGTYPE_RECORDED_LOCATION = 4;
         public const byte MSGTYPE_RECORDED_ROTATION = 5;
 
@@ -51,6 +51,12 @@ namespace ScriptingSystem
         MNetworkActorPackets m_ServerPackets;
         MNetworkActorPackets m_TickPackets;
         float m_NetworkTickRate = 1.0f;
+        float m_NetworkTickTime;
+        bool m_NetworkSent;
+
+        // The actor's place in the map it was loaded from (its name, else its index in the
+        // scene): a client binds a SpawnByName actor to its own copy by it.
+        internal string MapKey;
 
         MVector m_InterpLocationFrom;
         MVector m_InterpLocationTo;
@@ -232,11 +238,12 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Recordings are not rebuilt: a packet that goes nowhere.
+        /// A packet that a recording client adds to its recording as this actor's tick message
+        /// (else it goes nowhere).
         /// </summary>
         public MMessagePacket GetClientRecordingPacket()
         {
-            return new MMessagePacket();
+            return MClient.RecordingPacket(this);
         }
 
         // ---- client side: handlers ----
@@ -319,8 +326,8 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Prediction moves a received location on by the actor's velocity over the delay; in one
-        /// process there is no delay, so the location is kept.
+        /// Prediction moves a received location on by the actor's velocity over the delay; on
+        /// this machine's loopback there is none to speak of, so the location is kept.
         /// </summary>
         public MVector Client_GetPredictedLocation(MVector location)
         {
@@ -674,10 +681,25 @@ namespace ScriptingSystem
             return taken;
         }
 
-        internal MNetworkActorPackets MakeSpawnPackets()
+        /// <summary>
+        /// What a client that doesn't have the actor yet gets: the spawn messages, then the
+        /// actor's Server_MakeOnJoinSynchMessages(client) and the client's own packets, in the
+        /// same spawn packet.
+        /// </summary>
+        internal MNetworkActorPackets MakeJoinPackets(MNetworkClient client)
         {
             Server_MakeSpawnMessages();
-            return TakeServerPackets();
+            MNetworkActorPackets packets = TakeServerPackets();
+            MNetworkActorPackets own = client.GetOrCreateNetworkActorPackets(this);
+            MNetworkActorPackets synch = Server_MakeOnJoinSynchMessages(client);
+            if (synch != null && synch != own)
+            {
+                packets.Append(synch);
+                synch.Clear();
+            }
+            packets.Append(client.TakeNetworkActorPackets(this));
+            packets.Append(TakeServerPackets());
+            return packets;
         }
 
         internal MNetworkActorPackets MakeTickPackets()
@@ -688,6 +710,26 @@ namespace ScriptingSystem
             taken.Append(tick);
             tick.Clear();
             return taken;
+        }
+
+        // True on the actor's first network step.
+        internal bool Server_FirstNetworkStep()
+        {
+            bool first = !m_NetworkSent;
+            m_NetworkSent = true;
+            return first;
+        }
+
+        // Whether the tick messages are due this step (SetNetworkTickRate).
+        internal bool Server_TickDue()
+        {
+            m_NetworkTickTime += MHelpers.DeltaTime * m_NetworkTickRate * 10.0f;
+            if (m_NetworkTickTime < 1.0f)
+            {
+                return false;
+            }
+            m_NetworkTickTime -= (float)Math.Floor(m_NetworkTickTime);
+            return true;
         }
 
         /// <summary>

@@ -102,6 +102,12 @@ namespace ScriptingSystem
         {
             writer.Write(value ?? "");
         }
+
+        public void WriteBytes(byte[] value)
+        {
+            writer.Write(value.Length);
+            writer.Write(value);
+        }
     }
 
     /// <summary>
@@ -238,6 +244,19 @@ namespace ScriptingSystem
             position += length;
             return value;
         }
+
+        public byte[] ReadBytes()
+        {
+            int length = ReadInt();
+            if (length < 0 || !Has(length))
+            {
+                return new byte[0];
+            }
+            byte[] value = new byte[length];
+            Array.Copy(data, position, value, 0, length);
+            position += length;
+            return value;
+        }
     }
 
     /// <summary>
@@ -306,19 +325,30 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// Hands the bytes to an actor's client handlers, message by message: the spawn packet
-        /// through Client_HandleSpawnMessage, then the reliable and unreliable packets through
-        /// Client_HandleTickMessage.
+        /// Puts the spawn, reliable and unreliable bytes into a frame.
         /// </summary>
-        public void DeliverTo(MNetworkActor target)
+        internal void WriteTo(MMessagePacket frame)
         {
-            if (target == null)
+            frame.WriteBytes(spawnPacket.GetBytes());
+            frame.WriteBytes(reliablePacket.GetBytes());
+            frame.WriteBytes(unreliablePacket.GetBytes());
+        }
+
+        /// <summary>
+        /// Hands the bytes that WriteTo put in a frame to an actor's client handlers, message by
+        /// message: the spawn bytes through Client_HandleSpawnMessage, then the reliable and
+        /// unreliable bytes through Client_HandleTickMessage.
+        /// </summary>
+        internal static void DeliverFrom(MReadPacketBuffer frame, MNetworkActor target)
+        {
+            for (int kind = 0; kind < 3; kind++)
             {
-                return;
+                MReadPacketBuffer packet = new MReadPacketBuffer(frame.ReadBytes());
+                if (target != null)
+                {
+                    MNetworkActor.Client_ReadMessages(target, packet, kind == 0);
+                }
             }
-            MNetworkActor.Client_ReadMessages(target, new MReadPacketBuffer(spawnPacket), true);
-            MNetworkActor.Client_ReadMessages(target, new MReadPacketBuffer(reliablePacket), false);
-            MNetworkActor.Client_ReadMessages(target, new MReadPacketBuffer(unreliablePacket), false);
         }
     }
 

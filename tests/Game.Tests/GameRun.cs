@@ -45,6 +45,11 @@ namespace Game.Tests
             File.AppendAllText(file, key + "=" + value + "\n");
         }
 
+        public void SetMain(string key, string value)
+        {
+            File.AppendAllText(Path.Combine(Folder, "MainConfig.ini"), key + "=" + value + "\n");
+        }
+
         public void Start(params string[] args)
         {
             Engine.Start(typeof(GameCore).Assembly, args);
@@ -54,6 +59,21 @@ namespace Game.Tests
         public void Frames(int n)
         {
             Engine.Frames(n);
+        }
+
+        /// <summary>
+        /// Runs frames in real time (as the host does while networked) until done, for up to
+        /// the given seconds; gives done's last answer.
+        /// </summary>
+        public bool Until(Func<bool> done, double seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Engine.Frames(1);
+                System.Threading.Thread.Sleep((int)(Engine.FixedStep * 1000));
+            }
+            return done();
         }
 
         public string Output
@@ -76,7 +96,7 @@ namespace Game.Tests
             }
         }
 
-        static string RepoRoot()
+        internal static string RepoRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "Game.sln")))
@@ -84,7 +104,7 @@ namespace Game.Tests
             return dir;
         }
 
-        static void CopyFolder(string from, string to)
+        internal static void CopyFolder(string from, string to)
         {
             if (!Directory.Exists(from))
                 return;
