@@ -531,7 +531,7 @@ public class GUI_GameOptions : MGUIDialog
                 // The folder name is appended with no separator. A directory counts as a module
                 // only if this path names a "scripts" folder directly inside it, so each
                 // enumerated path must already end with a backslash.
-                string scriptdir = dir + "scripts";
+                string scriptdir = dir_ + "scripts";
                 if (Directory.Exists(scriptdir))
                 {
                     ArrayList file = MHelpers.EnumerateFiles(dir, ".ini", 1);

@@ -40,7 +40,7 @@ namespace Host
             return 0;
         }
 
-        // The editor window's own input (with -editor): open MAP, select CLASS, tool TEXT (a toolbar
+        // The editor window's own input (with -editor): open MAP, select CLASS, tool [BAR/]TEXT (a toolbar
         // button), set NAME VALUE (the property grid), point X Y Z (the mouse over a world point).
         static void Editor(string line)
         {
@@ -112,7 +112,14 @@ namespace Host
                     }
                     return true;
                 case "chat":
-                    MClient.Say(rest);
+                    if (MGUIConsole.IsChatLineOn())
+                    {
+                        MGUIConsole.HostSubmitChat(rest, MGUIConsole.IsTeamChat());
+                    }
+                    else
+                    {
+                        MClient.Say(rest);
+                    }
                     return true;
                 case "press":
                     MInput.HostPress(rest);
@@ -131,6 +138,19 @@ namespace Host
                     if (error != null)
                     {
                         Console.WriteLine(error);
+                    }
+                    return true;
+                case "set":
+                    string[] values = rest.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                    if (values.Length < 3)
+                    {
+                        Console.WriteLine("set needs a dialog, a control and a value");
+                        return true;
+                    }
+                    string refused = MGUIDialog.HostSet(values[0], values[1], values[2].Trim());
+                    if (refused != null)
+                    {
+                        Console.WriteLine(refused);
                     }
                     return true;
                 default:

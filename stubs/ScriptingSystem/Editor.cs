@@ -207,7 +207,8 @@ namespace ScriptingSystem
         }
 
         // Clicks a toolbar item (drop-down items included) with this text, looking through the shown
-        // toolbars, the most recently added first; false if there is none.
+        // toolbars, the most recently added first; false if there is none. BAR/TEXT looks only in
+        // the toolbar named BAR.
         public static bool ClickToolButton(string text)
         {
             ToolStripContainer container = ToolBarsContainer;
@@ -215,11 +216,15 @@ namespace ScriptingSystem
             {
                 return false;
             }
+            int slash = text.IndexOf('/');
+            string barName = slash >= 0 ? text.Substring(0, slash) : null;
+            text = text.Substring(slash + 1);
             Control.ControlCollection controls = container.ContentPanel.Controls;
             for (int i = controls.Count - 1; i >= 0; i--)
             {
                 ToolStrip bar = controls[i] as ToolStrip;
-                ToolStripItem item = bar != null && bar.Visible ? FindItem(bar.Items, text) : null;
+                bool shown = bar != null && bar.Visible && (barName == null || bar.Name == barName);
+                ToolStripItem item = shown ? FindItem(bar.Items, text) : null;
                 if (item != null)
                 {
                     item.PerformClick();
@@ -243,7 +248,17 @@ namespace ScriptingSystem
             {
                 return false;
             }
-            property.SetValue(target, property.Converter.ConvertFromInvariantString(value));
+            object converted;
+            try
+            {
+                converted = property.Converter.ConvertFromInvariantString(value);
+            }
+            catch (Exception)
+            {
+                // The grid refuses a value it can't convert, as a property grid does.
+                return false;
+            }
+            property.SetValue(target, converted);
             grid.Refresh();
             return true;
         }

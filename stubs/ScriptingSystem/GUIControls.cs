@@ -442,7 +442,8 @@ namespace ScriptingSystem
     }
 
     /// <summary>
-    /// Shows the key bound to one input control handle.
+    /// Shows the key bound to one input control handle; a key name set as the user would
+    /// (HostSetValue) binds that key to the control.
     /// </summary>
     public class MGUIInputBox : MGUIControl
     {
@@ -452,6 +453,17 @@ namespace ScriptingSystem
         {
             get { return MInput.GetBinding(ControlHandle); }
             set { }
+        }
+
+        protected override bool IsSettable
+        {
+            get { return true; }
+        }
+
+        protected override string OnUserSet(string value)
+        {
+            MInput.SetBinding(MInput.GetControlName(ControlHandle), value);
+            return null;
         }
     }
 

@@ -183,7 +183,8 @@ namespace ScriptingSystem
 
         /// <summary>
         /// Sets a control the way a user would (check box state, slider value, edit box text, list
-        /// or combo item by text or index) and raises its events; same lookup and rules as HostClick.
+        /// or combo item by text or index, key box key name) and raises its events; same lookup and
+        /// rules as HostClick.
         /// </summary>
         public static string HostSet(string dialog, string control, string value)
         {

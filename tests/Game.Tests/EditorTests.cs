@@ -62,6 +62,7 @@ namespace Game.Tests
                 RigidBodyObject prop = Find<RigidBodyObject>();
                 Assert.IsType<NxBox>(prop.rigidBody);
                 Select(run, prop);
+                Assert.False(MEditor.SetGridProperty("RigidBodyType", "CONE"));
                 Assert.True(MEditor.SetGridProperty("RigidBodyType", "SPHERE"));
                 Assert.IsType<NxSphere>(prop.rigidBody);
 
@@ -154,7 +155,8 @@ namespace Game.Tests
                 for (int i = 0; i < 3; i++)
                 {
                     Select(run, sources[i]);
-                    copies[i] = MEditor.CopySelected();
+                    Click("EditToolBar/Copy");
+                    copies[i] = MEditor.SelectedActor;
                 }
                 run.Frames(3);
                 Assert.Equal(saved[0], ((MultiShapeActor)copies[0]).ShapesData.Replace(" 0,0,8", " 0,0,0"));

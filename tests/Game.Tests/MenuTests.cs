@@ -33,7 +33,7 @@ namespace Game.Tests
                 Assert.True(MInput.MouseInvertPitch);
                 Assert.Equal(0.4f, MHelpers.GlobalVolume);
                 Assert.Equal(0.2f, MOggPlayer.Volume);
-                MInput.SetBinding("Fire", "F");
+                Set("GUI_GameOptions", "mguiFire", "F");
                 Click("GUI_GameOptions", "mguiSaveInputConfig");
 
                 Click("GUI_MainMenu", "GameOptions_Networking");
@@ -270,17 +270,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The running module and one other, each a folder with a scripts folder and its ini. The
-        /// options dialog lowercases the paths it scans (the engine's file system ignores case), so
-        /// the media folders get lowercase names here.
+        /// The running module and one other, each a folder with a scripts folder and its ini.
         /// </summary>
         static void AddModules(GameRun run)
         {
-            string media = Path.Combine(run.Folder, "media");
-            Directory.Move(Path.Combine(run.Folder, "Media"), media);
-            Directory.Move(Path.Combine(media, "Game"), Path.Combine(media, "game"));
-            Directory.CreateDirectory(Path.Combine(media, "game", "scripts"));
-            File.WriteAllText(Path.Combine(media, "game", "Game.ini"), "ModuleFullName=Combat Training\nModuleDescription=This game\n");
+            string media = Path.Combine(run.Folder, "Media");
+            Directory.CreateDirectory(Path.Combine(media, "Game", "scripts"));
+            File.WriteAllText(Path.Combine(media, "Game", "Game.ini"), "ModuleFullName=Combat Training\nModuleDescription=This game\n");
             Directory.CreateDirectory(Path.Combine(media, "othermod", "scripts"));
             File.WriteAllText(Path.Combine(media, "othermod", "othermod.ini"), "ModuleFullName=Other Module\nModuleDescription=Another game\n");
         }
