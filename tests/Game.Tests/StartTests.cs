@@ -258,14 +258,15 @@ namespace Game.Tests
                 run.SetModule("TeamGame", "1");
                 run.Start("CF_StartMap=Arena.xml");
                 run.Frames(5);
-                Player me = (Player)GameCore.Game.LocalAvatar;
                 MGUIConsole.HostSubmitChat("hello all", false);
                 Assert.Contains("Player: hello all", run.Output);
-                MGUIConsole.HostSubmitChat("go left", true);
+                // The line the TeamChat key opens, submitted as the host's chat line does.
+                MInput.HostPress("TeamChat");
+                run.Frames(1);
+                MInput.HostRelease("TeamChat");
+                MGUIConsole.HostSubmitChat("go left", MGUIConsole.IsTeamChat());
                 run.Frames(2);
-                MHistoryLine line = MGUIConsole.GetChatHistory().Last();
-                Assert.Equal("Player: go left", line.Text);
-                Assert.Equal(me.Team, line.Team);
+                Assert.Contains("(Team) Player: go left", run.Output);
             }
         }
 
