@@ -105,6 +105,7 @@ namespace ScriptingSystem
             }
             if (again)
             {
+                ClearStatics(GameTypes(gameAssembly));
                 RunTypeInitializers(new Type[] { coreType }, null);
             }
             try
@@ -281,6 +282,26 @@ namespace ScriptingSystem
             catch (ReflectionTypeLoadException e)
             {
                 return e.Types;
+            }
+        }
+
+        // A new process starts with every static field at its default (an initializer that sets
+        // the default is no code at all).
+        static void ClearStatics(Type[] types)
+        {
+            foreach (Type t in types)
+            {
+                if (t == null || t.IsGenericTypeDefinition)
+                {
+                    continue;
+                }
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsLiteral)
+                    {
+                        f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    }
+                }
             }
         }
 

@@ -100,9 +100,10 @@ namespace ScriptingSystem
         }
 
         // A remote client's connection; Joined once it has loaded the map (it then gets the actors
-        // in Spawned, by network id).
+        // in Spawned, by network id), Synched once it has had them all.
         internal NetConnection Connection;
         internal bool Joined;
+        internal bool Synched;
         internal readonly Dictionary<ushort, MNetworkActor> Spawned = new Dictionary<ushort, MNetworkActor>();
 
         public string m_Name;
@@ -599,6 +600,7 @@ namespace ScriptingSystem
         static void SendMap(MNetworkClient client)
         {
             client.Joined = false;
+            client.Synched = false;
             client.Spawned.Clear();
             client.DropPackets();
             MMessagePacket frame = NetConnection.Frame(NetFrame.Map);
@@ -619,6 +621,14 @@ namespace ScriptingSystem
             if (joined.Count > 0)
             {
                 SendActors(joined);
+            }
+            foreach (MNetworkClient client in joined)
+            {
+                if (!client.Synched)
+                {
+                    client.Synched = true;
+                    client.Connection.Send(NetConnection.Frame(NetFrame.Synched));
+                }
             }
             MNetworkActor.Server_DropPendingPackets();
             MNetworkClient.ServerNetworkClient.DropPackets();
@@ -769,7 +779,9 @@ namespace ScriptingSystem
         static readonly List<ClientMessage> outgoing = new List<ClientMessage>();
         static readonly List<KeyValuePair<MNetworkActor, MMessagePacket>> recordingPackets = new List<KeyValuePair<MNetworkActor, MMessagePacket>>();
         static readonly List<string[]> servers = new List<string[]>();
+        static readonly Queue<byte[]> incoming = new Queue<byte[]>();
         static NetConnection server;
+        static bool synching;
         static string serverAddress = "";
         static uint myServerID;
         static bool connectedCalled;
@@ -911,6 +923,7 @@ namespace ScriptingSystem
                 playback = null;
             }
             recordingPackets.Clear();
+            incoming.Clear();
             connectedCalled = false;
             myServerID = 0;
             IsConnected = false;
@@ -956,18 +969,25 @@ namespace ScriptingSystem
             {
                 return;
             }
-            foreach (byte[] frame in server.Receive())
-            {
-                Record(frame);
-                Receive(frame);
-                if (server == null)
-                {
-                    return;
-                }
-            }
-            if (server.IsClosed)
+            ReceiveAll();
+            if (server != null && server.IsClosed)
             {
                 Lost();
+            }
+        }
+
+        // Hands on what the server has sent, in order.
+        static void ReceiveAll()
+        {
+            foreach (byte[] frame in server.Receive())
+            {
+                incoming.Enqueue(frame);
+            }
+            while (incoming.Count > 0 && server != null)
+            {
+                byte[] frame = incoming.Dequeue();
+                Record(frame);
+                Receive(frame);
             }
         }
 
@@ -997,8 +1017,20 @@ namespace ScriptingSystem
                             connectedCalled = true;
                             core.Client_ConnectedToServer(serverAddress);
                         }
+                        // The world is as the server's once it has sent its actors (as the
+                        // engine's loading screen waits): they come before the next tick.
+                        synching = true;
                         server.Send(NetConnection.Frame(NetFrame.Ready));
+                        DateTime end = DateTime.Now.AddSeconds(10);
+                        while (synching && server != null && !server.IsClosed && DateTime.Now < end)
+                        {
+                            System.Threading.Thread.Sleep(1);
+                            ReceiveAll();
+                        }
                     }
+                    break;
+                case NetFrame.Synched:
+                    synching = false;
                     break;
                 case NetFrame.Refuse:
                     Fail(serverAddress, frame.ReadString());

@@ -25,7 +25,9 @@ namespace ScriptingSystem
         Spawn = 12,
         Data = 13,
         Remove = 14,
-        Text = 15
+        Text = 15,
+        // the actors as they stood when the client joined have all been sent
+        Synched = 16
     }
 
     /// <summary>

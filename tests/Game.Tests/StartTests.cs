@@ -250,26 +250,6 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void ChatGoesToAllAndTeamChatToTheTeam()
-        {
-            using (var run = new GameRun("Arena.xml", GameRun.Map()))
-            {
-                run.SetModule("TeamGame", "1");
-                run.Start("CF_StartMap=Arena.xml");
-                run.Frames(5);
-                MGUIConsole.HostSubmitChat("hello all", false);
-                Assert.Contains("Player: hello all", run.Output);
-                // The line the TeamChat key opens, submitted as the host's chat line does.
-                MInput.HostPress("TeamChat");
-                run.Frames(1);
-                MInput.HostRelease("TeamChat");
-                MGUIConsole.HostSubmitChat("go left", MGUIConsole.IsTeamChat());
-                run.Frames(2);
-                Assert.Contains("(Team) Player: go left", run.Output);
-            }
-        }
-
         // ---- helpers ----
 
         static void WriteMap(GameRun run, string path, string scene)

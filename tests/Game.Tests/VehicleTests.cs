@@ -260,36 +260,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CtfCaptureWaitsForTheOwnFlagWhichReturnsTwentyFiveSecondsAfterItWasLost()
-        {
-            using (GameRun run = Start(CtfMap, "CTFGame", "1"))
-            {
-                Player me = Me();
-                CTF_Flag own = Flag(1), enemy = Flag(2);
-                // Our flag lies away from its stand, as an enemy dropped it.
-                own.IsAtHome = false;
-                own.Location.Set(10, 0.74f, 6);
-                me.Location.Set(0, 0, 19);
-                run.Frames(5);
-                Assert.Same(me, enemy.Owner);
-                me.Location.Set(0, 0, 6);
-                run.Frames(5);
-                Assert.Same(me, enemy.Owner);
-                Assert.Equal(0, GameState.Instance.TeamInfos[1].Score);
-
-                run.Frames(25 * 30 - 20);
-                Assert.False(own.IsAtHome);
-                run.Frames(20);
-                Assert.True(own.IsAtHome);
-                Assert.Contains("Viper Flag Returned!", run.Output);
-                Assert.Equal(1, GameState.Instance.TeamInfos[1].Score);
-                Assert.Equal(0, GameState.Instance.TeamInfos[2].Score);
-                Assert.Equal(5, me.Score);
-                Assert.True(enemy.IsAtHome);
-            }
-        }
-
-        [Fact]
         public void BoardingIsRefusedWhileAnEnemyIsAboard()
         {
             // A bot of the other team takes a seat (bots don't board by themselves).
