@@ -108,7 +108,7 @@ namespace ScriptingSystem
         public bool IsFrozen { get; set; }
 
         // The engine's movement step: a projectile flies (MoveProjectile), anything else moves by
-        // its velocity over the frame (MWorld.RunPhysics). No gravity, no ground, no friction.
+        // its velocity over the frame (MWorld.RunPhysics; a character falls and lands there).
         public virtual void Tick()
         {
             if (!MoveProjectile() && myWorld != null)
@@ -471,10 +471,11 @@ namespace ScriptingSystem
 
         static partial void TickAI(MWorld world);
 
-        // One world tick: the logic core's TickWorld (which ticks the actors), then first-tick
-        // flags and LifeTime, then the AI hook.
+        // One world tick: ground friction, the logic core's TickWorld (which ticks the actors), then
+        // first-tick flags and LifeTime, then the AI hook.
         public void Tick()
         {
+            ApplyGroundFriction();
             MActor[] present = new MActor[actors.Count];
             actors.CopyTo(present);
             LogicCore core = Engine.Core;

@@ -40,8 +40,14 @@ namespace ScriptingSystem
         MVector collisionBoxMin;
         MVector collisionBoxMax;
 
-        // Movement state (STATE_ONGROUND bit); the stand-in has no ground, so actors start on the ground.
+        // Movement state (STATE_ONGROUND bit); actors start on the ground, characters leave and land (MoveCharacter).
         public int CurrentState { get; set; } = STATE_ONGROUND;
+
+        // The height a character left the ground from: where nothing is under it, it lands there.
+        float leftGroundAt;
+
+        // Characters' gravity, m/s^2.
+        const float CharacterGravity = 9.81f;
 
         // The material of the surface under the actor (no level geometry: none).
         public MMaterial GroundMat { get; set; }
@@ -195,6 +201,90 @@ namespace ScriptingSystem
             return true;
         }
 
+        // The engine's character movement (from MWorld.RunPhysics), for a character (IC_CHARACTER, not
+        // a ghost): it leaves the ground when it jumps, flies, or has only a lower top under it (a body
+        // that its box is in holds it where it is); it falls under gravity unless flying (ASPF_FALLING
+        // clear), and lands with Landed on the top of a collision box or body under it, or where there
+        // is none (no level geometry) at the height it left the ground from.
+        internal void MoveCharacter(float dt)
+        {
+            float feet = collisionBoxMin != null ? collisionBoxMin.y : 0;
+            float foot = Location.y + feet;
+            float top = float.MinValue;
+            bool held = false;
+            TopUnder(foot, Location.y + (collisionBoxMax != null ? collisionBoxMax.y : 0), ref top, ref held);
+            bool falls = (PhysicsFlags & PHYSICS_FLAGS.ASPF_FALLING) != 0;
+            if ((CurrentState & STATE_ONGROUND) != 0 && (!falls || Velocity.y > 0 || (!held && top > float.MinValue && top < foot - 0.05f)))
+            {
+                CurrentState &= ~STATE_ONGROUND;
+                leftGroundAt = foot;
+            }
+            if ((CurrentState & STATE_ONGROUND) != 0)
+            {
+                Velocity.y = 0;
+                Location = Location + Velocity * dt;
+                if (top >= foot - 0.05f)
+                {
+                    Location.y = top - feet;
+                }
+                return;
+            }
+            if (falls)
+            {
+                Velocity.y -= CharacterGravity * dt;
+            }
+            Location = Location + Velocity * dt;
+            float ground = top > float.MinValue ? top : leftGroundAt;
+            if (falls && Location.y + feet <= ground)
+            {
+                MVector hit = new MVector(Velocity);
+                Location.y = ground - feet;
+                Velocity.y = 0;
+                CurrentState |= STATE_ONGROUND;
+                Landed(hit);
+            }
+        }
+
+        // Over the collision boxes and physics bodies under this actor's centre (its own, ghosts and
+        // what its user bits pass through excepted): top is the highest top at most 0.1 above foot,
+        // held whether one of the others reaches into the box between foot and head.
+        void TopUnder(float foot, float head, ref float top, ref bool held)
+        {
+            foreach (object item in MyWorld.MActors)
+            {
+                MActor actor = item as MActor;
+                if (actor != null && actor.collisionBoxMin != null && MyWorld.IsQueryCandidate(actor, this, MCheckType.ALL, IgnoreUserCollisionFlags))
+                {
+                    Under(actor.Location + actor.collisionBoxMin, actor.Location + actor.collisionBoxMax, foot, head, ref top, ref held);
+                }
+            }
+            foreach (MNxActor body in MNxPhysics.GetNxActors())
+            {
+                MVector min;
+                MVector max;
+                if ((body.Parent == null || MyWorld.IsQueryCandidate(body.Parent, this, MCheckType.ALL, IgnoreUserCollisionFlags)) && body.GetBounds(out min, out max))
+                {
+                    Under(min, max, foot, head, ref top, ref held);
+                }
+            }
+        }
+
+        void Under(MVector min, MVector max, float foot, float head, ref float top, ref bool held)
+        {
+            if (Location.x < min.x || Location.x > max.x || Location.z < min.z || Location.z > max.z)
+            {
+                return;
+            }
+            if (max.y <= foot + 0.1f)
+            {
+                top = Math.Max(top, max.y);
+            }
+            else if (min.y < head)
+            {
+                held = true;
+            }
+        }
+
         static void Grow(ref MVector min, ref MVector max, MVector lo, MVector hi)
         {
             if (min == null)
@@ -210,21 +300,54 @@ namespace ScriptingSystem
 
     public partial class MWorld
     {
-        // Moves one actor by its velocity over this frame's DeltaTime.
+        // The horizontal speed (m/s) that ground friction takes off a character each second.
+        const float GroundFriction = 12.0f;
+
+        static bool IsCharacter(MActor actor)
+        {
+            return (actor.CollisionFlags & COLLISION_FLAGS.IC_CHARACTER) != 0 && !actor.GhostObject;
+        }
+
+        // Moves one actor by its velocity over this frame's DeltaTime (a character by MoveCharacter).
         public void RunPhysics(MActor actor)
         {
             if (actor == null)
             {
                 return;
             }
+            if (IsCharacter(actor))
+            {
+                actor.MoveCharacter(MHelpers.DeltaTime);
+                return;
+            }
             actor.Location = actor.Location + actor.Velocity * MHelpers.DeltaTime;
         }
 
-        // Is actor a candidate for a query of this type, skipping ignore, ghosts, hidden actors and
-        // actors whose user bits the ignored actor (or the mask) passes through.
-        bool IsQueryCandidate(MActor actor, MActor ignore, MCheckType type, uint ignoreBits)
+        // Ground friction, before the frame's input and movement (MWorld.Tick): a character on the
+        // ground loses GroundFriction of horizontal speed a second, so what no input keeps up dies
+        // away while a held walk key's Accelerate still brings it back to the full speed.
+        internal void ApplyGroundFriction()
         {
-            if (actor == null || actor == ignore || actor.IsDisposed || actor.GhostObject || actor.IsHidden)
+            float drop = GroundFriction * MHelpers.DeltaTime;
+            foreach (object item in MActors)
+            {
+                MActor actor = item as MActor;
+                if (actor == null || !IsCharacter(actor) || (actor.CurrentState & MActor.STATE_ONGROUND) == 0)
+                {
+                    continue;
+                }
+                float speed = (float)Math.Sqrt(actor.Velocity.x * actor.Velocity.x + actor.Velocity.z * actor.Velocity.z);
+                float scale = speed > drop ? (speed - drop) / speed : 0;
+                actor.Velocity.x *= scale;
+                actor.Velocity.z *= scale;
+            }
+        }
+
+        // Is actor a candidate for a query of this type, skipping ignore, ghosts and actors whose
+        // user bits the ignored actor (or the mask) passes through. Hidden actors are only not drawn.
+        internal bool IsQueryCandidate(MActor actor, MActor ignore, MCheckType type, uint ignoreBits)
+        {
+            if (actor == null || actor == ignore || actor.IsDisposed || actor.GhostObject)
             {
                 return false;
             }

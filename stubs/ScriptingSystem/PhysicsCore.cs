@@ -918,7 +918,9 @@ namespace ScriptingSystem
             return IsDynamic && !Released && !IsKinematic && !ReadActorFlag(MNxActorFlag.DISABLE_SIMULATION);
         }
 
-        // One simulation step: forces change velocity, velocity moves the body, damping slows it.
+        // One simulation step: forces change velocity, velocity moves the body, damping slows it. A
+        // body under its sleep thresholds sleeps where it is (velocity zeroed) until a force, impulse or
+        // velocity wakes it.
         internal void Integrate(float dt)
         {
             if (!CanMove())
@@ -931,6 +933,12 @@ namespace ScriptingSystem
             angularVelocity.Set(angularVelocity + torqueAccum * (dt / mass));
             forceAccum.Set(0, 0, 0);
             torqueAccum.Set(0, 0, 0);
+            if (Sleeping)
+            {
+                linearVelocity.Set(0, 0, 0);
+                angularVelocity.Set(0, 0, 0);
+                return;
+            }
 
             position.Set(position + linearVelocity * dt);
             float spin = angularVelocity.Length();

@@ -64,7 +64,12 @@ namespace Game.Tests
                 MVector right = new MVector(p.Rotation.GetRight());
                 MVector start = new MVector(p.Location);
 
-                Hold(run, "WALK_FORWARDS", 15);
+                MInput.HostPress("WALK_FORWARDS");
+                run.Frames(15);
+                Assert.Equal(p.GetMaximumMovementSpeed(), p.Velocity.Dot(dir), 4);
+                MInput.HostRelease("WALK_FORWARDS");
+                run.Frames(15);
+                Assert.Equal(0f, p.Velocity.Length());
                 Assert.True(Along(start, p.Location, dir) > 1.5f);
 
                 MVector before = new MVector(p.Location);
@@ -75,6 +80,10 @@ namespace Game.Tests
                 Hold(run, "jump", 3);
                 run.Frames(5);
                 Assert.True(p.Location.y - before.y > 1.0f);
+                Assert.False(p.IsOnGround());
+                run.Frames(50);
+                Assert.True(p.IsOnGround());
+                Assert.Equal(before.y, p.Location.y, 4);
 
                 MInput.HostPress("Crouch");
                 run.Frames(10);
@@ -117,7 +126,9 @@ namespace Game.Tests
                 Assert.Equal(barrel.objectID, ((AssaultRifle)p.CurrentWeapon).LastHeldObjectID);
                 Assert.True(Along(start, barrel.Location, dir) > 1.0f);
                 MInput.HostRelease("Crouch");
-                run.Frames(20);
+                run.Frames(100);
+                // Come to rest, its body sleeps where the barrel stands.
+                Assert.True((barrel.GetNxActor().Position - barrel.Location).Length() < 0.001f);
 
                 MVector held = new MVector(barrel.Location);
                 Hold(run, "PsiPush", 10);

@@ -179,8 +179,11 @@ namespace Game.Tests
                 Assert.True(lift.IsUp() && !lift.IsElevatorWorking());
                 Assert.Equal(lift.GetElevatorUpLevel(), Platform(lift.m_ElevatorModelFrame), 3);
                 Assert.Equal(lift.GetElevatorUpLevel() + 1, Me().Location.y, 1);
-                run.Frames(300);
+                // The player walks off the top and falls to the floor, off the trigger.
+                Hold(run, "WALK_FORWARDS", 75);
+                run.Frames(222);
                 Assert.True(lift.IsDown());
+                Assert.Equal(1.25f, Me().Location.y, 3);
                 run.Frames(90);
                 Assert.Equal(0f, Platform(lift.m_ElevatorModelFrame), 3);
             }
