@@ -111,12 +111,13 @@ namespace Game.Tests
         [Fact]
         public void PsiPullPushAndCacheMoveAPropAndOverchargeGivesFlight()
         {
-            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            // The barrel stands 12 ahead, beyond the hold distance (about 6.4 from the eye).
+            using (var run = new GameRun("Arena.xml", GameRun.Map("<Actor Class=\"OilBarrel\" Location=\"0 0 22\" />")))
             {
                 Player p = Spawn(run);
                 MVector dir = new MVector(p.Rotation.GetDir());
                 MClient.Say("/login admin");
-                OilBarrel barrel = SpawnProp<OilBarrel>(run);
+                OilBarrel barrel = Find<OilBarrel>(b => true);
                 MVector start = new MVector(barrel.Location);
 
                 // Crouched, the eye ray meets the barrel on the floor in front.
@@ -124,7 +125,7 @@ namespace Game.Tests
                 run.Frames(10);
                 Hold(run, "PsiPull", 20);
                 Assert.Equal(barrel.objectID, ((AssaultRifle)p.CurrentWeapon).LastHeldObjectID);
-                Assert.True(Along(start, barrel.Location, dir) > 1.0f);
+                Assert.True(Along(start, barrel.Location, dir) < -4.0f);
                 MInput.HostRelease("Crouch");
                 run.Frames(100);
                 // Come to rest, its body sleeps where the barrel stands.
@@ -198,33 +199,38 @@ namespace Game.Tests
         [Fact]
         public void KillsScoresRanksAndADoubleKillAnnouncement()
         {
-            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            // The two spawned players stand within 4 of two barrels, out of the line of fire and 14
+            // from the shooter. The second shot explodes the barrel in line (100 to each), whose blast
+            // first sets off the one beside it (another 100): both die in the blast the player set off.
+            string barrels = "<Actor Class=\"OilBarrel\" Location=\"0 0.5 24\" /><Actor Class=\"OilBarrel\" Location=\"1.2 0.5 24\" />";
+            using (var run = new GameRun("Arena.xml", GameRun.Map(barrels)))
             {
                 Player p = Spawn(run);
                 MClient.Say("/login admin");
                 Player first = SpawnProp<Player>(run);
                 Player second = SpawnProp<Player>(run);
-                // Both already hurt, so the two kills fall within one kill window (1 s after the first).
-                first.SetHealth(20);
-                second.SetHealth(20);
+                first.Location = new MVector(1.5f, 0f, 26f);
+                second.Location = new MVector(-1.5f, 0f, 26f);
 
                 MInput.HostPress("Fire");
-                for (int i = 0; i < 60 && !(first.IsDead() && second.IsDead()); i++)
+                for (int i = 0; i < 30 && !(first.IsDead() && second.IsDead()); i++)
                     run.Frames(1);
                 MInput.HostRelease("Fire");
                 Assert.True(first.IsDead() && second.IsDead());
                 Assert.Equal(2, p.Kills);
                 Assert.Equal(0, p.Deaths);
                 Assert.Equal(1, first.Deaths);
-                Assert.True(p.Score >= 2);
+                Assert.Equal(2, p.Score);
                 Assert.Equal(1, p.Rank);
                 Assert.True(first.Rank > 1 && second.Rank > 1);
-                Assert.Contains(" from Player.", run.Output);
+                Assert.Equal(2, run.Output.Split(new[] { "Player was blown up by Player." }, StringSplitOptions.None).Length - 1);
 
                 Assert.Empty(p.m_Announcements);
                 for (int i = 0; i < 90 && p.m_Announcements.Count == 0; i++)
                     run.Frames(1);
                 Assert.Single(p.m_Announcements);
+                Assert.Equal(PlayerBase.AnnounceType.DOUBLE_KILL, typeof(Player.HUDAnnouncement)
+                    .GetField("type", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(p.m_Announcements[0]));
                 run.Frames(70);
                 Assert.Empty(p.m_Announcements);
             }
@@ -304,18 +310,27 @@ namespace Game.Tests
         [Fact]
         public void LandingFasterThan27HurtsAndAFallKillsEvenInGodMode()
         {
-            using (var run = new GameRun("Arena.xml", GameRun.Map()))
+            // A kinematic floor box with its top at y 0.25; the player, raised above it, falls onto it.
+            string floor = "<Actor Class=\"MultiShapeActor\" Location=\"0 -0.75 0\" Kinematic=\"true\" "
+                + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 100,1,100 Mass=1|\" />";
+            using (var run = new GameRun("Arena.xml", GameRun.Map(floor)))
             {
                 Player p = Spawn(run);
-                p.Landed(new MVector(0f, -27f, 0f));
+                // A 33.75 drop lands at about 25.7 a second: no damage.
+                p.Location.y += 35f;
+                run.Frames(100);
+                Assert.True(p.IsOnGround());
                 Assert.Equal(p.GetMaxHealth(), p.GetHealth());
-                p.Landed(new MVector(0f, -30f, 0f));
-                Assert.Equal(p.GetMaxHealth() - 90, p.GetHealth());
+                // A 48.75 drop lands at about 30.9: 3 damage for each unit a second.
+                p.Location.y += 48.75f;
+                run.Frames(100);
+                Assert.InRange(p.GetHealth(), p.GetMaxHealth() - 94, p.GetMaxHealth() - 92);
 
                 Prefs(prefs => prefs.LocalGodMode = true);
                 p.Server_TakeDamage(DamageType.GENERIC, 100, null, p.Location, null, 0f);
                 Assert.False(p.IsDead());
-                p.Landed(new MVector(0f, -30f, 0f));
+                p.Location.y += 48.75f;
+                run.Frames(100);
                 Assert.True(p.IsDead());
                 Assert.Contains("Player committed seppuku.", run.Output);
             }

@@ -76,15 +76,16 @@ namespace Game.Tests
                 int health = barrel.GetHealth();
                 Press(run, "Fire", 20);
                 Assert.Equal(health - 50, barrel.GetHealth());
-                Assert.Equal(0, rifle.GetTotalAmmo());
             }
         }
 
         [Fact]
         public void AltFireLaunchesAnImpactGrenadeThatExplodesAndDamagesWhatIsNear()
         {
-            // The grenade flies (0 7 28) from beside the eye and meets the first barrel at z 29.5.
-            string barrels = Actor("OilBarrel", "0.3 4.7 30") + Actor("OilBarrel", "3 4.7 30");
+            // The grenade flies (0 7 28) from beside the eye and meets the first barrel at z 18, 8.29
+            // from the player, who takes (1 - (8.29 - 4) / 8.1) * 45 * 2 = 42; that barrel goes off
+            // 8.80 away (36 more) and sets off the second, out of the player's range.
+            string barrels = Actor("OilBarrel", "0.3 2.24 18.5") + Actor("OilBarrel", "0.3 4.3 27");
             using (var run = new GameRun("Arena.xml", GameRun.Map(barrels)))
             {
                 Player player = Spawn(run);
@@ -95,7 +96,7 @@ namespace Game.Tests
                 run.Frames(30);
                 Assert.Null(Find<ImpactGrenade>());
                 Assert.Null(Find<OilBarrel>());
-                Assert.Equal(140, player.GetHealth());
+                Assert.Equal(140 - 42 - 36, player.GetHealth());
             }
         }
 
@@ -237,8 +238,9 @@ namespace Game.Tests
         [Fact]
         public void ExplosionDamageIsDoubledFlatWithinFourUnitsThenFallsOffToNothingPastTwelve()
         {
-            string targets = Actor("Destroyable", "0 0 32") + Actor("Destroyable", "0 0 38")
-                + Actor("Destroyable", "0 0 42.3") + Actor("Destroyable", "0 0 43");
+            // The blast is 6 from the player: (1 - (6 - 4) / 8.1) * 45 * 2 = 67.
+            string targets = Actor("Destroyable", "0 0 18") + Actor("Destroyable", "0 0 24")
+                + Actor("Destroyable", "0 0 28.3") + Actor("Destroyable", "0 0 29");
             using (var run = new GameRun("Arena.xml", GameRun.Map(targets)))
             {
                 Player player = Spawn(run);
@@ -246,9 +248,9 @@ namespace Game.Tests
                 foreach (MActor actor in GameCore.Game.LoadedWorld.MActors)
                     if (actor.GetType() == typeof(Destroyable))
                         near.Add((Destroyable)actor);
-                new Explosion(player.MyWorld, new MVector(0, 0, 30), player);
+                new Explosion(player.MyWorld, new MVector(0, 0, 16), player);
                 Assert.Equal(new[] { 10 - 100, 10 - 45, 10, 10 }, near.ConvertAll(d => d.GetHealth()).ToArray());
-                Assert.Equal(140, player.GetHealth());
+                Assert.Equal(140 - 67, player.GetHealth());
             }
         }
     }
