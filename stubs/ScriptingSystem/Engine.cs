@@ -180,6 +180,7 @@ namespace ScriptingSystem
                 Core.FrameRender();
                 MGUISystem.UpdateMessageBox();
             }
+            MInput.EndFrame();
         }
 
         public static void Frames(int count)

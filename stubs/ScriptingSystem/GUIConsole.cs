@@ -97,11 +97,16 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// An engine console command (such as stopphysx); the stand-in only echoes it.
+        /// An engine console command, echoed; stopphysx and startphysx stop and restart the physics
+        /// simulation, the stand-in carries out no other.
         /// </summary>
         public static void ExecuteCommand(string command)
         {
             Console.WriteLine("> " + command);
+            if (command == "stopphysx" || command == "startphysx")
+            {
+                MNxPhysics.SimulationStopped = command == "stopphysx";
+            }
         }
 
         /// <summary>

@@ -6,8 +6,8 @@ namespace ScriptingSystem
 {
     /// <summary>
     /// Input controls by name. Handles start at 1 (0 is "no control"); names match in any case.
-    /// The host presses and releases controls; a press stays "just pressed" until the engine
-    /// flushes the keyboard buffer at the end of the frame.
+    /// The host presses and releases controls; a press stays "just pressed" until the end of the
+    /// engine's frame, after its render pass.
     /// </summary>
     public static class MInput
     {
@@ -73,16 +73,21 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// End of the frame's input: presses stop being "just pressed", mouse deltas reset.
+        /// End of the game's tick input: mouse deltas reset (presses last through the render pass).
         /// </summary>
         public static void FlushKeyboardBuffer()
+        {
+            MouseDeltaX = 0;
+            MouseDeltaY = 0;
+        }
+
+        // End of the engine's frame: presses stop being "just pressed".
+        internal static void EndFrame()
         {
             foreach (InputControl control in controls)
             {
                 control.JustPressed = false;
             }
-            MouseDeltaX = 0;
-            MouseDeltaY = 0;
         }
 
         public static void HostPress(string controlName)

@@ -115,7 +115,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SpectatorFliesThenFollowsAPlayer()
+        public void SpectatorFliesFollowsZoomsAndStopsThePhysics()
         {
             using (var run = Spectating("BotsInMultiplayer", "DeathmatchGameAIBots"))
             {
@@ -130,6 +130,22 @@ namespace Game.Tests
                 run.Frames(30);
                 Assert.True((GameState.Instance.Location - bot.Location).Length() < 3);
                 Assert.Null(GameCore.Game.LocalAvatar);
+
+                // The zoom keys (read in the render pass): out, out, in puts the camera 2.6 from the bot.
+                Press("ZoomOut", run);
+                Press("ZoomOut", run);
+                Press("ZoomIn", run);
+                Assert.Equal(2.6f, (GameState.Instance.Location - bot.Location - MHelpers.VectorUp * 0.6f).Length(), 3);
+
+                // Crouch stops the physics, so a pushed body halts; Crouch again and it moves on.
+                NetRigidBody body = GameCore.Game.LoadedWorld.MActors.OfType<NetRigidBody>().Single();
+                body.AddImpulse(new MVector(0, 0, 5));
+                Press("Crouch", run);
+                MVector halted = new MVector(body.Location);
+                run.Frames(5);
+                Assert.Equal(halted.ToString(), body.Location.ToString());
+                Press("Crouch", run);
+                Assert.True((body.Location - halted).Length() > 0.1f);
             }
         }
 
@@ -278,10 +294,12 @@ namespace Game.Tests
             File.WriteAllText(file, scene);
         }
 
-        // Arena loaded with no auto join; the named module flags are turned on.
+        // Arena (with a spectator spawn point and a body) loaded with no auto join; the named
+        // module flags are turned on.
         static GameRun Spectating(params string[] flags)
         {
-            var run = new GameRun("Arena.xml", GameRun.Map());
+            var run = new GameRun("Arena.xml", GameRun.Map("<Actor Class=\"PlayerSpawnPoint\" Location=\"20 5 -10\" Team=\"-1\" />"
+                + "<Actor Class=\"NetRigidBody\" Location=\"0 2 20\" />"));
             run.SetModule("AutoSpawn", "0");
             run.SetModule("AutoBalanceTeams", "0");
             foreach (string flag in flags)
