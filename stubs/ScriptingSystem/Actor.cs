@@ -563,7 +563,8 @@ namespace ScriptingSystem
             Engine.WorldMadeNew(this);
         }
 
-        // Removes and frees every actor.
+        // Removes and frees every actor; in the editor each then leaves the world (SetWorld(null)),
+        // where the game's editor actors give up their selection, as in the engine's editor.
         public void UnLoad()
         {
             IsUnloading = true;
@@ -574,6 +575,10 @@ namespace ScriptingSystem
                     MActor actor = (MActor)actors[actors.Count - 1];
                     actors.RemoveAt(actors.Count - 1);
                     actor.DisposeFromWorld();
+                    if (MHelpers.EditorMode)
+                    {
+                        actor.SetActorWorld(null);
+                    }
                 }
                 IndoorVolumes.Clear();
             }

@@ -455,6 +455,7 @@ namespace ScriptingSystem
             s_ZTextBox = AddAxisBox(transformBar, "Z");
 
             ToolStrip simulationBar = MakeToolBar("SimulationToolBar", 300, 25, "Play", "Simulate");
+            simulationBar.Items[1].Click += delegate { MNxPhysics.SimulationStopped = !MNxPhysics.SimulationStopped; };
             ToolStrip windowBar = MakeToolBar("WindowToolBar", 500, 0);
 
             toolBars.ContentPanel.Controls.Add(fileBar);

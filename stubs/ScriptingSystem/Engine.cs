@@ -85,6 +85,7 @@ namespace ScriptingSystem
             MHelpers.Dedicated = dedicated;
             MHelpers.GameApp = !editor;
             MHelpers.EditorMode = editor;
+            MNxPhysics.SimulationStopped = editor;
             MHelpers.GameModuleName = MConfigFile.MainConfig.GetString("GameModule");
             MHelpers.GameModuleCommandLineFlags = string.Join(" ", flags.ToArray());
             MHelpers.ShowStats = MConfigFile.MainConfig.GetBool("ShowStats") || dedicated;

@@ -24,6 +24,7 @@ namespace ScriptingSystem
         static float nxStepTime;
         static float fxStepTime;
 
+        // Engine.Start stops it in the editor; the editor's Simulate button and the console toggle it.
         public static bool SimulationStopped = false;
         public static float MaxTimeStep = 1.0f / 60.0f;
         public static int MaxIterations = 8;

@@ -23,7 +23,7 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(run.Folder, "Media", "Models", "Crate.xml"), "<Model />");
             run.Start("-editor");
             Engine.LoadMap("Scene.xml", true);
-            run.Frames(2);
+            run.Frames(3);
             return run;
         }
 
@@ -39,18 +39,19 @@ namespace Game.Tests
         {
             MEditor.UnSelectAll();
             MEditor.SelectActor(actor);
-            run.Frames(2);
+            run.Frames(3);
         }
 
-        // Moves the mouse over a world point and clicks there in the editor view.
+        // Moves the mouse over a world point and clicks there in the editor view (three host lines).
         static void ClickAt(GameRun run, MVector point)
         {
             MVector screen = MEditor.Project(point);
             MHelpers.HostSetMousePosition((int)screen.x, (int)screen.y);
+            run.Frames(3);
             MInput.HostPress("GUIClick");
-            run.Frames(2);
+            run.Frames(3);
             MInput.HostRelease("GUIClick");
-            run.Frames(1);
+            run.Frames(3);
         }
 
         [Fact]
@@ -62,7 +63,7 @@ namespace Game.Tests
                 RigidBodyObject prop = Find<RigidBodyObject>();
                 Assert.IsType<NxBox>(prop.rigidBody);
                 Select(run, prop);
-                Assert.True(MEditor.SetGridProperty("RigidBodyType", "SPHERE"));
+                Set("RigidBodyType", "SPHERE");
                 Assert.IsType<NxSphere>(prop.rigidBody);
 
                 // A multi-shape actor's Box, Sphere, Clone and Remove buttons change its shapes.
@@ -77,7 +78,7 @@ namespace Game.Tests
                 Assert.Equal(2, multi.rigidBody.GetShapes().Count);
 
                 // A rigid actor's frame gets a box body, and a revolute joint picks that body and
-                // the multi-shape actor, then a limit plane.
+                // the multi-shape actor where they stand, then a limit plane; it keeps its local place.
                 RigidActor rigid = Find<RigidActor>();
                 Select(run, rigid);
                 ClickAt(run, rigid.Location);
@@ -85,16 +86,37 @@ namespace Game.Tests
                 FrameRigidBody body = rigid.m_Frames[0].m_LinkedRBody;
                 Assert.NotNull(body.m_NxActor);
                 Click("Revolute");
-                run.Frames(2);
                 Click("Actor 1");
                 ClickAt(run, rigid.Location);
                 Click("Actor 2");
                 ClickAt(run, multi.Location);
                 Click("Add");
-                MNxJoint joint = (MNxJoint)Member(Member(typeof(RigidActor).Assembly.GetType("JointsEditor"), "s_CurrentJoint"), "m_Joint");
+                MActor jointEditor = (MActor)Member(typeof(RigidActor).Assembly.GetType("JointsEditor"), "s_CurrentJoint");
+                MNxJoint joint = (MNxJoint)Member(jointEditor, "m_Joint");
                 Assert.Same(body.m_NxActor, joint.Actor1);
                 Assert.Same(multi.rigidBody, joint.Actor2);
                 Assert.Equal(1, joint.GetNumLimitPlanes());
+                Assert.Equal("0 1 0", jointEditor.Location.ToString());
+
+                // The editor starts with the simulation stopped; Simulate runs it (a pushed prop
+                // moves) and stops it again.
+                prop.rigidBody.Velocity = new MVector(0, 0, 3);
+                MVector start = new MVector(prop.Location);
+                run.Frames(3);
+                Assert.Equal(start.ToString(), prop.Location.ToString());
+                Click("Simulate");
+                Assert.True((prop.Location - start).Length() > 0.1f);
+                Click("Simulate");
+                MVector stopped = new MVector(prop.Location);
+                run.Frames(3);
+                Assert.Equal(stopped.ToString(), prop.Location.ToString());
+
+                // Another map opened: the grid shows its own actor, not the old joint.
+                File.WriteAllText(Path.Combine(run.Folder, "Media", "Maps", "Second.xml"), "<World><Actor Class=\"RigidBodyObject\" /></World>");
+                Engine.LoadMap("Second.xml", true);
+                run.Frames(3);
+                Select(run, Find<RigidBodyObject>());
+                Assert.IsType<RigidBodyObject>(MEditor.GeneralPropertyGrid.SelectedObject);
             }
         }
 
@@ -111,7 +133,7 @@ namespace Game.Tests
 
                 MEditor.SelectActorOfClass("KynapsePathDataEditor");
                 string file = Path.Combine(run.Folder, "pathdata.pdl");
-                Assert.True(MEditor.SetGridProperty("GraphPath", file));
+                Set("GraphPath", file);
                 Click("Add Vertex");
                 Click("Add Vertex");
                 Click("Add Edge");
@@ -140,12 +162,10 @@ namespace Game.Tests
                 ClickAt(run, rigid.Location);
                 Click("Box");
                 Click("Revolute");
-                run.Frames(2);
                 Click("Actor 1");
                 ClickAt(run, rigid.Location);
-                Assert.True(MEditor.SetGridProperty("Low_Value", "-60"));
-                Assert.True(MEditor.SetGridProperty("High_Value", "-10"));
-                run.Frames(2);
+                Set("Low_Value", "-60");
+                Set("High_Value", "-10");
 
                 // Copying (Clone) gives the same shapes, bodies and joint.
                 string[] saved = { multi.ShapesData, net.ShapesData, rigid.Data };
@@ -186,17 +206,16 @@ namespace Game.Tests
                 ClickAt(run, rigid.Location);
                 Click("Box");
                 Click("Spherical");
-                run.Frames(2);
                 Click("Actor 1");
                 ClickAt(run, rigid.Location);
                 Click("Actor 2");
                 ClickAt(run, Find<MultiShapeActor>().Location);
                 Click("Add");
                 Click("Add");
-                Assert.True(MEditor.SetGridProperty("Low_Value", "-1"));
-                Assert.True(MEditor.SetGridProperty("High_Value", "-0.5"));
+                Set("Low_Value", "-1");
+                Set("High_Value", "-0.5");
                 // A name holding the record separator ends that record early.
-                Assert.True(MEditor.SetGridProperty("Name", "Hinge|Door"));
+                Set("Name", "Hinge|Door");
 
                 // Copy Joint clones the limits, both below zero.
                 Click("Copy Joint");
@@ -307,7 +326,7 @@ namespace Game.Tests
         static void AssertRigidData(string data)
         {
             Assert.Contains("BoxRigidBody;", data);
-            Assert.Matches("RevoluteJoint;\n[0-9]+;", data);
+            Assert.Matches("RevoluteJoint;\n[0-9]+;\n-1;\nLocation:vector:0,1,0;", data);
             Assert.Contains("Low_Value:float:-60;", data);
             Assert.Contains("High_Value:float:-10;", data);
         }
@@ -317,9 +336,17 @@ namespace Game.Tests
             return System.Security.SecurityElement.Escape(text).Replace("\n", "&#10;").Replace("\r", "&#13;");
         }
 
+        // A toolbar button or a grid property, then the frames the host runs after a line.
         static void Click(string button)
         {
             Assert.True(MEditor.ClickToolButton(button), button);
+            Engine.Frames(3);
+        }
+
+        static void Set(string name, string value)
+        {
+            Assert.True(MEditor.SetGridProperty(name, value), name);
+            Engine.Frames(3);
         }
 
         // A field of an object, or a static field of a type (for the game's internal classes).
