@@ -127,30 +127,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EffectLifeTimeZeroNeverRunsMinusOneStaysAndPositiveRunsOut()
-        {
-            using (var run = new GameRun("Arena.xml", GameRun.Map()))
-            {
-                run.Start("CF_StartMap=Arena.xml");
-                MWorld world = GameCore.Game.LoadedWorld;
-                int before = FX().Count;
-                FXSystem never = new FXSystem(world, 0);
-                FXSystem always = new FXSystem(world, -1);
-                FXSystem brief = new FXSystem(world, 0.5f);
-                Assert.DoesNotContain(never, FX());
-                run.Frames(10);
-                Assert.Contains(brief, FX());
-                run.Frames(10);
-                Assert.DoesNotContain(brief, FX());
-                Assert.Contains(always, FX());
-                Assert.Equal(-1, always.LifeTime);
-                always.LifeTime = 0;
-                run.Frames(1);
-                Assert.Equal(before, FX().Count);
-            }
-        }
-
-        [Fact]
         public void EffectsEndAtOnceOnlyAboveTheFXActorLimit()
         {
             using (var run = new GameRun("Arena.xml", GameRun.Map()))

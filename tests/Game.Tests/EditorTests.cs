@@ -167,19 +167,20 @@ namespace Game.Tests
                 Set("Low_Value", "-60");
                 Set("High_Value", "-10");
 
-                // Copying (Clone) gives the same shapes, bodies and joint.
+                // The editor's Copy (Clone) gives the same shapes (kept relative to the actor), bodies
+                // and joint.
                 string[] saved = { multi.ShapesData, net.ShapesData, rigid.Data };
                 MActor[] copies = new MActor[3];
                 MActor[] sources = { multi, net, rigid };
                 for (int i = 0; i < 3; i++)
                 {
                     Select(run, sources[i]);
-                    copies[i] = MEditor.CopySelected();
+                    copies[i] = CopyButton();
+                    Assert.NotSame(sources[i], copies[i]);
                 }
-                run.Frames(3);
-                Assert.Equal(saved[0], ((MultiShapeActor)copies[0]).ShapesData.Replace(" 0,0,8", " 0,0,0"));
+                Assert.Equal(saved[0], ((MultiShapeActor)copies[0]).ShapesData);
                 Assert.Equal(2, ((MultiShapeActor)copies[0]).rigidBody.GetShapes().Count);
-                Assert.Contains("CapsuleShape", ((NetMultiShapeActor)copies[1]).ShapesData);
+                Assert.Equal(saved[1], ((NetMultiShapeActor)copies[1]).ShapesData);
                 AssertRigidData(((RigidActor)copies[2]).Data);
 
                 // Saving writes the texts into the scene; loading reads them back (LF line ends here).
@@ -341,6 +342,15 @@ namespace Game.Tests
         {
             Assert.True(MEditor.ClickToolButton(button), button);
             Engine.Frames(3);
+        }
+
+        // The editor's own Copy (EditToolBar; a rigid actor's toolbar has a Copy button of its own).
+        static MActor CopyButton()
+        {
+            var bar = (System.Windows.Forms.ToolStrip)MEditor.ToolBarsContainer.ContentPanel.Controls["EditToolBar"];
+            bar.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(item => item.Text == "Copy").PerformClick();
+            Engine.Frames(3);
+            return MEditor.SelectedActor;
         }
 
         static void Set(string name, string value)

@@ -14,6 +14,8 @@ namespace Game.Tests
         {
             using (var run = new GameRun("Arena.xml", GameRun.Map()))
             {
+                // Only AutoSpawn joins (the auto-balance join is off).
+                run.SetModule("AutoBalanceTeams", "0");
                 run.Start("CF_StartMap=Arena.xml");
                 run.Frames(10);
                 Assert.NotNull(GameState.Instance);

@@ -163,20 +163,21 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Score limits (0 is none), the time limit deciding by score, and ties. Team scores and
-        /// the deathmatch player's score are set on the server's game state; the time limit comes
-        /// from the level's GameConfig.
+        /// Score limits (0 is none), the time limit deciding by score, and ties. The local player
+        /// (Ace) earns the scores by killing a spawned player: a kill is worth 2 to the team (Viper
+        /// Squad, or Venom Squad when picked in the team select) and 2 to the player (a head shot).
+        /// The time limit comes from the level's GameConfig.
         /// </summary>
         [Theory]
-        [InlineData(true, 3, 0, 3, 0, "Venom Squad won the game!")]
-        [InlineData(true, 0, 0, 0, 0, null)]
-        [InlineData(true, 50, 1, 2, 1, "Venom Squad won the game!")]
-        [InlineData(true, 50, 2, 1, 1, "Viper Squad won the game!")]
-        [InlineData(true, 50, 2, 2, 1, "Game was tied.")]
-        [InlineData(false, 2, 2, 0, 0, "Player won the game!")]
-        [InlineData(false, 0, 5, 0, 0, null)]
-        [InlineData(false, 50, 1, 0, 1, "Player won the game!")]
-        public void ScoreAndTimeLimitsDecideTheWinner(bool teams, int scoreLimit, int score1, int score2, int timeLimit, string result)
+        [InlineData(true, 2, true, false, 0, "Viper Squad won the game!")]
+        [InlineData(true, 0, true, false, 0, null)]
+        [InlineData(true, 50, true, false, 12, "Viper Squad won the game!")]
+        [InlineData(true, 50, true, true, 12, "Venom Squad won the game!")]
+        [InlineData(true, 50, false, false, 12, "Game was tied.")]
+        [InlineData(false, 2, true, false, 0, "Ace won the game!")]
+        [InlineData(false, 0, true, false, 0, null)]
+        [InlineData(false, 50, true, false, 12, "Ace won the game!")]
+        public void ScoreAndTimeLimitsDecideTheWinner(bool teams, int scoreLimit, bool kill, bool venom, int timeLimit, string result)
         {
             string config = timeLimit > 0
                 ? "<Actor Class=\"GameConfig\" GameType=\"" + (teams ? "TEAM_DEATHMATCH" : "DEATHMATCH") + "\" TimeLimitSeconds=\"" + timeLimit + "\" />"
@@ -185,19 +186,33 @@ namespace Game.Tests
             {
                 run.SetModule("TeamGame", teams ? "1" : "0");
                 run.SetModule(teams ? "TeamScoreLimit" : "DeathmatchScoreLimit", scoreLimit.ToString());
+                run.SetModule("AutoSpawn", venom ? "0" : "1");
+                run.SetModule("AutoBalanceTeams", venom ? "0" : "1");
                 run.Start("CF_StartMap=Arena.xml");
+                if (venom)
+                {
+                    MInput.HostPress("PsiPush");
+                    run.Frames(1);
+                    MInput.HostRelease("PsiPush");
+                    Assert.Null(MGUIDialog.HostClick("GUI_SelectTeam", "mguiButton2"));
+                    run.Frames(40);
+                }
+                if (kill)
+                {
+                    MClient.Say("/login admin");
+                    MClient.Say("/rename Ace");
+                    MClient.Say("/spawn Player");
+                    run.Frames(3);
+                    PlayerBase enemy = (PlayerBase)PlayerBase.Players[PlayerBase.Players.Count - 1];
+                    MInput.HostPress("Fire");
+                    for (int i = 0; i < 300 && !enemy.IsDead(); i++)
+                        run.Frames(1);
+                    MInput.HostRelease("Fire");
+                    Assert.True(enemy.IsDead());
+                }
                 Assert.False(GameState.Instance.WonGame);
-                if (teams)
-                {
-                    GameState.Instance.TeamInfos[1].Score = score1;
-                    GameState.Instance.TeamInfos[2].Score = score2;
-                }
-                else
-                {
-                    ((Player)MNetworkClient.ServerNetworkClient.ActorAvatar).Score = score1;
-                }
 
-                run.Frames(45);
+                run.Frames(420);
                 Assert.Equal(result != null, GameState.Instance.WonGame);
                 if (result != null)
                     Assert.Contains(result, run.Output);
