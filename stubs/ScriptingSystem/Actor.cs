@@ -564,7 +564,8 @@ namespace ScriptingSystem
         }
 
         // Removes and frees every actor; in the editor each then leaves the world (SetWorld(null)),
-        // where the game's editor actors give up their selection, as in the engine's editor.
+        // where the game's editor actors give up their selection, and nothing stays selected, as in
+        // the engine's editor.
         public void UnLoad()
         {
             IsUnloading = true;
@@ -581,6 +582,10 @@ namespace ScriptingSystem
                     }
                 }
                 IndoorVolumes.Clear();
+                if (MHelpers.EditorMode)
+                {
+                    MEditor.UnSelectAll();
+                }
             }
             finally
             {

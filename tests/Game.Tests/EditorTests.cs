@@ -115,6 +115,7 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(run.Folder, "Media", "Maps", "Second.xml"), "<World><Actor Class=\"RigidBodyObject\" /></World>");
                 Engine.LoadMap("Second.xml", true);
                 run.Frames(3);
+                Assert.Null(MEditor.GeneralPropertyGrid.SelectedObject);
                 Select(run, Find<RigidBodyObject>());
                 Assert.IsType<RigidBodyObject>(MEditor.GeneralPropertyGrid.SelectedObject);
             }
