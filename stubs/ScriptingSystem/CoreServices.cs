@@ -174,7 +174,8 @@ namespace ScriptingSystem
         }
     }
 
-    // Resources by class: made once and handed back; nothing is loaded (no art in the stand-in).
+    // Resources by class: made once and handed back; nothing is loaded (no art in the stand-in;
+    // a model takes the frames of its placeholder, if any).
     public static class MPrecacher
     {
         static readonly Dictionary<string, object> Cache = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -218,7 +219,7 @@ namespace ScriptingSystem
 
         public static MModel PrecacheModel(string className, string fileName, bool _editOnly)
         {
-            return Get("model", fileName, () => new MModel());
+            return Get("model", fileName, () => new MModel(fileName));
         }
 
         public static MMaterial PrecacheMaterial(string className, string fileName)

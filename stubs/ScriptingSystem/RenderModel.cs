@@ -160,6 +160,9 @@ namespace ScriptingSystem
 
     // A model. No art is loaded: a model is a frame tree (frames are made when first asked for),
     // a bounding box (the user box, or a small default) and animations that run on the clock.
+    // A precached model whose file is found in the media (placeholder for missing art, plain XML:
+    // <Model><Frame Name="f" Turn="pitch yaw roll"><Frame Name="child" /></Frame></Model>) starts
+    // with those frames under their parents, each turned locally by its degrees.
     // An animation file found in the media (placeholder for missing art, plain XML:
     // <Animation><Frame Name="f" Start="x y z" End="x y z" /></Animation>) moves each named
     // frame's local translation from Start to End over the animation; Update poses the frames
@@ -237,6 +240,29 @@ namespace ScriptingSystem
             LODRatio = 1f;
             root = new MModelFrame("", false);
             root.Model = this;
+        }
+
+        internal MModel(string fileName)
+            : this()
+        {
+            XmlDocument doc = ReadPlaceholder(fileName);
+            if (doc != null)
+                AddFrames(root, doc.DocumentElement);
+        }
+
+        static void AddFrames(MModelFrame parent, XmlElement element)
+        {
+            foreach (XmlNode node in element.ChildNodes)
+            {
+                XmlElement child = node as XmlElement;
+                if (child == null || child.Name != "Frame")
+                    continue;
+                MModelFrame frame = new MModelFrame(child.GetAttribute("Name"), true);
+                MVector turn = MVector.FromString(child.GetAttribute("Turn")) * ((float)Math.PI / 180f);
+                frame.TransformationMatrix.SetRotations(turn.x, turn.y, turn.z);
+                parent.AddChild(frame);
+                AddFrames(frame, child);
+            }
         }
 
         public string FileName { get; private set; }
@@ -483,11 +509,12 @@ namespace ScriptingSystem
             return animationSet.Animations.Count - 1;
         }
 
-        static void ReadKeys(string fileName, Animation animation)
+        // The placeholder file of that name in the media's models, or null.
+        static XmlDocument ReadPlaceholder(string fileName)
         {
             string path = fileName;
             if (!MHelpers.FindFile(ref path, "Models"))
-                return;
+                return null;
             XmlDocument doc = new XmlDocument();
             try
             {
@@ -495,9 +522,17 @@ namespace ScriptingSystem
             }
             catch (Exception e)
             {
-                MHelpers.Printf("Can't read animation " + path + ": " + e.Message);
-                return;
+                MHelpers.Printf("Can't read placeholder " + path + ": " + e.Message);
+                return null;
             }
+            return doc;
+        }
+
+        static void ReadKeys(string fileName, Animation animation)
+        {
+            XmlDocument doc = ReadPlaceholder(fileName);
+            if (doc == null)
+                return;
             foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {
                 XmlElement element = node as XmlElement;

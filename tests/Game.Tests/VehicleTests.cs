@@ -112,20 +112,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GunnerSeatFiresAndPassengerSeatShootsThePlayersOwnWeapon()
+        public void GunnerSeatsFireAtWhatIsAheadAndPassengerSeatShootsThePlayersOwnWeapon()
         {
-            // From behind the truck the closest seat is the gunner's; its gun fires along the truck.
-            using (GameRun run = Start(TruckMap("0", "<Actor Class=\"CFTruck\" Location=\"0 0.3 40\" />")))
-            {
-                CFTruck truck = All<CFTruck>().First(t => t.Location.z < 20);
-                CFTruck target = All<CFTruck>().First(t => t.Location.z > 20);
-                Tap(run, "ACTIVATE");
-                Assert.IsType<TurretGunnerSeat>(truck.GetSeatOfPawn(Me()));
-                // The gun takes no input for 1.5 s after boarding.
-                run.Frames(50);
-                Hold(run, "Fire", 10);
-                Assert.True(target.GetHealth() < target.GetMaxHealth());
-            }
+            // Off the axes through the origin, the player spawns in a gunner's entry box looking at the
+            // vehicle, and a barrel stands 20 m ahead of the gun: the truck's (1.7 up, 1.5 back) fires
+            // along the truck, the helicopter's (at its hull) along its heading.
+            string[] maps = {
+                "<Actor Class=\"PlayerSpawnPoint\" Location=\"-11.5 0 4.4\" Rotation=\"0 30 0\" Team=\"1\" />"
+                    + "<Actor Class=\"CFTruck\" Location=\"-10 0.3 7\" Rotation=\"0 30 0\" /><Actor Class=\"OilBarrel\" Location=\"-0.75 2 23\" />",
+                "<Actor Class=\"PlayerSpawnPoint\" Location=\"11.5 0 -9.7\" Rotation=\"0 -7 0\" Team=\"1\" />"
+                    + "<Actor Class=\"CFHelicopter\" Location=\"12 1 -8\" Rotation=\"0 90 0\" /><Actor Class=\"OilBarrel\" Location=\"32 0.75 -8\" />" };
+            foreach (string map in maps)
+                using (GameRun run = Start("<World>" + Floor + map + "</World>"))
+                {
+                    OilBarrel barrel = All<OilBarrel>().Single();
+                    Tap(run, "ACTIVATE");
+                    Vehicle.Seat seat = All<Vehicle>().Single().GetSeatOfPawn(Me());
+                    Assert.True(seat is TurretGunnerSeat || seat is HelicopterTurretGunnerSeat);
+                    // The truck's gun takes no input for 1.5 s after boarding.
+                    run.Frames(80);
+                    Hold(run, "Fire", 10);
+                    Assert.True(barrel.GetHealth() < barrel.GetMaxHealth());
+                }
             // From the truck's right side the closest seat is the passenger's.
             using (GameRun run = Start(TruckMap("90", "<Actor Class=\"OilBarrel\" Location=\"6 1.85 12.5\" />")))
             {
