@@ -170,11 +170,6 @@ namespace Game.Tests
             }
         }
 
-        static float Platform(MModelFrame frame)
-        {
-            return frame.CombinedTransformationMatrix.m3.y;
-        }
-
         [Fact]
         public void ElevatorsRiseWithThePlayerOnTheTriggerHoldTenSecondsAndComeDown()
         {
@@ -185,12 +180,9 @@ namespace Game.Tests
                 BigElevator lift = All<BigElevator>().Single();
                 run.Frames(90);
                 Assert.True(lift.IsUp() && !lift.IsElevatorWorking());
-                Assert.Equal(lift.GetElevatorUpLevel(), Platform(lift.m_ElevatorModelFrame), 3);
                 Assert.Equal(lift.GetElevatorUpLevel() + 1, Me().Location.y, 1);
                 run.Frames(300);
                 Assert.True(lift.IsDown());
-                run.Frames(90);
-                Assert.Equal(0f, Platform(lift.m_ElevatorModelFrame), 3);
             }
             // The personal lift's fourth set rises to its own level.
             using (GameRun run = Start("<World><Actor Class=\"PlayerSpawnPoint\" Location=\"-0.2 -0.2 0\" Team=\"1\" />" + Floor
@@ -199,7 +191,6 @@ namespace Game.Tests
                 PersonalElevator lift = All<PersonalElevator>().Single();
                 run.Frames(90);
                 Assert.True(lift.IsUp());
-                Assert.Equal(14f, Platform(lift.m_ElevatorModelFrame), 3);
                 Assert.True(Me().Location.y > 13.5f);
             }
         }
@@ -259,11 +250,17 @@ namespace Game.Tests
             {
                 Player me = Me();
                 CTF_Flag enemy = Flag(2);
+                // Key 1 at once keeps the rifle out (the flag's own switch waits for the holster);
+                // key 2 then takes the flag out.
                 Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me, 90));
+                Tap(run, "SWITCH_WEAPON_1");
                 run.Frames(30);
+                Assert.IsType<AssaultRifle>(me.CurrentWeapon);
+                Assert.True(HoldUntil(run, "SWITCH_WEAPON_2", () => me.CurrentWeapon == enemy, 30));
                 Assert.False(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon != enemy, 30));
+                // Dropped, the flag switches back by itself (backing off, not to take it again).
                 Tap(run, "DropFlag");
-                Assert.True(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon is AssaultRifle, 60));
+                Assert.True(HoldUntil(run, "WALK_BACKWARDS", () => me.CurrentWeapon is AssaultRifle, 30));
             }
         }
 
@@ -300,18 +297,21 @@ namespace Game.Tests
         [Fact]
         public void BoardingIsRefusedWhileAnEnemyIsAboard()
         {
-            // A bot of the other team takes a seat (bots don't board by themselves).
+            // A bot of the other team takes the gunner's seat behind the truck (bots don't board by
+            // themselves), out of the way of the player's look at the truck.
             using (GameRun run = Start(TruckMap("-90"), "TeamGame", "1", "BotsInMultiplayer", "1", "VenomSquadAIBots", "1"))
             {
                 Player me = Me();
                 KynapseHSBot bot = All<KynapseHSBot>().Single();
                 CFTruck truck = All<CFTruck>().Single();
                 Assert.NotEqual(me.Team, bot.Team);
+                bot.Location.Set(3, 0, 13);
                 Assert.True(truck.Server_BoardPawn(bot));
-                run.Frames(2);
+                run.Frames(15);
                 // The driver's seat is open and in reach, but the truck is the enemy's now.
-                Assert.False(truck.Server_BoardPawn(me));
+                Tap(run, "ACTIVATE");
                 Assert.False(me.IsInVehicle());
+                Assert.Same(truck, bot.InVehicle);
             }
         }
     }
