@@ -108,7 +108,7 @@ namespace ScriptingSystem
         public bool IsFrozen { get; set; }
 
         // The engine's movement step: a projectile flies (MoveProjectile), anything else moves by
-        // its velocity over the frame (MWorld.RunPhysics). No gravity, no ground, no friction.
+        // its velocity over the frame (MWorld.RunPhysics; a character falls and lands there).
         public virtual void Tick()
         {
             if (!MoveProjectile() && myWorld != null)
@@ -471,10 +471,11 @@ namespace ScriptingSystem
 
         static partial void TickAI(MWorld world);
 
-        // One world tick: the logic core's TickWorld (which ticks the actors), then first-tick
-        // flags and LifeTime, then the AI hook.
+        // One world tick: ground friction, the logic core's TickWorld (which ticks the actors), then
+        // first-tick flags and LifeTime, then the AI hook.
         public void Tick()
         {
+            ApplyGroundFriction();
             MActor[] present = new MActor[actors.Count];
             actors.CopyTo(present);
             LogicCore core = Engine.Core;
@@ -563,7 +564,9 @@ namespace ScriptingSystem
             Engine.WorldMadeNew(this);
         }
 
-        // Removes and frees every actor.
+        // Removes and frees every actor; in the editor each then leaves the world (SetWorld(null)),
+        // where the game's editor actors give up their selection, and nothing stays selected, as in
+        // the engine's editor.
         public void UnLoad()
         {
             IsUnloading = true;
@@ -574,8 +577,16 @@ namespace ScriptingSystem
                     MActor actor = (MActor)actors[actors.Count - 1];
                     actors.RemoveAt(actors.Count - 1);
                     actor.DisposeFromWorld();
+                    if (MHelpers.EditorMode)
+                    {
+                        actor.SetActorWorld(null);
+                    }
                 }
                 IndoorVolumes.Clear();
+                if (MHelpers.EditorMode)
+                {
+                    MEditor.UnSelectAll();
+                }
             }
             finally
             {

@@ -91,6 +91,7 @@ namespace ScriptingSystem
             MHelpers.Dedicated = dedicated;
             MHelpers.GameApp = !editor;
             MHelpers.EditorMode = editor;
+            MNxPhysics.SimulationStopped = editor;
             MHelpers.GameModuleName = MConfigFile.MainConfig.GetString("GameModule");
             MHelpers.GameModuleCommandLineFlags = string.Join(" ", flags.ToArray());
             MHelpers.ShowStats = MConfigFile.MainConfig.GetBool("ShowStats") || dedicated;
@@ -187,6 +188,7 @@ namespace ScriptingSystem
                 Core.FrameRender();
                 MGUISystem.UpdateMessageBox();
             }
+            MInput.EndFrame();
         }
 
         public static void Frames(int count)

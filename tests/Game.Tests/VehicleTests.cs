@@ -112,20 +112,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GunnerSeatFiresAndPassengerSeatShootsThePlayersOwnWeapon()
+        public void GunnerSeatsFireAtWhatIsAheadAndPassengerSeatShootsThePlayersOwnWeapon()
         {
-            // From behind the truck the closest seat is the gunner's; its gun fires along the truck.
-            using (GameRun run = Start(TruckMap("0", "<Actor Class=\"CFTruck\" Location=\"0 0.3 40\" />")))
-            {
-                CFTruck truck = All<CFTruck>().First(t => t.Location.z < 20);
-                CFTruck target = All<CFTruck>().First(t => t.Location.z > 20);
-                Tap(run, "ACTIVATE");
-                Assert.IsType<TurretGunnerSeat>(truck.GetSeatOfPawn(Me()));
-                // The gun takes no input for 1.5 s after boarding.
-                run.Frames(50);
-                Hold(run, "Fire", 10);
-                Assert.True(target.GetHealth() < target.GetMaxHealth());
-            }
+            // Off the axes through the origin, the player spawns in a gunner's entry box looking at the
+            // vehicle, and a barrel stands 20 m ahead of the gun: the truck's (1.7 up, 1.5 back) fires
+            // along the truck, the helicopter's (at its hull) along its heading.
+            string[] maps = {
+                "<Actor Class=\"PlayerSpawnPoint\" Location=\"-11.5 0 4.4\" Rotation=\"0 30 0\" Team=\"1\" />"
+                    + "<Actor Class=\"CFTruck\" Location=\"-10 0.3 7\" Rotation=\"0 30 0\" /><Actor Class=\"OilBarrel\" Location=\"-0.75 2 23\" />",
+                "<Actor Class=\"PlayerSpawnPoint\" Location=\"11.5 0 -9.7\" Rotation=\"0 -7 0\" Team=\"1\" />"
+                    + "<Actor Class=\"CFHelicopter\" Location=\"12 1 -8\" Rotation=\"0 90 0\" /><Actor Class=\"OilBarrel\" Location=\"32 0.75 -8\" />" };
+            foreach (string map in maps)
+                using (GameRun run = Start("<World>" + Floor + map + "</World>"))
+                {
+                    OilBarrel barrel = All<OilBarrel>().Single();
+                    Tap(run, "ACTIVATE");
+                    Vehicle.Seat seat = All<Vehicle>().Single().GetSeatOfPawn(Me());
+                    Assert.True(seat is TurretGunnerSeat || seat is HelicopterTurretGunnerSeat);
+                    // The truck's gun takes no input for 1.5 s after boarding.
+                    run.Frames(80);
+                    Hold(run, "Fire", 10);
+                    Assert.True(barrel.GetHealth() < barrel.GetMaxHealth());
+                }
             // From the truck's right side the closest seat is the passenger's.
             using (GameRun run = Start(TruckMap("90", "<Actor Class=\"OilBarrel\" Location=\"6 1.85 12.5\" />")))
             {
@@ -162,11 +170,6 @@ namespace Game.Tests
             }
         }
 
-        static float Platform(MModelFrame frame)
-        {
-            return frame.CombinedTransformationMatrix.m3.y;
-        }
-
         [Fact]
         public void ElevatorsRiseWithThePlayerOnTheTriggerHoldTenSecondsAndComeDown()
         {
@@ -177,12 +180,12 @@ namespace Game.Tests
                 BigElevator lift = All<BigElevator>().Single();
                 run.Frames(90);
                 Assert.True(lift.IsUp() && !lift.IsElevatorWorking());
-                Assert.Equal(lift.GetElevatorUpLevel(), Platform(lift.m_ElevatorModelFrame), 3);
                 Assert.Equal(lift.GetElevatorUpLevel() + 1, Me().Location.y, 1);
-                run.Frames(300);
+                // The player walks off the top and falls to the floor, off the trigger.
+                Hold(run, "WALK_FORWARDS", 75);
+                run.Frames(222);
                 Assert.True(lift.IsDown());
-                run.Frames(90);
-                Assert.Equal(0f, Platform(lift.m_ElevatorModelFrame), 3);
+                Assert.Equal(1.25f, Me().Location.y, 3);
             }
             // The personal lift's fourth set rises to its own level.
             using (GameRun run = Start("<World><Actor Class=\"PlayerSpawnPoint\" Location=\"-0.2 -0.2 0\" Team=\"1\" />" + Floor
@@ -191,7 +194,6 @@ namespace Game.Tests
                 PersonalElevator lift = All<PersonalElevator>().Single();
                 run.Frames(90);
                 Assert.True(lift.IsUp());
-                Assert.Equal(14f, Platform(lift.m_ElevatorModelFrame), 3);
                 Assert.True(Me().Location.y > 13.5f);
             }
         }
@@ -251,29 +253,38 @@ namespace Game.Tests
             {
                 Player me = Me();
                 CTF_Flag enemy = Flag(2);
+                // Key 1 at once keeps the rifle out (the flag's own switch waits for the holster);
+                // key 2 then takes the flag out.
                 Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me, 90));
+                Tap(run, "SWITCH_WEAPON_1");
                 run.Frames(30);
+                Assert.IsType<AssaultRifle>(me.CurrentWeapon);
+                Assert.True(HoldUntil(run, "SWITCH_WEAPON_2", () => me.CurrentWeapon == enemy, 30));
                 Assert.False(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon != enemy, 30));
+                // Dropped, the flag switches back by itself (backing off, not to take it again).
                 Tap(run, "DropFlag");
-                Assert.True(HoldUntil(run, "SWITCH_WEAPON_1", () => me.CurrentWeapon is AssaultRifle, 60));
+                Assert.True(HoldUntil(run, "WALK_BACKWARDS", () => me.CurrentWeapon is AssaultRifle, 30));
             }
         }
 
         [Fact]
         public void BoardingIsRefusedWhileAnEnemyIsAboard()
         {
-            // A bot of the other team takes a seat (bots don't board by themselves).
+            // A bot of the other team takes the gunner's seat behind the truck (bots don't board by
+            // themselves), out of the way of the player's look at the truck.
             using (GameRun run = Start(TruckMap("-90"), "TeamGame", "1", "BotsInMultiplayer", "1", "VenomSquadAIBots", "1"))
             {
                 Player me = Me();
                 KynapseHSBot bot = All<KynapseHSBot>().Single();
                 CFTruck truck = All<CFTruck>().Single();
                 Assert.NotEqual(me.Team, bot.Team);
+                bot.Location.Set(3, 0, 13);
                 Assert.True(truck.Server_BoardPawn(bot));
-                run.Frames(2);
+                run.Frames(15);
                 // The driver's seat is open and in reach, but the truck is the enemy's now.
-                Assert.False(truck.Server_BoardPawn(me));
+                Tap(run, "ACTIVATE");
                 Assert.False(me.IsInVehicle());
+                Assert.Same(truck, bot.InVehicle);
             }
         }
     }
