@@ -287,13 +287,14 @@ namespace ScriptingSystem
             }
         }
 
-        // A new process starts with every static field at its default (an initializer that sets
-        // the default is no code at all).
+        // A new process starts with every static field at its default: the fields of a type with
+        // no static initializer (one that sets only defaults is no code at all) are cleared here;
+        // the others are set again by their initializers.
         static void ClearStatics(Type[] types)
         {
             foreach (Type t in types)
             {
-                if (t == null || t.IsGenericTypeDefinition)
+                if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer != null)
                 {
                     continue;
                 }

@@ -90,6 +90,20 @@ namespace ScriptingSystem
             }
         }
 
+        // A new start: nothing held, the mouse at rest.
+        internal static void ResetStatics()
+        {
+            foreach (InputControl control in controls)
+            {
+                control.Down = false;
+                control.JustPressed = false;
+            }
+            mouseYaw = 0;
+            mousePitch = 0;
+            MouseDeltaX = 0;
+            MouseDeltaY = 0;
+        }
+
         public static void HostPress(string controlName)
         {
             InputControl control = controls[GetControlHandle(controlName) - 1];

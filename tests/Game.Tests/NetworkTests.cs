@@ -216,26 +216,27 @@ namespace Game.Tests
                     Player me = (Player)GameCore.Game.LocalAvatar;
                     CTF_Flag own = CTF_Flag.CTF_Flags.Single(f => f.Team == 1), enemy = CTF_Flag.CTF_Flags.Single(f => f.Team == 2);
                     // The client's player spawns on our stand, takes our flag and walks off with it.
-                    Assert.True(run.Until(() => own.Owner is Player && own.Owner != me, 20), string.Join(";", Player.Players.Cast<Player>().Select(p => p.PlayerName + " " + p.Location + " dead " + p.IsDead() + " team " + p.Team)) + " flag " + own.Location + " " + own.IsAtHome + run.Output + "CLIENT" + client.Output + GameCore.Game.LoadedWorld.MActors.Count);
+                    Assert.True(run.Until(() => own.Owner is Player && own.Owner != me, 20), run.Output);
                     client.Send("press WALK_BACKWARDS");
-                    Assert.True(run.Until(() => own.Location.z < 3), "step1 " + me.Location + " own " + own.Location + " " + own.HasOwner() + " enemy " + enemy.Owner);
+                    Assert.True(run.Until(() => own.Location.z < -4));
                     client.Send("release WALK_BACKWARDS");
 
                     // We take theirs to our stand: no capture while ours is away.
-                    Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me), "step2 " + me.Location + " own " + own.Location + " " + own.HasOwner() + " enemy " + enemy.Owner);
-                    Assert.True(HoldUntil(run, "WALK_BACKWARDS", () => me.Location.z < 6.5f), "step3 " + me.Location + " own " + own.Location + " " + own.HasOwner() + " enemy " + enemy.Owner);
+                    Assert.True(HoldUntil(run, "WALK_FORWARDS", () => enemy.Owner == me));
+                    Assert.True(HoldUntil(run, "WALK_BACKWARDS", () => me.Location.z < 6.5f));
                     run.Frames(10);
                     Assert.Same(me, enemy.Owner);
                     Assert.Equal(0, GameState.Instance.TeamInfos[1].Score);
 
                     // It dies and drops ours, which goes home 25 s later: then the capture.
                     client.Send("press Suicide");
-                    Assert.True(run.Until(() => !own.HasOwner()), "step4 " + me.Location + " own " + own.Location + " " + own.HasOwner() + " enemy " + enemy.Owner);
+                    Assert.True(run.Until(() => !own.HasOwner()));
                     run.Frames(25 * 30 - 20);
                     Assert.False(own.IsAtHome);
                     run.Frames(20);
                     Assert.True(own.IsAtHome);
                     Assert.Contains("Viper Flag Returned!", run.Output);
+                    run.Frames(5);
                     Assert.Equal(1, GameState.Instance.TeamInfos[1].Score);
                     Assert.Equal(5, me.Score);
                 }
