@@ -31,6 +31,12 @@ namespace ScriptingSystem
 
         public static int FrameCount { get; private set; }
 
+        // A server listens or a client is connected: the engine's frames then go on in real time.
+        public static bool IsNetworked
+        {
+            get { return MServer.IsListening || MClient.IsConnected; }
+        }
+
         // Set by MHelpers.ShutdownApp / RestartApp / ChangeModule; the host then calls Shutdown.
         public static bool ShutdownRequested { get; internal set; }
 
@@ -100,6 +106,7 @@ namespace ScriptingSystem
             }
             if (again)
             {
+                ClearStatics(GameTypes(gameAssembly));
                 RunTypeInitializers(new Type[] { coreType }, null);
             }
             try
@@ -245,6 +252,8 @@ namespace ScriptingSystem
             finally
             {
                 Core = null;
+                MClient.Disconnect();
+                MServer.Disconnect();
             }
         }
 
@@ -275,6 +284,27 @@ namespace ScriptingSystem
             catch (ReflectionTypeLoadException e)
             {
                 return e.Types;
+            }
+        }
+
+        // A new process starts with every static field at its default: the fields of a type with
+        // no static initializer (one that sets only defaults is no code at all) are cleared here;
+        // the others are set again by their initializers.
+        static void ClearStatics(Type[] types)
+        {
+            foreach (Type t in types)
+            {
+                if (t == null || t.IsGenericTypeDefinition || t.TypeInitializer != null)
+                {
+                    continue;
+                }
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsLiteral)
+                    {
+                        f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                    }
+                }
             }
         }
 

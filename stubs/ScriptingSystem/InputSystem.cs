@@ -90,6 +90,20 @@ namespace ScriptingSystem
             }
         }
 
+        // A new start: nothing held, the mouse at rest.
+        internal static void ResetStatics()
+        {
+            foreach (InputControl control in controls)
+            {
+                control.Down = false;
+                control.JustPressed = false;
+            }
+            mouseYaw = 0;
+            mousePitch = 0;
+            MouseDeltaX = 0;
+            MouseDeltaY = 0;
+        }
+
         public static void HostPress(string controlName)
         {
             InputControl control = controls[GetControlHandle(controlName) - 1];
@@ -167,13 +181,16 @@ namespace ScriptingSystem
         }
 
         /// <summary>
-        /// A client's key state for the server; in one process it reaches the local avatar's
-        /// Server_HandleNetworkKeyInput.
+        /// A client's key state for the server: it reaches its avatar's
+        /// Server_HandleNetworkKeyInput (the local avatar while not connected to another process).
         /// </summary>
         public static void Client_SendKey(int networkHandle, bool isDown)
         {
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Key);
+            frame.WriteBool(isDown);
+            frame.WriteInt(networkHandle);
             MActor avatar = LocalAvatar();
-            if (avatar != null)
+            if (!MClient.SendToServer(frame) && avatar != null)
             {
                 avatar.Server_HandleNetworkKeyInput(isDown, networkHandle);
             }
@@ -186,12 +203,15 @@ namespace ScriptingSystem
 
         /// <summary>
         /// Sends mouseYaw and mousePitch to the avatar's Server_HandleNetworkMouseUpdate (null: the
-        /// local avatar).
+        /// local avatar; on a server of another process, the client's avatar).
         /// </summary>
         public static void Client_SendMouseUpdate(MActor avatar)
         {
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Mouse);
+            frame.WriteFloat(mouseYaw);
+            frame.WriteFloat(mousePitch);
             MActor target = avatar ?? LocalAvatar();
-            if (target != null)
+            if (!MClient.SendToServer(frame) && target != null)
             {
                 target.Server_HandleNetworkMouseUpdate(mouseYaw, mousePitch);
             }
