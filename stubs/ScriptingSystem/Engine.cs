@@ -31,10 +31,11 @@ namespace ScriptingSystem
 
         public static int FrameCount { get; private set; }
 
-        // A server listens or a client is connected: the engine's frames then go on in real time.
+        // A server listens, or a client is connected or looks for LAN servers: the engine's frames
+        // then go on in real time.
         public static bool IsNetworked
         {
-            get { return MServer.IsListening || MClient.IsConnected; }
+            get { return MServer.IsListening || MClient.IsConnected || MClient.IsBroadcasting(); }
         }
 
         // Set by MHelpers.ShutdownApp / RestartApp / ChangeModule; the host then calls Shutdown.
