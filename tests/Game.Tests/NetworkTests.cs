@@ -36,9 +36,10 @@ namespace Game.Tests
             return GameCore.Game.LoadedWorld.MActors.OfType<T>().ToArray();
         }
 
-        // Floor, spawn points for both teams, a truck 3 m in front of team 1's spawn point.
+        // Floor, spawn points for both teams, a truck 3 m in front of team 1's, a barrel 5 m in front of team 2's.
         const string TruckMap = "<World><Actor Class=\"PlayerSpawnPoint\" Location=\"0 0 10\" Team=\"1\" />"
             + "<Actor Class=\"PlayerSpawnPoint\" Location=\"40 0 10\" Team=\"2\" />"
+            + "<Actor Class=\"OilBarrel\" Location=\"40 0.5 15\" />"
             + "<Actor Class=\"MultiShapeActor\" Location=\"0 -0.75 0\" Kinematic=\"true\" "
             + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 100,1,100 Mass=1|\" />"
             + "<Actor Class=\"CFTruck\" Location=\"0 0.3 13\" Rotation=\"0 -90 0\" /></World>";
@@ -75,14 +76,16 @@ namespace Game.Tests
                 server.Send("press ACTIVATE");
                 Assert.True(run.Until(() => truck.GetSeatOfPawn(host) != null));
 
-                // The client's own keys act on the server: walking moves it, Suicide kills it.
-                MVector start = new MVector(me.Location);
-                MInput.HostPress("WALK_BACKWARDS");
-                Assert.True(run.Until(() => (me.Location - start).Length() > 1));
-                MInput.HostRelease("WALK_BACKWARDS");
+                // The client's own keys act on the server: its shots hurt the barrel in front of it,
+                // Suicide kills it.
+                OilBarrel barrel = All<OilBarrel>().Single();
+                MInput.HostPress("Fire");
+                Assert.True(run.Until(() => barrel.GetHealth() < 20));
+                MInput.HostRelease("Fire");
                 MInput.HostPress("Suicide");
                 Assert.True(run.Until(() => me.Deaths == 1), server.Output);
                 Assert.Equal(-1, me.Score);
+                Assert.Contains("Client died.", server.Output);
 
                 // Fire respawns it after the delay; its new rifle launches a grenade: the alt ammo.
                 Assert.True(run.Until(() =>
@@ -96,7 +99,6 @@ namespace Game.Tests
                 int alt = me.CurrentWeapon.GetTotalAltAmmo();
                 MInput.HostPress("AltFire");
                 Assert.True(run.Until(() => me.CurrentWeapon.GetTotalAltAmmo() < alt));
-                Assert.True(server.WaitFor("Client"), server.Output);
             }
         }
 
