@@ -353,7 +353,7 @@ namespace ScriptingSystem
     }
 
     /// <summary>
-    /// Connection statistics; the stand-in has no connection, so every count stays 0.
+    /// Connection statistics; the stand-in keeps none, so every count stays 0.
     /// </summary>
     public class MRakNetStatisticsStruct
     {
