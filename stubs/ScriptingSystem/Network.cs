@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 
@@ -364,12 +365,12 @@ namespace ScriptingSystem
             {
                 Console.WriteLine(text ?? "");
             }
+            MMessagePacket frame = NetConnection.Frame(NetFrame.Text);
+            frame.WriteString(text ?? "");
             foreach (MNetworkClient remote in remoteClients)
             {
                 if (remote.Authorized && (client == null || client == remote))
                 {
-                    MMessagePacket frame = NetConnection.Frame(NetFrame.Text);
-                    frame.WriteString(text ?? "");
                     remote.Connection.Send(frame);
                 }
             }
@@ -649,9 +650,7 @@ namespace ScriptingSystem
                     }
                 }
             }
-            List<MNetworkActor> ordered = new List<MNetworkActor>(actors);
-            ordered.Sort((a, b) => a.m_NetworkSynchOrder != b.m_NetworkSynchOrder ? a.m_NetworkSynchOrder.CompareTo(b.m_NetworkSynchOrder) : actors.IndexOf(a).CompareTo(actors.IndexOf(b)));
-            foreach (MNetworkActor actor in ordered)
+            foreach (MNetworkActor actor in actors.OrderBy(a => a.m_NetworkSynchOrder))
             {
                 ushort id = actor.objectID;
                 bool fresh = actor.Server_FirstNetworkStep();
@@ -690,10 +689,7 @@ namespace ScriptingSystem
                     }
                     if (!packets.IsEmpty)
                     {
-                        MMessagePacket data = NetConnection.Frame(NetFrame.Data);
-                        data.WriteUShort(id);
-                        packets.WriteTo(data);
-                        client.Connection.Send(data);
+                        client.Connection.Send(DataFrame(id, packets));
                     }
                 }
             }
@@ -710,6 +706,15 @@ namespace ScriptingSystem
                     }
                 }
             }
+        }
+
+        // What an actor wrote, for its copy on a client.
+        internal static MMessagePacket DataFrame(ushort id, MNetworkActorPackets packets)
+        {
+            MMessagePacket data = NetConnection.Frame(NetFrame.Data);
+            data.WriteUShort(id);
+            packets.WriteTo(data);
+            return data;
         }
 
         internal static void ResetStatics()
@@ -777,13 +782,14 @@ namespace ScriptingSystem
         }
 
         static readonly List<ClientMessage> outgoing = new List<ClientMessage>();
-        static readonly List<KeyValuePair<MNetworkActor, MMessagePacket>> recordingPackets = new List<KeyValuePair<MNetworkActor, MMessagePacket>>();
+        static readonly List<MNetworkActorPackets> recordingPackets = new List<MNetworkActorPackets>();
         static readonly List<string[]> servers = new List<string[]>();
         static readonly Queue<byte[]> incoming = new Queue<byte[]>();
         static NetConnection server;
         static bool synching;
         static string serverAddress = "";
         static uint myServerID;
+        static MWorld clientWorld;
         static bool connectedCalled;
         static BinaryWriter recording;
         static float recordingStart;
@@ -791,7 +797,10 @@ namespace ScriptingSystem
         static UdpClient broadcastSocket;
         static int broadcastPort;
 
-        public static bool IsConnected { get; private set; }
+        public static bool IsConnected
+        {
+            get { return server != null || playback != null; }
+        }
 
         public static string LastError { get; private set; }
 
@@ -827,7 +836,6 @@ namespace ScriptingSystem
             StopClientBroadcasting();
             outgoing.Clear();
             servers.Clear();
-            IsConnected = false;
             LastError = null;
         }
 
@@ -860,7 +868,6 @@ namespace ScriptingSystem
                 playback = new BinaryReader(File.OpenRead(path));
                 MHelpers.PlaybackTime = 0;
                 serverAddress = address;
-                IsConnected = true;
                 return true;
             }
             string host = address;
@@ -880,7 +887,6 @@ namespace ScriptingSystem
             }
             MServer.Disconnect();
             serverAddress = address;
-            IsConnected = true;
             if (MConfigFile.MainConfig.GetBool("RecordGame"))
             {
                 string folder = MHelpers.ResolveMediaPath(MConfigFile.MainConfig.GetString("SearchPath") + "/" + MHelpers.GameModuleName + "/Recordings");
@@ -898,7 +904,6 @@ namespace ScriptingSystem
         {
             LastError = "Can't connect to " + address + ": " + reason + ".";
             Console.WriteLine(LastError);
-            IsConnected = false;
             return false;
         }
 
@@ -926,7 +931,7 @@ namespace ScriptingSystem
             incoming.Clear();
             connectedCalled = false;
             myServerID = 0;
-            IsConnected = false;
+            clientWorld = null;
         }
 
         // The server is gone (closed, kicked, refused) or the replay has ended.
@@ -1009,7 +1014,7 @@ namespace ScriptingSystem
             {
                 case NetFrame.Map:
                     myServerID = frame.ReadUInt();
-                    Engine.LoadMap(frame.ReadString(), false);
+                    clientWorld = Engine.LoadMap(frame.ReadString(), false);
                     if (server != null && core != null && Engine.Core == core)
                     {
                         if (!connectedCalled)
@@ -1061,15 +1066,7 @@ namespace ScriptingSystem
         // of its class, under the server's network id.
         static MNetworkActor Spawn(ushort id, string className, string mapKey)
         {
-            LogicCore core = Engine.Core;
-            MWorld world = null;
-            foreach (MWorld w in MWorld.AllWorlds)
-            {
-                if (!w.IsServer && w.FileName.Length > 0)
-                {
-                    world = w;
-                }
-            }
+            MWorld world = clientWorld;
             if (world == null)
             {
                 return null;
@@ -1102,14 +1099,9 @@ namespace ScriptingSystem
         /// </summary>
         internal static void Flush()
         {
-            foreach (KeyValuePair<MNetworkActor, MMessagePacket> written in recordingPackets)
+            foreach (MNetworkActorPackets written in recordingPackets)
             {
-                MMessagePacket data = NetConnection.Frame(NetFrame.Data);
-                data.WriteUShort(written.Key.objectID);
-                data.WriteBytes(new byte[0]);
-                data.WriteBytes(written.Value.GetBytes());
-                data.WriteBytes(new byte[0]);
-                Record(data.GetBytes());
+                Record(MServer.DataFrame(written.Actor.objectID, written).GetBytes());
             }
             recordingPackets.Clear();
             if (server == null)
@@ -1148,12 +1140,12 @@ namespace ScriptingSystem
         // An actor's packet for the recording (GetClientRecordingPacket), written at the frame's end.
         internal static MMessagePacket RecordingPacket(MNetworkActor actor)
         {
-            MMessagePacket packet = new MMessagePacket();
+            MNetworkActorPackets packets = new MNetworkActorPackets(actor);
             if (recording != null)
             {
-                recordingPackets.Add(new KeyValuePair<MNetworkActor, MMessagePacket>(actor, packet));
+                recordingPackets.Add(packets);
             }
-            return packet;
+            return packets.GetMessagePacket(MNetworkActor.PACKET_RELIABLE);
         }
 
         public static void LoadPreferences()
