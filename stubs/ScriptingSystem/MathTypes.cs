@@ -153,9 +153,10 @@ namespace ScriptingSystem
             return Cross(v);
         }
 
+        // v x this: the scripts rebuild a rotation's m2 as -m0.crossNormalized(m1).
         public MVector crossNormalized(MVector v)
         {
-            return Cross(v).Normalized();
+            return v.Cross(this).Normalized();
         }
 
         public float Distance(MVector v)

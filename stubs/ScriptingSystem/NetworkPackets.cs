@@ -269,9 +269,28 @@ namespace ScriptingSystem
         private readonly MMessagePacket reliablePacket = new MMessagePacket();
         private readonly MMessagePacket unreliablePacket = new MMessagePacket();
 
-        public MVector m_LastSentLocation = new MVector();
-        public MVector m_LastSentRotation = new MVector();
-        public MVector m_LastSentVelocity = new MVector();
+        private MVector lastSentLocation = new MVector();
+        private MVector lastSentRotation = new MVector();
+        private MVector lastSentVelocity = new MVector();
+
+        // Each keeps a copy of what it is given, not the actor's live vector.
+        public MVector m_LastSentLocation
+        {
+            get { return lastSentLocation; }
+            set { lastSentLocation = new MVector(value); }
+        }
+
+        public MVector m_LastSentRotation
+        {
+            get { return lastSentRotation; }
+            set { lastSentRotation = new MVector(value); }
+        }
+
+        public MVector m_LastSentVelocity
+        {
+            get { return lastSentVelocity; }
+            set { lastSentVelocity = new MVector(value); }
+        }
 
         public MNetworkActorPackets()
         {

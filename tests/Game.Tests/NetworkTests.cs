@@ -36,9 +36,11 @@ namespace Game.Tests
             return GameCore.Game.LoadedWorld.MActors.OfType<T>().ToArray();
         }
 
-        // Floor, spawn points for both teams, a truck 3 m in front of team 1's, a barrel 5 m in front of team 2's.
+        // Floor, spawn points for both teams, a truck turned to -x 3 m in front of team 1's, a box
+        // 3 m and a barrel 5 m in front of team 2's.
         const string TruckMap = "<World><Actor Class=\"PlayerSpawnPoint\" Location=\"0 0 10\" Team=\"1\" />"
             + "<Actor Class=\"PlayerSpawnPoint\" Location=\"40 0 10\" Team=\"2\" />"
+            + "<Actor Class=\"NetRigidBody\" Location=\"40 0.5 13\" />"
             + "<Actor Class=\"OilBarrel\" Location=\"40 0.5 15\" />"
             + "<Actor Class=\"MultiShapeActor\" Location=\"0 -0.75 0\" Kinematic=\"true\" "
             + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 100,1,100 Mass=1|\" />"
@@ -63,6 +65,7 @@ namespace Game.Tests
 
                 // The host shoots the truck in front of it: its rifle's ammo and the truck's health.
                 CFTruck truck = All<CFTruck>().Single();
+                Assert.True((truck.Rotation.m2 - new MVector(-1, 0, 0)).Length() < 0.01f, truck.Rotation.m2.ToString());
                 Weapon rifle = host.CurrentWeapon;
                 int ammo = rifle.GetAmmo(), health = truck.GetHealth();
                 server.Send("press Fire");
@@ -76,11 +79,12 @@ namespace Game.Tests
                 server.Send("press ACTIVATE");
                 Assert.True(run.Until(() => truck.GetSeatOfPawn(host) != null));
 
-                // The client's own keys act on the server: its shots hurt the barrel in front of it,
-                // Suicide kills it.
+                // The client's own keys act on the server: its shots knock the box away and hurt the
+                // barrel behind it, Suicide kills it.
                 OilBarrel barrel = All<OilBarrel>().Single();
+                NetRigidBody box = All<NetRigidBody>().Single();
                 MInput.HostPress("Fire");
-                Assert.True(run.Until(() => barrel.GetHealth() < 20));
+                Assert.True(run.Until(() => barrel.GetHealth() < 20 && box.Location.z > 20), barrel.GetHealth() + " " + box.Location);
                 MInput.HostRelease("Fire");
                 MInput.HostPress("Suicide");
                 Assert.True(run.Until(() => me.Deaths == 1), server.Output);
