@@ -131,7 +131,8 @@ namespace ScriptingSystem
             }
         }
 
-        // World-space bounds: the collision box at Location, else the physics shapes, else the model's box at Location.
+        // World-space bounds: the collision box at Location, else the physics shapes, else the model's
+        // box at Location; a hidden actor with only a model (a waiting ragdoll) has none.
         public bool GetWorldBounds(out MVector min, out MVector max)
         {
             if (collisionBoxMin != null)
@@ -153,7 +154,7 @@ namespace ScriptingSystem
                 }
                 return true;
             }
-            if (MyModel != null)
+            if (MyModel != null && !IsHidden)
             {
                 // The model's own box, placed at this actor's Location and Rotation.
                 MBBox local = MyModel.GetLocalBBox();

@@ -121,13 +121,22 @@ namespace Game.Tests
         {
             using (var run = Spectating("BotsInMultiplayer", "DeathmatchGameAIBots"))
             {
+                // Activate follows the bot in view, seen across the world's origin.
+                PlayerBase bot = PlayerBase.Players[0];
+                MVector look = bot.Location - GameState.Instance.Location;
+                MInput.mouseYaw = MHelpers.GetYawFromDir(look);
+                MInput.mousePitch = MHelpers.GetPitchFromDir(look);
+                run.Frames(1);
+                Press("Activate", run);
+                Assert.True((GameState.Instance.Location - bot.Location).Length() < 3);
+                Press("AltFire", run);
+
                 MVector start = new MVector(GameState.Instance.Location);
                 MInput.HostPress("WALK_FORWARDS");
                 run.Frames(10);
                 MInput.HostRelease("WALK_FORWARDS");
                 Assert.True((GameState.Instance.Location - start).Length() > 5);
 
-                PlayerBase bot = PlayerBase.Players[0];
                 Press("Fire", run);
                 run.Frames(30);
                 Assert.True((GameState.Instance.Location - bot.Location).Length() < 3);
@@ -281,7 +290,7 @@ namespace Game.Tests
         // module flags are turned on.
         static GameRun Spectating(params string[] flags)
         {
-            var run = new GameRun("Arena.xml", GameRun.Map("<Actor Class=\"PlayerSpawnPoint\" Location=\"20 5 -10\" Team=\"-1\" />"
+            var run = new GameRun("Arena.xml", GameRun.Map("<Actor Class=\"PlayerSpawnPoint\" Location=\"0 0 -5\" Team=\"-1\" />"
                 + "<Actor Class=\"NetRigidBody\" Location=\"0 2 20\" />"));
             run.SetModule("AutoSpawn", "0");
             run.SetModule("AutoBalanceTeams", "0");
