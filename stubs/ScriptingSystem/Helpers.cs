@@ -392,10 +392,16 @@ namespace ScriptingSystem
         }
 
         // Finds a media file as given, or in folder under the module and the search path (any depth,
-        // any letter case). On success fileName becomes the found '/' path.
+        // any letter case). On success fileName becomes the found path in the engine's form, with '\'
+        // between its parts.
         public static bool findMedia(ref string fileName, string folder)
         {
-            return FindFile(ref fileName, folder);
+            if (!FindFile(ref fileName, folder))
+            {
+                return false;
+            }
+            fileName = fileName.Replace('/', '\\');
+            return true;
         }
 
         internal static bool FindFile(ref string fileName, string folder)

@@ -34,8 +34,8 @@ namespace Game.Tests
         {
             folder = Path.Combine(Path.GetTempPath(), "gamehost-" + Guid.NewGuid().ToString("N"));
             GameRun.CopyFolder(Path.Combine(GameRun.RepoRoot(), "stubs", "Host", "bin", "Debug", "net48"), folder);
-            Directory.CreateDirectory(Path.Combine(folder, "Media", "Maps"));
-            File.WriteAllText(Path.Combine(folder, "Media", "Maps", "Arena.xml"), map);
+            Directory.CreateDirectory(Path.Combine(folder, "Media", "Maps", "Arena"));
+            File.WriteAllText(Path.Combine(folder, "Media", "Maps", "Arena", "Arena.xml"), map);
             foreach (string setting in settings)
             {
                 string[] parts = setting.Split(new char[] { ':' }, 2);

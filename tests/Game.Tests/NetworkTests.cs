@@ -143,11 +143,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void JoinLanGameListsTheServerAndJoinsIt()
+        public void JoinLanGameListsAServerBegunThroughBeginHostAndJoinsIt()
         {
-            using (HostProcess server = Server(GameRun.Map(), "Module:EnableBroadcasting=1"))
+            using (HostProcess server = new HostProcess(GameRun.Map(), new[] { "Main:DefaultServerPort=" + Port, "Module:EnableBroadcasting=1" }))
             using (GameRun run = new GameRun("Arena.xml", GameRun.Map()))
             {
+                server.Send("click GUI_MainMenu NewGameButton");
+                server.Send("wait 30");
+                server.Send("set GUI_NewGame MapsList Arena");
+                server.Send("click GUI_NewGame mguiButton2");
+                Assert.True(server.WaitFor("Player has entered the game"), server.Output);
                 run.SetMain("DefaultServerPort", Port.ToString());
                 run.SetModule("EnableBroadcasting", "1");
                 run.Start();
