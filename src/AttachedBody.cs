@@ -168,7 +168,9 @@ public class AttachedBody : NetRigidBodyInstance
                 // above the centre tips the body as it falls.
                 rigidBody.AddImpulseContactPoint(Server_DetachMomentum * this.Mass + new MVector(0, Mass, 0), rigidBody.Location + new MVector(0, 0.6f, 0));
             }
-
+        }
+        else
+        {
             RemoveFromRigidBodySimulation();
         }
     }
