@@ -597,7 +597,7 @@ class BreakableObject : NetRigidBodyInstance
                 break;
 
             default:
-                if (momentumImpact != null && impactPoint != null && rigidBody.rigidBody != null && rigidBody.rigidBody.IsValid())
+                if (momentumImpact != null && impactPoint != null && rigidBody != null && rigidBody.rigidBody != null && rigidBody.rigidBody.IsValid())
                 {
                     // The physics update is ended first so the force can be applied outside the
                     // simulation step.
