@@ -109,8 +109,8 @@ public class BulletRichochet : FXSystem
 		tokBody.Velocity = Velocity;
 		tokBody.Rotation = Rotation;
 		tokBody.SetDampings(3f, 0.4f);	// These two will adjust the speed of the shell
-		// The body is made kinematic.
-		tokBody.rigidBody.RaiseBodyFlag( MNxBodyFlag.Kinematic );
+		// The body ignores world gravity; the force applied each Tick stands in for it.
+		tokBody.rigidBody.RaiseBodyFlag( MNxBodyFlag.DisableGravity );
         tokBody.rigidBody.SleepLinearVelocity = GameCore.RigidBodyObjectSleepLinearVelocity;
         tokBody.rigidBody.SleepAngularVelocity = GameCore.RigidBodyObjectSleepAngularVelocity;
     }
