@@ -344,8 +344,7 @@ namespace CellFactor
 		}
 
 		/// <summary>
-		/// Only the actor is released; m_NxShape and any cached shape wrappers keep their old
-		/// references.
+		/// Releases the actor and clears m_NxShape and any cached shape wrappers.
 		/// </summary>
 		public void Destroy()
 		{
@@ -354,6 +353,11 @@ namespace CellFactor
 				MNxPhysics.DestroyNxActor(m_NxActor);
 				m_NxActor = null;
 			}
+			m_NxShape = null;
+			if (this is BoxRigidBody) ((BoxRigidBody)this).m_Box = null;
+			if (this is KinematicRigidBody) ((KinematicRigidBody)this).m_Box = null;
+			if (this is CapsuleRigidBody) ((CapsuleRigidBody)this).m_Capsule = null;
+			if (this is SphereRigidBody) ((SphereRigidBody)this).m_Sphere = null;
 		}
 	}
 	public class BoxRigidBody : FrameRigidBody
