@@ -423,7 +423,7 @@ namespace CellFactor
                         DrawBBox(mMin, mMax, blueColor);
                     }
                 }
-                else
+                else if (m_HoverActor is MActor)
                 {
                     MActor act = m_HoverActor as MActor;
                     MModel model = act.MyModel;
