@@ -3014,10 +3014,12 @@ namespace CellFactor
                 SndPsiCacheLoopPair.Stop();
 
                 StaticInfinitePsiCriticalSound.Stop();
+                bCriticalInfinitePsiLevel = false;
                 return;
             }
-            else if (bDead)
+            else if (bDead && !HasOwner())
                 return;
+            bDead = false;
 
             #region Psi Push Sounds update
 
