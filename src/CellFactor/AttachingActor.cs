@@ -33,6 +33,10 @@ namespace CellFactor
 			set
 			{
 				m_ServerOnly = value;
+				if (m_ServerOnly && MyWorld.IsServer == false)
+				{
+					LifeTime = 0;
+				}
 			}
 		}
 
