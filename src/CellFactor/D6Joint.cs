@@ -316,6 +316,7 @@ namespace CellFactor
 			m_TwistLimit.High=m_Twist1Limit;
 			m_TwistLimit.Low=m_Twist2Limit;
 			m_Desc.TwistLimit=m_TwistLimit;
+			m_Desc.LinearLimit=m_LinearLimit;
 			ReCreateJoint();
 		}
 		[Category("Swing1 Limit")]
