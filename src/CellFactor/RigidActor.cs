@@ -1816,7 +1816,7 @@ namespace CellFactor
                                 StopPhysicsControlByDistance();
                         }
                         else
-                            if (!m_PhysicsControlling)
+                            if (bPhysicsDisabledByDistance)
                                 StartPhysicsControl();
                 }
             #endregion
