@@ -123,10 +123,10 @@ namespace CellFactor {
 				this.physicalRocket.AddForce(this.Rotation.GetDir() * 900f * GameCore.ForceMultiplier * 0.333f, MNxForceMode.NX_FM_Acceleration);
 
 				MCollisionInfo info = new MCollisionInfo();
-				// Passes itself rather than IgnoreActor as the actor to skip, so the launching
-				// vehicle can stop this rocket.
+				// Passes IgnoreActor as the actor to skip, so the launching
+				// vehicle cannot stop this rocket.
 				if (this.MyWorld.CollisionCheckRay(
-					this,
+					this.IgnoreActor,
 					this.Location,
 					Location + Velocity * MHelpers.DeltaTime,
 					MCheckType.CHECKTYPE_SOLID,
