@@ -730,17 +730,20 @@ public override void Tick()
 		float wantedUpdates = this.NormBiTangUpdatesPerSecondMax;
 		
 		// Camera falloff: within ClothStartUpdateDistance the rate is
-		// NormBiTangUpdatesPerSecondMax; beyond it the rate is ClothEndUpdateDistance minus the
-		// distance (capped at End), floored at NormBiTangUpdatesPerSecondMin. With defaults
-		// 50/800/10, a camera at 790 m gives 800-790 = 10 updates per second, and at 300 m gives
-		// 500.
+		// NormBiTangUpdatesPerSecondMax; beyond it the rate falls linearly from Max at Start to
+		// NormBiTangUpdatesPerSecondMin at End (distance capped at End), floored at Min. With
+		// defaults 60/10/50/800, a camera at 800 m gives 10 updates per second, and at 300 m
+		// gives about 43.
 		float camDist = (MCameraHandler.GetCameraLocation()-this.Location).Length();
 		if(camDist>this.ClothStartUpdateDistance)
 		{
 			if(camDist>ClothEndUpdateDistance)
 				camDist = ClothEndUpdateDistance;
 			   
-			wantedUpdates = ClothEndUpdateDistance - camDist;
+			if(ClothEndUpdateDistance > ClothStartUpdateDistance)
+				wantedUpdates = NormBiTangUpdatesPerSecondMax - (NormBiTangUpdatesPerSecondMax - NormBiTangUpdatesPerSecondMin) * (camDist - ClothStartUpdateDistance) / (float)(ClothEndUpdateDistance - ClothStartUpdateDistance);
+			else
+				wantedUpdates = NormBiTangUpdatesPerSecondMin;
 			if(wantedUpdates<NormBiTangUpdatesPerSecondMin)
 				wantedUpdates = NormBiTangUpdatesPerSecondMin;
 		}
@@ -768,9 +771,9 @@ public override void Tick()
 			
 			
 			// A dynamic bbox (flag 8) is used when UpdateBBox is on or outside the game. Otherwise
-			// the static box from DeserializationComplete is offset by the current Location, so
-			// ClothBoxMin and ClothBoxMax must have been filled there first.
-			if(UpdateBBox || !MHelpers.IsGameApp())
+			// the static box from DeserializationComplete is offset by the current Location; when
+			// ClothBoxMin and ClothBoxMax were not filled there, the dynamic bbox is used as well.
+			if(UpdateBBox || !MHelpers.IsGameApp() || ClothBoxMin == null || ClothBoxMax == null)
 			flags |=8;
 			else
 			{
@@ -1058,10 +1061,12 @@ public void ExplodeMe(MVector explodePosition, float explodeRadius)
 			return;
 		
 		JustExploded = true;
-		// The push grows with distance from the blast: a cloth at the edge of the radius gets the
-		// full multiplier, and one at the centre gets none. With a radius of 10, distance 5 and
-		// multiplier 10, the offset vector is scaled by 0.5·10 = 5.
-		cloth.AddAccelerationToCloth(local*(lenght/explodeRadius)*this.m_ClothForceExplodeMultiplier);
+		// The push fades with distance from the blast: a cloth at the centre gets the full
+		// multiplier along the unit direction away from the blast, and one at the edge of the
+		// radius gets none. With a radius of 10, distance 5 and multiplier 10, the push is 0.5·10 = 5.
+		if(lenght>0)
+			local = local*(1f/lenght);
+		cloth.AddAccelerationToCloth(local*(1f-lenght/explodeRadius)*this.m_ClothForceExplodeMultiplier);
 	}
 }
 
