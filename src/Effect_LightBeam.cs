@@ -340,7 +340,7 @@ public class Effect_LightBeam : MActor
         {
             foreach (MLight light in MLight.Lights)
             {
-                if (light.Name != null && light.Name == m_AttachedLightName)
+                if (light != null && light.Name != null && light.Name == m_AttachedLightName)
                 {
                     Parent = light;
                     AttachedToLight = true;
