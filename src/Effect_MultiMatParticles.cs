@@ -145,9 +145,9 @@ public class Effect_MultiMatParticles : MActor
 			// A count of zero or less is stored but triggers no reload or refresh.
 			if(m_NumberOfTextures > 0)
 			{
-				LoadTextures();
 				// Setting a positive count also enables later refreshes.
 				CanRefresh = true;
+				LoadTextures();
 				RefreshSystem();
 			}
 		} 
@@ -378,6 +378,7 @@ public class Effect_MultiMatParticles : MActor
 		a.ParticleTimeFadeOut = ParticleTimeFadeOut;
 		a.ParticleSize = ParticleSize;
 		a.ParticleSizeVariance = ParticleSizeVariance;
+		a.m_NumberOfTextures = m_NumberOfTextures;
 		// The target reloads textures only if this name differs from the last name it loaded.
 		a.ParticleTextureFileName = ParticleTextureFileName;
 		a.LitBySky = LitBySky;
@@ -386,6 +387,9 @@ public class Effect_MultiMatParticles : MActor
         a.PosVarianceY = PosVarianceY;
         a.PosVarianceZ = PosVarianceZ;
         a.SpawnTogetherAmount = SpawnTogetherAmount;
+        a.StartAllSpawned = StartAllSpawned;
+        a.PreventIndoors = PreventIndoors;
+        a.YAxisConstraint = YAxisConstraint;
 
 		a.IsStaticEffect = IsStaticEffect;
         
