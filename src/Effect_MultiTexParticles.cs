@@ -210,8 +210,8 @@ public class Effect_MultiTexParticles : MActor
 			// Setting a positive count also enables refreshing.
 			if ( m_NumberOfTextures > 0 )
 			{
-				LoadTextures();
 				CanRefresh = true;
+				LoadTextures();
 				RefreshSystem();
 			}
 		}
@@ -523,6 +523,10 @@ public class Effect_MultiTexParticles : MActor
 		// Several setters here refresh the destination, so it rebuilds many times during a clone.
 		efx.SpawnTogetherAmount = SpawnTogetherAmount;
 		efx.IsStaticEffect = this.IsStaticEffect;
+		efx.m_NumberOfTextures = this.m_NumberOfTextures;
+		efx.PreventIndoors = this.PreventIndoors;
+		efx.YAxisConstraint = this.YAxisConstraint;
+		efx.StartAllSpawned = this.StartAllSpawned;
 		// With no world, the clone shares this instance's texture list and is marked so that it
 		// never reloads or disposes it.
 		if ( MyWorld == null )
