@@ -88,7 +88,7 @@ public class Effect_MultiTexParticlesEx : Effect_MultiTexParticles
 		// fields are copied after it.
 		base.Clone( dest );
 		Effect_MultiTexParticlesEx efx = (Effect_MultiTexParticlesEx)dest;
-		// ParticleRotationVarianceSigned is not copied here.
+		efx.ParticleRotationVarianceSigned = this.ParticleRotationVarianceSigned;
 		efx.ParticleRotationSpeed = this.ParticleRotationSpeed;
 		efx.ParticleScale = this.ParticleScale;
 		efx.ParticleRotationSpeedVariance = this.ParticleRotationSpeedVariance;
