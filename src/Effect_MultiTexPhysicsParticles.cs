@@ -578,12 +578,12 @@ static MModel StaticModel = MPrecacher.PrecacheModel(ClassName,"ArrowTiny.reb", 
 	{
 		
 		// Deferred first build for precached systems: this is the first point where CanRefresh is
-		// turned on for them, and the order matches DeserializationComplete apart from
-		// RefreshPhysics.
+		// turned on for them, and the order matches DeserializationComplete.
 		if (CanRefresh == false)
 		{
 			CanRefresh = true;
 			LoadTextures();
+			RefreshPhysics();
 			RefreshSystem();
 			RefreshMaterial();
 		}
@@ -746,6 +746,7 @@ static MModel StaticModel = MPrecacher.PrecacheModel(ClassName,"ArrowTiny.reb", 
 		p.ParticleSize = ParticleSize;
 		p.ParticleSizeVariance = ParticleSizeVariance;
 		
+		p.NumberOfTextures = NumberOfTextures;
 		p.ParticleTextureFileName = ParticleTextureFileName;
 		p.ParticlePhysicsFXOnly = ParticlePhysicsFXOnly;
 		p.ParticlePhysicsMass = ParticlePhysicsMass;
