@@ -558,6 +558,7 @@ public class Effect_PhysicsParticles : MActor
 		if (!CanRefresh)
 		{
 			CanRefresh = true;
+			RefreshPhysics();
 			RefreshSystem();
 			RefreshMaterial();
 		}
@@ -764,6 +765,9 @@ public class Effect_PhysicsParticles : MActor
 		t.PosVarianceY = PosVarianceY;
 		t.PosVarianceZ = PosVarianceZ;
 		t.SpawnTogetherAmount = SpawnTogetherAmount;
+		t.StartAllSpawned = StartAllSpawned;
+		t.PreventIndoors = PreventIndoors;
+		t.YAxisConstraint = YAxisConstraint;
 
 		t.ParticlePhysicsShapeGroup = ParticlePhysicsShapeGroup;
 		t.ParticlePhysicsActorGroup = ParticlePhysicsActorGroup;
