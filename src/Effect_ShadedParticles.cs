@@ -287,7 +287,8 @@ public class Effect_ShadedParticles : MActor
 
         if(!DontDeleteMaterial)
         {
-            GlowTex.Release();
+            if (GlowTex != null)
+                GlowTex.Release();
             GlowTex = null;
         }
 
@@ -436,6 +437,9 @@ public class Effect_ShadedParticles : MActor
         asDest.PosVarianceY = PosVarianceY;
         asDest.PosVarianceZ = PosVarianceZ;
         asDest.SpawnTogetherAmount = SpawnTogetherAmount;
+        asDest.StartAllSpawned = StartAllSpawned;
+        asDest.PreventIndoors = PreventIndoors;
+        asDest.YAxisConstraint = YAxisConstraint;
     }
 
     /// <summary>
