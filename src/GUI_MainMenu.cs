@@ -974,8 +974,9 @@ public class GUI_MainMenu : MGUIDialog
 		DialogMessageBox.MakeHidden();
 		HideGraphicsOptions();
 		HideGameOptions();
-        // Gui_SelectTeam is used here without the null check that Show performs.
-        GameState.Gui_SelectTeam.Enabled = true;
+        // Gui_SelectTeam may be null here, as Show allows.
+        if (null != GameState.Gui_SelectTeam)
+            GameState.Gui_SelectTeam.Enabled = true;
 		VideoBackgroundPlaying = false;
 		BackgroundTexture.StopVideo();
 
@@ -1003,7 +1004,8 @@ public class GUI_MainMenu : MGUIDialog
 		DialogMessageBox.MakeHidden();
 		HideGraphicsOptions();
 		HideGameOptions();
-        GameState.Gui_SelectTeam.Enabled = true;
+        if (null != GameState.Gui_SelectTeam)
+            GameState.Gui_SelectTeam.Enabled = true;
 		if (wasShowingSelectTeam)
 			GameState.Gui_SelectTeam.Show();
 	}
@@ -1016,11 +1018,10 @@ public class GUI_MainMenu : MGUIDialog
 	{
 		MGUIConsole.Hide();
 		MakeVisible();
-		// Enabled is set before the null check that follows, so a null Gui_SelectTeam would fail
-		// here first.
-		GameState.Gui_SelectTeam.Enabled = false;
+		// Enabled is set only when Gui_SelectTeam exists.
 		if  (null != GameState.Gui_SelectTeam)
 		{
+			GameState.Gui_SelectTeam.Enabled = false;
 			wasShowingSelectTeam =  GameState.Gui_SelectTeam.IsShowing();
 			if (wasShowingSelectTeam)
 				GameState.Gui_SelectTeam.Hide();
