@@ -298,8 +298,8 @@ public class GUI_SelectTeam : MGUIDialog
                 if (m_nTeam2HoverNegOffset > -10)
                 {
                     m_nTeam2HoverNegOffset--;
+                    mguiButton2.LocationVector.x -= 1;
                 }
-                mguiButton2.LocationVector.x += m_nTeam2HoverNegOffset;
 
 
 
@@ -319,6 +319,7 @@ public class GUI_SelectTeam : MGUIDialog
                 if (m_nTeam2HoverNegOffset < 0)
                 {
                     m_nTeam2HoverNegOffset++;
+                    mguiButton2.LocationVector.x += 1;
                 }
 
 

@@ -97,6 +97,16 @@ namespace Game.Tests
             {
                 Press("PsiPush", run);
                 Assert.True(GameState.Gui_SelectTeam.IsShowing());
+                // Hovering team 2 slides its button 10 px left, however long it lasts, and back.
+                MGUIControl team2 = (MGUIControl)typeof(GUI_SelectTeam).GetField("mguiButton2",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameState.Gui_SelectTeam);
+                float x = team2.LocationVector.x;
+                team2.MouseOver = true;
+                run.Frames(30);
+                Assert.Equal(x - 10, team2.LocationVector.x);
+                team2.MouseOver = false;
+                run.Frames(30);
+                Assert.Equal(x, team2.LocationVector.x);
                 Assert.Null(MGUIDialog.HostClick("GUI_SelectTeam", "mguiButton2"));
                 run.Frames(40);
                 Assert.False(GameState.Gui_SelectTeam.IsShowing());
