@@ -57,6 +57,10 @@ public class GuardModelLoader
             {
                 LowerBodyFrameNames.Add(frame.Name);
             }
+            foreach (MModelFrame frame in tempModel.GetModelFrame("Bip01_R_Thigh").EnumerateFrames())
+            {
+                LowerBodyFrameNames.Add(frame.Name);
+            }
             //include the pelvis! This is crucial!
             LowerBodyFrameNames.Add("Bip01_Pelvis");
 
