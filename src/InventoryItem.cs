@@ -216,6 +216,7 @@ public class InventoryItem : MNetworkActor
         // reference to a disposed item.
         if (HasOwner())
         {
+            Owner.RemoveDropShadowPartner(this);
             Owner.RemoveItem(this);
             Owner = null;
         }
