@@ -443,12 +443,11 @@ abstract class JointsEditor : MActor
             string limitPlanes = "";
             foreach (LimitPlane plane in m_LimitPlanes)
             {
-                // Numbers use the current culture's ToString, and the setter parses them with the
-                // same culture. A culture whose decimal separator is ',' produces more than three
-                // parts per vector, and that plane is dropped on load.
+                // Numbers are written with the invariant culture, and the setter parses them with
+                // the same culture, so the ',' separator never appears inside a number.
                 limitPlanes +=
-                    plane.Point.x + "," + plane.Point.y + "," + plane.Point.z + " " +
-                    plane.Normal.x + "," + plane.Normal.y + "," + plane.Normal.z + "\n";
+                    plane.Point.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Point.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Point.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
+                    plane.Normal.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Normal.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Normal.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n";
             }
 
             return limitPlanes;
@@ -471,8 +470,8 @@ abstract class JointsEditor : MActor
 
                     if (pointComps.Length == 3 && normComps.Length == 3)
                     {
-                        MVector point = new MVector(Convert.ToSingle(pointComps[0]), Convert.ToSingle(pointComps[1]), Convert.ToSingle(pointComps[2]));
-                        MVector norm = new MVector(Convert.ToSingle(normComps[0]), Convert.ToSingle(normComps[1]), Convert.ToSingle(normComps[2]));
+                        MVector point = new MVector(Convert.ToSingle(pointComps[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(pointComps[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(pointComps[2], System.Globalization.CultureInfo.InvariantCulture));
+                        MVector norm = new MVector(Convert.ToSingle(normComps[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(normComps[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(normComps[2], System.Globalization.CultureInfo.InvariantCulture));
 
                         // Only the local Point and Normal are restored here; the world copies
                         // tPoint and tNormal are filled by UpdateFromActor on the first Tick.
@@ -1287,9 +1286,9 @@ abstract class JointsEditor : MActor
                 }
             }
             catch { }
+            m_Joint = null;
 
-            // An invalid description, such as one with a missing actor, leaves m_Joint pointing at
-            // the destroyed joint rather than null.
+            // An invalid description, such as one with a missing actor, leaves m_Joint null.
             if (GetNxJointDesc().Valid)
             {
                 if (m_RigidActor != null && m_RigidActor.UseFxScene)
