@@ -119,7 +119,7 @@ using ScriptingSystem;
 
 						int soundIndex=0;
 
-						soundIndex = lastSoundIndex;
+						soundIndex = surface.walkSounds.Count > 1 ? lastSoundIndex : 0;
 						// With a single sound the loop below could never pick a different index,
 						// so it only runs when there are at least two.
 						if( surface.walkSounds.Count > 1 )
@@ -151,7 +151,7 @@ using ScriptingSystem;
 			if(surfaces.Count>1 && ((Surface)surfaces[1]).walkSounds.Count>0)
 			{
 				int soundIndex;
-				soundIndex = lastSoundIndex;
+				soundIndex = ((Surface)surfaces[1]).walkSounds.Count > 1 ? lastSoundIndex : 0;
 				if(((Surface)surfaces[1]).walkSounds.Count>1)
 				{
 					while(soundIndex == lastSoundIndex)
