@@ -196,8 +196,8 @@ public class NxCapsule : NxRigidBody
 		InitBase();
 	}
 	/// <summary>
-	/// This overload sets no LocalPose, so its capsule keeps the default orientation, unlike the
-	/// other capsule overloads.
+	/// This overload also assigns a groups mask, and uses the same rotated LocalPose as the other
+	/// capsule overloads.
 	/// </summary>
 	public void Create(MActor parent, float radius, float height, float mass, ushort MaterialIndex, MNxGroupsMask groupsMask)
 	{
@@ -214,6 +214,9 @@ public class NxCapsule : NxRigidBody
 		capsuleDesc.Radius = radius+AddedSize;
 		capsuleDesc.MaterialIndex = MaterialIndex;
 		capsuleDesc.GroupsMask = groupsMask;
+		MMatrix localPose = new MMatrix();
+		localPose.RotateX(90);
+		capsuleDesc.LocalPose = localPose;
 		ProcessShapeDesc(capsuleDesc);
 
 		// Create an untransformed BodyDesc
