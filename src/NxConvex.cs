@@ -94,7 +94,7 @@ public class NxConvex : NxRigidBody
 	}
 	
 	/// <summary>
-	/// shapeLocalPose is accepted but not applied to the convex shape here.
+	/// shapeLocalPose is applied to the convex shape as its local pose.
 	/// </summary>
 	public void Create(MActor parent, MModel convexHullModel, float mass, ushort MaterialIndex, MMatrix shapeLocalPose)
 	{
@@ -108,6 +108,7 @@ public class NxConvex : NxRigidBody
 		MNxConvexMeshShapeDesc rigidShapeDesc = new MNxConvexMeshShapeDesc();
 		rigidShapeDesc.SetMesh(convexHullModel);
 		rigidShapeDesc.MaterialIndex = MaterialIndex;
+        rigidShapeDesc.LocalPose = shapeLocalPose;
         
 		ProcessShapeDesc(rigidShapeDesc);
         
@@ -204,7 +205,7 @@ public class NxConvex : NxRigidBody
 	}
 
 	/// <summary>
-	/// groupsMask is accepted but not applied to the convex shape here.
+	/// groupsMask is applied to the convex shape for collision filtering.
 	/// </summary>
 	public void Create(MActor parent, MModel convexHullModel, float mass, ushort MaterialIndex, MNxGroupsMask groupsMask)
 	{
@@ -218,6 +219,7 @@ public class NxConvex : NxRigidBody
 		MNxConvexMeshShapeDesc rigidShapeDesc = new MNxConvexMeshShapeDesc();
 		rigidShapeDesc.SetMesh(convexHullModel);
 		rigidShapeDesc.MaterialIndex = MaterialIndex;
+        rigidShapeDesc.GroupsMask = groupsMask;
         
 		ProcessShapeDesc(rigidShapeDesc);
         
