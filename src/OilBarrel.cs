@@ -157,7 +157,7 @@ public class OilBarrel : Destroyable
         if (nxCylinder == null)
             ActivatePhysics();
 
-        if (LeakingOil && m_FluidEmitter != null)
+        if (LeakingOil)
         {
             LeakingTime -= MHelpers.DeltaTime;
             // The emitter is released once, when the leak timer first drops below zero.

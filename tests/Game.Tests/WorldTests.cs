@@ -77,6 +77,22 @@ namespace Game.Tests
                 Assert.Equal(4, Count("OilBarrelDebris"));
                 Assert.Equal(5, Count("PlutoniumContainerDebris"));
             }
+            // A dedicated server has no leak emitter: hit at the middle, the barrel leaks for 5 s,
+            // and a shot 4 s later, under 2 s left, shatters it with no blast.
+            using (var run = new GameRun("Arena.xml", "<World>" + Spawn
+                + "<Actor Class=\"OilBarrel\" Location=\"0 0.7 30\" />"
+                + "<Actor Class=\"Destroyable\" Location=\"0 0.7 33\" /></World>"))
+            {
+                run.Start("-dedicated", "CF_StartMap=Arena.xml");
+                run.Frames(150);
+                Destroyable barrel = Find("OilBarrel");
+                barrel.Server_TakeDamage(DamageType.BULLET, 7, null, new MVector(barrel.Location), new MVector(0, 0, 1), 0);
+                run.Frames(240);
+                barrel.Server_TakeDamage(DamageType.BULLET, 7, null, new MVector(barrel.Location), new MVector(0, 0, 1), 0);
+                run.Frames(5);
+                Assert.False(InWorld(barrel));
+                Assert.NotNull(Find("Destroyable"));
+            }
         }
 
         [Fact]
