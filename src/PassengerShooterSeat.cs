@@ -28,8 +28,8 @@ public class PassengerShooterSeat : Vehicle.Seat
 
 	public override void GetPassengerAnimations(ref int UpperBodyAnimation, ref int LowerBodyAnimation)
 	{
-		UpperBodyAnimation = Passenger.AnimIdlePassengerLower;
-		LowerBodyAnimation = Passenger.AnimIdlePassengerUpper;
+		UpperBodyAnimation = Passenger.AnimIdlePassengerUpper;
+		LowerBodyAnimation = Passenger.AnimIdlePassengerLower;
 	}
 
 	public override void SetupEntryPoints()
