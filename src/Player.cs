@@ -1359,11 +1359,11 @@ public class Player : PlayerBase
 			}
 		}
 
-		// While psi power is full, the last-state marker follows the armor bar index. The psi bar
+		// While psi power is full, the last-state marker holds the last psi bar index. The psi bar
 		// check below then compares against that value.
 		if (100 == PsiPower)
 		{
-			nLastPsiState = (int)armorRatioWithBarNum;
+			nLastPsiState = HUD_PsionicBar.Length - 1;
 		}
 
 		// Infinite Psi Bar
