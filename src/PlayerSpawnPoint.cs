@@ -229,7 +229,7 @@ public class PlayerSpawnPoint : MActor
 
 		PlayerSpawnPoint Point = null;
 
-		if (GetNumSpawnPointsOnTeam(ThePlayer.Team) == 0 && GameState.Instance != null && GameState.Instance.GameType != GameTypes.CTF)
+		if (GameState.Instance == null || (GetNumSpawnPointsOnTeam(ThePlayer.Team) == 0 && GameState.Instance.GameType != GameTypes.CTF))
 		{
 			//the editor should hit this block, they don't have multi-team spawns
 			Point = (PlayerSpawnPoint)PlayerSpawnPoints[0];
