@@ -1004,7 +1004,7 @@ public class PlutoniumContainer : Destroyable
 
     protected void Explode()
     {
-        if (Exploded == true) return;
+        if (Exploded == true || m_State == PlutoniumContainerState.Shattered) return;
         Exploded = true;
 
         // The container becomes a ghost at once so nothing collides with it during its final
