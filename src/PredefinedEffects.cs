@@ -495,11 +495,11 @@ using CellFactor;
 
                                 if (phi > 2f)
                                 {
-                                    // The falloff starts at phi = 4 while the full-damage branch
-                                    // ends at 2, so the factor goes above 1 between 2 and 4. At
-                                    // phi = 3 it is (1 + 1/7.1) * 80 ≈ 91 per multiplier step. At
-                                    // phi = 9 it is (1 - 5/7.1) * 80 ≈ 23.
-                                    d.Server_TakeDamage(DamageType.EXPLOSIVE, (int)((1f - (phi - 4f) / 7.1f) * 80 * damageMultiplier), Creator,
+                                    // The falloff starts at phi = 2, where the full-damage branch
+                                    // ends, and reaches zero at the 9.1 edge. At phi = 3 it is
+                                    // (1 - 1/7.1) * 80 ≈ 69 per multiplier step. At phi = 9 it is
+                                    // (1 - 7/7.1) * 80 ≈ 1.
+                                    d.Server_TakeDamage(DamageType.EXPLOSIVE, (int)((1f - (phi - 2f) / 7.1f) * 80 * damageMultiplier), Creator,
                                         Location, dmgForce, 500f);
                                 }
                                 else

@@ -153,7 +153,7 @@ namespace Game.Tests
         [Fact]
         public void RocketsExplodingAtAWallDestroyTheHelicopterLeaveWreckAndKillThePilot()
         {
-            string wall = "<Actor Class=\"MultiShapeActor\" Location=\"0 2 18\" Kinematic=\"true\" "
+            string wall = "<Actor Class=\"MultiShapeActor\" Location=\"0 2 16\" Kinematic=\"true\" "
                 + "ShapesData=\"Type: BoxShape 1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1 10,10,0.5 Mass=1|\" />";
             using (GameRun run = Start(HeliMap(wall)))
             {
