@@ -166,6 +166,7 @@ public class ProximityMine : Destroyable
       private class PlayersPositionIDStruct
     {
         public MVector lastRelativePosition;
+        public float lastSampleTime;
         public ushort PlayerID;
         public int UpdateCounter;
         public PlayersPositionIDStruct()
@@ -237,6 +238,7 @@ public class ProximityMine : Destroyable
             {
                 m_State = ProximityMineState.Active;
                 m_ActiveState = ProximityMineActiveState.Scanning;
+                m_fCurrentBeepRate = GetBeepRate();
                 m_fLastBeepTime = 0.0f;
             }
         }
@@ -294,8 +296,7 @@ public class ProximityMine : Destroyable
         Location.Copy(m_PreviousLocation);
         UpdateAttachmentTransformation();
 
-        // Saved so that UpdateInList on the next scan can divide by the previous frame's delta
-        // time as well.
+        // Saved as the previous frame's delta time.
         LastFrameDeltaTime = MHelpers.DeltaTime;
 
         base.Tick();
@@ -618,11 +619,12 @@ public class ProximityMine : Destroyable
         {
             if (PlayersPositionList[i].PlayerID == ID)
             {
-                // Speed is the player's change in position relative to the mine, over one frame.
-                // Dividing by both the previous and the current delta time and keeping the smaller
-                // value stops a short frame from inflating the speed. For example, 0.2 units moved
-                // with deltas of 0.01 and 0.02 gives min(20, 10) = 10.
-                float ActualVelocity = (PlayersPositionList[i].lastRelativePosition - position).Length() / LastFrameDeltaTime;
+                // Speed is the player's change in position relative to the mine, since that
+                // player's last sample. Dividing by both the elapsed sample time and the current
+                // delta time and keeping the smaller value stops a short frame from inflating the
+                // speed. For example, 0.2 units moved over 0.1 s with a delta of 0.02 gives
+                // min(2, 10) = 2.
+                float ActualVelocity = (PlayersPositionList[i].lastRelativePosition - position).Length() / (MHelpers.Seconds - PlayersPositionList[i].lastSampleTime);
                 float ImpliedVelocity = (PlayersPositionList[i].lastRelativePosition - position).Length() / MHelpers.DeltaTime;
                 if (ActualVelocity > ImpliedVelocity)
                 {
@@ -636,6 +638,7 @@ public class ProximityMine : Destroyable
                     return true;
                 }
                 PlayersPositionList[i].lastRelativePosition = new MVector(position);
+                PlayersPositionList[i].lastSampleTime = MHelpers.Seconds;
                 // Each matched update raises the counter by one, and CleanUpdateList lowers it by
                 // one on each scan. A player who is seen on every scan stays listed, while one who
                 // stops being checked drops out after about two scans.
@@ -648,6 +651,7 @@ public class ProximityMine : Destroyable
         // no earlier sample yet to measure speed from.
         PlayersPositionIDStruct PlayerID = new PlayersPositionIDStruct();
         PlayerID.lastRelativePosition = new MVector(position);
+        PlayerID.lastSampleTime = MHelpers.Seconds;
         PlayerID.PlayerID = ID;
         PlayerID.UpdateCounter = 2;
 
@@ -754,6 +758,7 @@ public class ProximityMine : Destroyable
                 // The active state is reset to Scanning here; a later ACTIVESTATE message sets the
                 // real value.
                 m_State = (ProximityMineState)ReadChar(packetBuffer);
+                m_fLastCheckTime = MHelpers.Seconds;
         
                 m_ActiveState = ProximityMineActiveState.Scanning;
 

@@ -158,10 +158,19 @@ namespace Game.Tests
                 Assert.Equal(4, player.GetNumProxMines());
                 run.Frames(100);
                 Assert.Same(mine, Find<ProximityMine>());
+                // Slid toward the player at 6 (under four times the trigger speed), it stays armed.
+                for (int i = 0; i < 10; i++)
+                {
+                    crate.GetNxActor().LinearVelocity = new MVector(0, 0, -6f);
+                    run.Frames(1);
+                }
+                crate.GetNxActor().LinearVelocity = new MVector();
+                Assert.Same(mine, Find<ProximityMine>());
+                MVector slid = new MVector(crate.Location);
                 Press(run, "WALK_FORWARDS", 10);
                 run.Frames(5);
                 Assert.Null(Find<ProximityMine>());
-                Assert.True((crate.Location - new MVector(0, 0.7f, 14)).Length() > 1f);
+                Assert.True((crate.Location - slid).Length() > 1f);
             }
         }
 
