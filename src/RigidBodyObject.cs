@@ -320,6 +320,9 @@ public class RigidBodyObject : DestroyableNotNetworked
               obj.ModelXMLFileName = ModelXMLFileName;
               obj.ConvexModelFileName = ConvexModelFileName;
               obj.DeleteOutOfView = DeleteOutOfView;
+              obj.FXphysics = FXphysics;
+              obj.IsKinematic = IsKinematic;
+              obj.ShapeGroup = ShapeGroup;
        }
        //physics stuff
        public virtual void ActivatePhysics()
