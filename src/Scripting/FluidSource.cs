@@ -166,7 +166,7 @@ namespace Scripting
                         // The particle total is an unsigned running sum. This subtraction must
                         // mirror the addition made when this same fluid was loaded, so that the
                         // total stays equal to the sum over all live fluids.
-                        ms_NumberOfMaxFluidParticles -= m_Fluid.GetMaxParticlesCount();
+                        ms_NumberOfMaxFluidParticles -= (uint)m_Fluid.GetMaxParticlesCount();
                         m_Fluid.Dispose();
                         m_Fluid = null;
                     }
