@@ -146,6 +146,7 @@ public class SoundSource : MActor
                 {
                     MySound.Stop();
                     MySound.Free();
+                    IsSoundPlaying = false;
 
                     if (UseEmitter)
                     {
