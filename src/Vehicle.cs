@@ -1049,7 +1049,7 @@ public partial class Vehicle : Destroyable
     {
         Seat MySeat = GetSeatOfPawn(pawn);
         if (MySeat != null)
-            MySeat.GetPassengerAnimations(ref LowerBodyAnim, ref UpperBodyAnim);
+            MySeat.GetPassengerAnimations(ref UpperBodyAnim, ref LowerBodyAnim);
     }
 
     public int GetPassengerHurtAnimation(Pawn pawn)
