@@ -150,7 +150,7 @@ public class AttachedBody : NetRigidBodyInstance
         {
             foreach (MLight light in MLight.Lights)
             {
-                if (light.Name == m_AttachedLightName)
+                if (light != null && light.Name == m_AttachedLightName)
                 {
                     light.IsHidden = true;
                     break;
