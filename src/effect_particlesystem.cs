@@ -547,6 +547,9 @@ public class Effect_ParticleSystem : MActor
         e.PosVarianceY = PosVarianceY;
         e.PosVarianceZ = PosVarianceZ;
         e.SpawnTogetherAmount = SpawnTogetherAmount;
+        e.StartAllSpawned = StartAllSpawned;
+        e.PreventIndoors = PreventIndoors;
+        e.YAxisConstraint = YAxisConstraint;
         e.IsStaticEffect = IsStaticEffect;
     }
 
@@ -736,10 +739,12 @@ public class Effect_ParticleSystemEx : Effect_ParticleSystem
 
     public override void Clone(MActor dest)
     {
-        // The base copy runs first so the shared fields are set before the Ex-only ones. FadeIn,
-        // FadeInSpeed and ParticleRotationVarianceSigned are not copied here.
+        // The base copy runs first so the shared fields are set before the Ex-only ones.
         base.Clone(dest);
         Effect_ParticleSystemEx e = (Effect_ParticleSystemEx)dest;
+        e.ParticleRotationVarianceSigned = ParticleRotationVarianceSigned;
+        e.FadeInSpeed = FadeInSpeed;
+        e.FadeIn = FadeIn;
         e.ParticleRotationSpeed = ParticleRotationSpeed;
         e.ParticleScale = ParticleScale;
         e.ParticleRotationSpeedVariance = ParticleRotationSpeedVariance;
