@@ -839,6 +839,7 @@ public class ProximityMine : Destroyable
         {
             case MSGID_PROXIMITYMINE_STATE:
                 m_State = (ProximityMineState)ReadChar(packetBuffer);
+                m_fLastCheckTime = MHelpers.Seconds;
                 
                 m_ActiveState = ProximityMineActiveState.Scanning;
 
