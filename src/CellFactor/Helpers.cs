@@ -1,16 +1,17 @@
 using System;
+using System.Globalization;
 using ScriptingSystem;
 namespace CellFactor
 {
 	public sealed class Helpers
 	{
 		/// <summary>
-		/// Writes x,y,z with commas and the current culture, so a culture that uses a decimal comma
-		/// gives more than three fields and ReadVector misreads it.
+		/// Writes x,y,z with commas and the invariant culture, so a decimal comma never adds a
+		/// field.
 		/// </summary>
 		public static string WriteVector(MVector vec)
 		{
-			return vec.x+","+vec.y+","+vec.z;
+			return vec.x.ToString(CultureInfo.InvariantCulture)+","+vec.y.ToString(CultureInfo.InvariantCulture)+","+vec.z.ToString(CultureInfo.InvariantCulture);
 		}
 		/// <summary>
 		/// Needs at least three comma-separated numbers; fewer throws IndexOutOfRangeException, and
@@ -20,7 +21,7 @@ namespace CellFactor
 		{
 			MVector ret=new MVector();
 			string[] segs=vec.Split(',');
-			ret.Set(Convert.ToSingle(segs[0]), Convert.ToSingle(segs[1]), Convert.ToSingle(segs[2]));
+			ret.Set(Convert.ToSingle(segs[0], CultureInfo.InvariantCulture), Convert.ToSingle(segs[1], CultureInfo.InvariantCulture), Convert.ToSingle(segs[2], CultureInfo.InvariantCulture));
 			return ret;
 		}
 
@@ -30,7 +31,7 @@ namespace CellFactor
 		/// </summary>
 		public static string WriteMatrix(MMatrix mat)
 		{
-			return WriteVector(mat.m0) + ","+ mat.p0 +"," + WriteVector(mat.m1) +","+ mat.p1 + "," +	WriteVector(mat.m2) +","+ mat.p2 + "," +WriteVector(mat.m3) + "," +mat.p3 ;
+			return WriteVector(mat.m0) + ","+ mat.p0.ToString(CultureInfo.InvariantCulture) +"," + WriteVector(mat.m1) +","+ mat.p1.ToString(CultureInfo.InvariantCulture) + "," +	WriteVector(mat.m2) +","+ mat.p2.ToString(CultureInfo.InvariantCulture) + "," +WriteVector(mat.m3) + "," +mat.p3.ToString(CultureInfo.InvariantCulture) ;
 		}
 
 		/// <summary>
@@ -40,14 +41,14 @@ namespace CellFactor
 		{
 			string[] vec=matrix.Split(',');
 			MMatrix ret=new MMatrix();
-			ret.m0.Set(Convert.ToSingle(vec[0]), Convert.ToSingle(vec[1]),Convert.ToSingle(vec[2]));
-			ret.p0=Convert.ToSingle(vec[3]);
-			ret.m1.Set(Convert.ToSingle(vec[4]), Convert.ToSingle(vec[5]),Convert.ToSingle(vec[6]));
-			ret.p1=Convert.ToSingle(vec[7]);
-			ret.m2.Set(Convert.ToSingle(vec[8]), Convert.ToSingle(vec[9]),Convert.ToSingle(vec[10]));
-			ret.p2=Convert.ToSingle(vec[11]);
-			ret.m3.Set(Convert.ToSingle(vec[12]), Convert.ToSingle(vec[13]),Convert.ToSingle(vec[14]));
-			ret.p3=Convert.ToSingle(vec[15]);
+			ret.m0.Set(Convert.ToSingle(vec[0], CultureInfo.InvariantCulture), Convert.ToSingle(vec[1], CultureInfo.InvariantCulture),Convert.ToSingle(vec[2], CultureInfo.InvariantCulture));
+			ret.p0=Convert.ToSingle(vec[3], CultureInfo.InvariantCulture);
+			ret.m1.Set(Convert.ToSingle(vec[4], CultureInfo.InvariantCulture), Convert.ToSingle(vec[5], CultureInfo.InvariantCulture),Convert.ToSingle(vec[6], CultureInfo.InvariantCulture));
+			ret.p1=Convert.ToSingle(vec[7], CultureInfo.InvariantCulture);
+			ret.m2.Set(Convert.ToSingle(vec[8], CultureInfo.InvariantCulture), Convert.ToSingle(vec[9], CultureInfo.InvariantCulture),Convert.ToSingle(vec[10], CultureInfo.InvariantCulture));
+			ret.p2=Convert.ToSingle(vec[11], CultureInfo.InvariantCulture);
+			ret.m3.Set(Convert.ToSingle(vec[12], CultureInfo.InvariantCulture), Convert.ToSingle(vec[13], CultureInfo.InvariantCulture),Convert.ToSingle(vec[14], CultureInfo.InvariantCulture));
+			ret.p3=Convert.ToSingle(vec[15], CultureInfo.InvariantCulture);
 			return ret;
 		}
 
