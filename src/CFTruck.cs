@@ -2292,22 +2292,22 @@ public class CFTruck : Vehicle
 	{
 		switch (message)
 		{
-		case 90:
+		case MSGID_TRUCK_TIRESQUEAL:
 			TireSqueal();
 			break;
-		case 91:
+		case MSGID_TRUCK_WHEEL_OFFSETS:
 			Client_ReadWheelOffsets(packetBuffer);
 			break;
-		case 92:
+		case MSGID_TRUCK_TIRESQUEAL_LOOPON:
 			TireSquealLoop = true;
 			break;
-		case 93:
+		case MSGID_TRUCK_TIRESQUEAL_LOOPOFF:
 			TireSquealLoop = false;
 			break;
-		case 94:
+		case MSGID_TRUCK_TIREGRAVEL_LOOPON:
 			TireGravelLoop = true;
 			break;
-		case 95:
+		case MSGID_TRUCK_TIREGRAVEL_LOOPOFF:
 			TireGravelLoop = false;
 			break;
 		default:
@@ -2318,7 +2318,7 @@ public class CFTruck : Vehicle
 
 	public override void Client_HandleSpawnMessage(byte message, MReadPacketBuffer packetBuffer)
 	{
-		if (message == 91)
+		if (message == MSGID_TRUCK_WHEEL_OFFSETS)
 		{
 			Client_ReadWheelOffsets(packetBuffer);
 		}
@@ -2406,7 +2406,7 @@ public class CFTruck : Vehicle
 				return;
 			}
 			LastTireSquealTime = MHelpers.Seconds;
-			WriteMessageType(90);
+			WriteMessageType(MSGID_TRUCK_TIRESQUEAL);
 		}
 		SndTireSquealSounds[MHelpers.random.Next(3)].Play(EngineSoundEmitter, MSoundFlags.NONE, 0.6f);
 	}
@@ -2523,7 +2523,7 @@ public class CFTruck : Vehicle
 			SndHonkSound.Play(EngineSoundEmitter, MSoundFlags.LOOPING);
 			if (base.MyWorld.IsServer)
 			{
-				WriteMessageType(55);
+				WriteMessageType(MSGID_VEHICLE_HONK);
 			}
 		}
 	}
@@ -2536,7 +2536,7 @@ public class CFTruck : Vehicle
 			SndHonkSound.Stop();
 			if (base.MyWorld.IsServer)
 			{
-				WriteMessageType(57);
+				WriteMessageType(MSGID_VEHICLE_UNHONK);
 			}
 		}
 	}
@@ -2632,7 +2632,7 @@ public class CFTruck : Vehicle
 					}
 				}
 				Server_LastImpactSoundTime = MHelpers.Seconds;
-				WriteMessageType(52);
+				WriteMessageType(MSGID_VEHICLE_TOUCHED);
 			}
 		}
 		MaterialHelper.Instance.DoImpactFX(base.MyWorld, MaterialHelper.ImpactSound.MATERIAL_IMPACTSOUND_VEHICLE, null, base.Location - impactLocOffset, MHelpers.VectorUp, 15.2f, 0.6f + (float)MHelpers.random.NextDouble() * 0.4f, MaterialHelper.ImpactFX.MATERIAL_IMPACTFX_NONE, null);

@@ -330,11 +330,11 @@ public abstract class CTF_Flag : Weapon
 	{
 		switch(message)
 		{
-			case 1:
+			case MSGID_ACTOR_LOCATION:
 				Client_ReadLocation(packetBuffer, true, 0.07f);
 				break;
 				
-			case 17:
+			case MSGID_INVENTORYITEM_ROTATION_MATRIX:
 				ReadRotationMatrix(packetBuffer, true, 0.07f);
 				break;
 			
@@ -636,7 +636,7 @@ public abstract class CTF_Flag : Weapon
 		
 		if(MyWorld.IsServer == true)
 		{
-			WriteMessageType(16, PACKET_RELIABLE);
+			WriteMessageType(MSGID_INVENTORYITEM_DROP, PACKET_RELIABLE);
 			if(UseNxPhyX == true)
 			{
 				Server_ActivatePhysics();
@@ -657,7 +657,7 @@ public abstract class CTF_Flag : Weapon
 	
 	protected void SendLocation()
 	{
-		WriteMessageType(1, PACKET_RELIABLE);
+		WriteMessageType(MSGID_ACTOR_LOCATION, PACKET_RELIABLE);
 		WriteVector(Location, PACKET_RELIABLE);
 	}
 	
@@ -818,7 +818,7 @@ public abstract class CTF_Flag : Weapon
 		
 		if(MyWorld.IsServer == true)
 		{
-   			WriteMessageType(15, PACKET_RELIABLE);
+   			WriteMessageType(MSGID_INVENTORYITEM_SETOWNER, PACKET_RELIABLE);
 			if(owner != null)
 			{
 				WriteNetworkActorID(owner.objectID, PACKET_RELIABLE);
@@ -1176,7 +1176,7 @@ public abstract class CTF_Flag : Weapon
 				
 			LastPistolWhipTime = MHelpers.Seconds;
 			Server_DoPistolWhipHit = true;
-			WriteMessageType(63);
+			WriteMessageType(MSGID_WEAPON_PISTOL_WHIP);
 		}
 		
 		int found = MHelpers.random.Next(StaticAnimAttack.Length);
@@ -1196,7 +1196,7 @@ public abstract class CTF_Flag : Weapon
 	{
 		if(MyWorld.IsServer == true)
 		{
-			WriteMessageType(64);
+			WriteMessageType(MSGID_WEAPON_PISTOL_WHIP_HIT);
 		}
 		
 		MCollisionInfo cinfo = new MCollisionInfo();

@@ -256,7 +256,7 @@ public class InventoryItem : MNetworkActor
 
     public override void Server_MakeSpawnMessages()
     {
-        WriteMessageType(1, PACKET_SPAWN);
+        WriteMessageType(MSGID_ACTOR_LOCATION, PACKET_SPAWN);
         WriteVector(Location, PACKET_SPAWN);
 
         WriteMessageType(MSGID_INVENTORYITEM_ROTATION_MATRIX, PACKET_SPAWN);

@@ -282,9 +282,8 @@ public class PickupInfinitePsiPower : Destroyable
 			MServer.SendGameMessage(((Player)pawn).MyNetworkClient, "Picked up Psi Overcharge.");
 		}
 		PickupSound.Play(base.Location, MHelpers.NullVector, 260f, (MSoundFlags)0, 0.7f);
-		// Message 43 tells clients to play the pickup sound, at full volume rather than the
-		// server's 0.7.
-		WriteMessageType(43);
+		// Clients play the pickup sound at full volume rather than the server's 0.7.
+		WriteMessageType(MSGID_PICKUP_SOUND);
 		return true;
 	}
 
@@ -304,7 +303,7 @@ public class PickupInfinitePsiPower : Destroyable
 				return;
 			}
 			Server_LastImpactSoundTime = MHelpers.Seconds;
-			WriteMessageType(41);
+			WriteMessageType(MSGID_PICKUP_TOUCHED);
 		}
 		// The client also runs this path on message 41, where the server-only throttles are
 		// skipped.
@@ -329,12 +328,12 @@ public class PickupInfinitePsiPower : Destroyable
 			// 10, so the value is sent, otherwise the plain impact message is used.
 			if (momentum / 225f * 23f > 10f)
 			{
-				WriteMessageType(42);
+				WriteMessageType(MSGID_PICKUP_TOUCHED_MOMENTUM);
 				WriteFloat(momentum);
 			}
 			else
 			{
-				WriteMessageType(41);
+				WriteMessageType(MSGID_PICKUP_TOUCHED);
 			}
 		}
 		float impactVol = 0.27f + (float)MHelpers.random.NextDouble() * 0.5f;
@@ -345,19 +344,19 @@ public class PickupInfinitePsiPower : Destroyable
 	{
 		switch (message)
 		{
-		case 1:
+		case MSGID_ACTOR_LOCATION:
 			Client_ReadLocation(packetBuffer, true, 0.2f);
 			break;
-		case 40:
+		case MSGID_PICKUP_ROTATION_MATRIX:
 			ReadRotationMatrix(packetBuffer, interpolate: true, 0.2f);
 			break;
-		case 41:
+		case MSGID_PICKUP_TOUCHED:
 			PlayImpactSound();
 			break;
-		case 42:
+		case MSGID_PICKUP_TOUCHED_MOMENTUM:
 			PlayImpactSound(ReadFloat(packetBuffer));
 			break;
-		case 43:
+		case MSGID_PICKUP_SOUND:
 			PickupSound.Play(base.Location, MHelpers.NullVector, 260f, (MSoundFlags)0, 1f);
 			break;
 		default:
@@ -370,7 +369,7 @@ public class PickupInfinitePsiPower : Destroyable
 	{
 		switch (message)
 		{
-		case 40:
+		case MSGID_PICKUP_ROTATION_MATRIX:
 			ReadRotationMatrix(packetBuffer, interpolate: false);
 			break;
 		default:
@@ -446,9 +445,9 @@ public class PickupInfinitePsiPower : Destroyable
 
 	public override void Server_MakeSpawnMessages()
 	{
-		WriteMessageType(1, MNetworkActor.PACKET_SPAWN);
+		WriteMessageType(MSGID_ACTOR_LOCATION, MNetworkActor.PACKET_SPAWN);
 		WriteVector(base.Location, MNetworkActor.PACKET_SPAWN);
-		WriteMessageType(40, MNetworkActor.PACKET_SPAWN);
+		WriteMessageType(MSGID_PICKUP_ROTATION_MATRIX, MNetworkActor.PACKET_SPAWN);
 		WriteVector(base.Rotation.m0, MNetworkActor.PACKET_SPAWN);
 		WriteVector(base.Rotation.m1, MNetworkActor.PACKET_SPAWN);
 	}

@@ -18,7 +18,7 @@ public class PickupItem : MNetworkActor
 
 	public override void Server_MakeSpawnMessages()
 	{
-		WriteMessageType(1, MNetworkActor.PACKET_SPAWN);
+		WriteMessageType(MSGID_ACTOR_LOCATION, MNetworkActor.PACKET_SPAWN);
 		WriteVector(base.Location, MNetworkActor.PACKET_SPAWN);
 	}
 

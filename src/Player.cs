@@ -1181,8 +1181,8 @@ public class Player : PlayerBase
 	{
 		switch (message)
 		{
-			// Message 79 carries a damage offset written by ShowDamageIndicator on the server.
-			case 79:
+			// The damage offset is written by ShowDamageIndicator on the server.
+			case MSGID_PLAYER_DAMAGE_LOCATION:
 				MVector dest = this.ReadVector(packetBuffer);
 				this.ShowDamageIndicator(dest);
 				break;

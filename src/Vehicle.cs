@@ -1356,9 +1356,8 @@ public partial class Vehicle : Destroyable
                 // This calls the overload with no argument, which plays nothing in this class.
                 PlayImpactSound();
                 break;
-            // Message id 1 carries a location update and is handled by this class; the
-            // interpolation time is 0.1 s.
-            case 1:
+            // A location update is handled by this class; the interpolation time is 0.1 s.
+            case MSGID_ACTOR_LOCATION:
                 Client_ReadLocation(packetBuffer, true, 0.1f);
                 break;
             case MSGID_VEHICLE_HONK:

@@ -2020,7 +2020,7 @@ namespace CellFactor
                         break;
                     }
 
-                case 1:
+                case MSGID_ACTOR_LOCATION:
                     Client_ReadLocation(packetBuffer, true, 0.1f);
                     break;
 

@@ -612,12 +612,11 @@ namespace CellFactor
 
 		public override void Server_MakeSpawnMessages()
 		{
-			// Message types 3 and 1 carry velocity and location in the spawn packet ahead of the
-			// creator ID.
-			WriteMessageType(3, PACKET_SPAWN);
+			// Velocity and location go in the spawn packet ahead of the creator ID.
+			WriteMessageType(MSGID_ACTOR_VELOCITY, PACKET_SPAWN);
 			WriteVector(Velocity, PACKET_SPAWN);
 
-			WriteMessageType(1, PACKET_SPAWN);
+			WriteMessageType(MSGID_ACTOR_LOCATION, PACKET_SPAWN);
 			WriteVector(Location, PACKET_SPAWN);
 			
 
@@ -834,10 +833,10 @@ namespace CellFactor
 
 		public override void Server_MakeSpawnMessages()
 		{
-			WriteMessageType(3, PACKET_SPAWN);
+			WriteMessageType(MSGID_ACTOR_VELOCITY, PACKET_SPAWN);
 			WriteVector(Velocity, PACKET_SPAWN);
 
-			WriteMessageType(1, PACKET_SPAWN);
+			WriteMessageType(MSGID_ACTOR_LOCATION, PACKET_SPAWN);
 			WriteVector(Location, PACKET_SPAWN);
 		}
 
