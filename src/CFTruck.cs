@@ -1323,8 +1323,8 @@ public class CFTruck : Vehicle
 	/// </summary>
 	private void UpdateWheels()
 	{
-		float num = base.Velocity.Dot(base.Rotation.GetDir());
-		TireRotationRadian += num * MHelpers.DeltaTime;
+		float forwardSpeed = base.Velocity.Dot(base.Rotation.GetDir());
+		TireRotationRadian += forwardSpeed * MHelpers.DeltaTime;
 		TireRotationRadian %= (float)Math.PI * 2f;
 		// Clients steer the wheels from the yaw the driver seat received and normalize it to the
 		// range -180..180. For example, 270 becomes -90. They take wheel heights from the last
@@ -1332,16 +1332,16 @@ public class CFTruck : Vehicle
 		if (!base.MyWorld.IsServer)
 		{
 			Seat seat = Seats[0];
-			float num2 = ((DriverSeat)seat).clientWheelYaw;
-			if (num2 < 0f)
+			float wheelYaw = ((DriverSeat)seat).clientWheelYaw;
+			if (wheelYaw < 0f)
 			{
-				num2 += 360f;
+				wheelYaw += 360f;
 			}
-			if (num2 > 180f)
+			if (wheelYaw > 180f)
 			{
-				num2 -= 360f;
+				wheelYaw -= 360f;
 			}
-			TireDirectionRadian = MHelpers.Deg2Rad(num2);
+			TireDirectionRadian = MHelpers.Deg2Rad(wheelYaw);
 			for (int i = 0; i < 4; i++)
 			{
 				m_NewTireOffsets[i] = new MVector(WheelOffsets[i]);
@@ -1380,8 +1380,8 @@ public class CFTruck : Vehicle
 			RenderedWheelOffset[wheelIndex] += (m_NewTireOffsets[wheelIndex].y - RenderedWheelOffset[wheelIndex]) * 0.5f;
 		}
 		MVector translationVector = new MVector(m_NewTireOffsets[wheelIndex].x, RenderedWheelOffset[wheelIndex], m_NewTireOffsets[wheelIndex].z);
-		MVector vector = base.Location + base.Rotation.TransformVector3Matrix3(translationVector);
-		RotationCenter.m3.Set(vector.x, vector.y, vector.z);
+		MVector wheelCenter = base.Location + base.Rotation.TransformVector3Matrix3(translationVector);
+		RotationCenter.m3.Set(wheelCenter.x, wheelCenter.y, wheelCenter.z);
 		return TireSpin * TireDirection * base.Rotation * RotationCenter;
 	}
 
@@ -1420,54 +1420,54 @@ public class CFTruck : Vehicle
 			}
 			// The yaw difference is wrapped into -180..180 so the wheels turn the short way. For
 			// example, 170 - (-170) = 340, which becomes -20.
-			float num = VehicleShouldBeDirectionYaw - VehicleDirectionYaw;
-			num %= 360f;
-			if (num > 180f)
+			float steerYaw = VehicleShouldBeDirectionYaw - VehicleDirectionYaw;
+			steerYaw %= 360f;
+			if (steerYaw > 180f)
 			{
-				num -= 360f;
+				steerYaw -= 360f;
 			}
-			if (num < -180f)
+			if (steerYaw < -180f)
 			{
-				num += 360f;
+				steerYaw += 360f;
 			}
-			if (num > 45f)
+			if (steerYaw > 45f)
 			{
-				num = 45f;
+				steerYaw = 45f;
 			}
-			if (num < -45f)
+			if (steerYaw < -45f)
 			{
-				num = -45f;
+				steerYaw = -45f;
 			}
 			// The difference is already clamped to plus or minus 45, so the checks against 120
 			// never change it. Negating it makes reverse steering go toward the camera.
 			if (m_movingBackward)
 			{
-				if (num > 120f)
+				if (steerYaw > 120f)
 				{
-					num = 0f;
+					steerYaw = 0f;
 				}
-				if (num < -120f)
+				if (steerYaw < -120f)
 				{
-					num = 0f;
+					steerYaw = 0f;
 				}
-				num = 0f - num;
+				steerYaw = -steerYaw;
 			}
 			// The steering angle steps toward the target and is clamped so it never overshoots in
 			// a single frame.
-			if (m_BuggycurRotYaw > num)
+			if (m_BuggycurRotYaw > steerYaw)
 			{
 				m_BuggycurRotYaw -= TireAngleChangePerSecond * MHelpers.DeltaTime;
-				if (m_BuggycurRotYaw < num)
+				if (m_BuggycurRotYaw < steerYaw)
 				{
-					m_BuggycurRotYaw = num;
+					m_BuggycurRotYaw = steerYaw;
 				}
 			}
-			if (m_BuggycurRotYaw < num)
+			if (m_BuggycurRotYaw < steerYaw)
 			{
 				m_BuggycurRotYaw += TireAngleChangePerSecond * MHelpers.DeltaTime;
-				if (m_BuggycurRotYaw > num)
+				if (m_BuggycurRotYaw > steerYaw)
 				{
-					m_BuggycurRotYaw = num;
+					m_BuggycurRotYaw = steerYaw;
 				}
 			}
 		}
@@ -1519,344 +1519,339 @@ public class CFTruck : Vehicle
 		// past 78 degrees of tilt.
 		m_flipped = (truckRigidBody.Orientation * new MVector(0f, 1f, 0f)).y < 0.2f;
 		m_TireDirectionRadian = m_BuggycurRotYaw * (float)Math.PI / 180f;
-		float num = 0f;
-		truckRigidBody.Orientation.GetDir().GetAngles(ref VehicleDirectionYaw, ref num);
+		float pitch = 0f;
+		truckRigidBody.Orientation.GetDir().GetAngles(ref VehicleDirectionYaw, ref pitch);
 		// Gravity is applied here by hand because the body has DISABLE_GRAVITY raised when it is
 		// created.
 		MVector gravity = new MVector(0f, -9.81f * truckRigidBody.Mass, 0f);
-		ArrayList arrayList = new ArrayList();
-		arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontRight);
-		arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontLeft);
-		arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackRight);
-		arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackLeft);
-		IEnumerator enumerator = arrayList.GetEnumerator();
+		ArrayList springPoints = new ArrayList();
+		springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontRight);
+		springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontLeft);
+		springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackRight);
+		springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackLeft);
+		IEnumerator enumerator = springPoints.GetEnumerator();
 		MVector up = truckRigidBody.Orientation.GetUp();
-		MVector mVector = new MVector(gravity);
-		MVector mVector2 = new MVector();
-		int num2 = -1;
+		MVector totalForce = new MVector(gravity);
+		MVector totalTorque = new MVector();
+		int wheel = -1;
 		while (enumerator.MoveNext())
 		{
-			MVector mVector3 = new MVector(0f, 0f, 0f);
-			MVector mVector4 = new MVector(0f, 0f, 0f);
-			MCollisionInfo info = new MCollisionInfo();
-			MVector mVector5 = (MVector)enumerator.Current;
-			num2++;
-			WheelOffsets[num2].Copy(m_NewTireOffsets[num2]);
-			MVector mVector6 = mVector5 + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * WheelLength;
-			MVector mVector7 = mVector5 + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * (0f - WheelLength);
-			bool flag = false;
-			MCollisionInfo info2 = new MCollisionInfo();
+			MVector wheelForce = new MVector(0f, 0f, 0f);
+			MVector wheelTorque = new MVector(0f, 0f, 0f);
+			MCollisionInfo groundHit = new MCollisionInfo();
+			MVector springPoint = (MVector)enumerator.Current;
+			wheel++;
+			WheelOffsets[wheel].Copy(m_NewTireOffsets[wheel]);
+			MVector frontRayStart = springPoint + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * WheelLength;
+			MVector backRayStart = springPoint + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * -WheelLength;
+			bool grounded = false;
+			MCollisionInfo frontHit = new MCollisionInfo();
 			// Ray length is SpringLength + TireRadius + TireSkin, which is 0.8 + 0.3 + 0.2 = 1.3
 			// by default. The extra skin keeps friction applied while the tire barely leaves the
 			// ground.
-			bool flag2 = base.MyWorld.CollisionCheckRay(this, mVector6, mVector6 + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, info2);
-			MCollisionInfo info3 = new MCollisionInfo();
-			bool flag3 = base.MyWorld.CollisionCheckRay(this, mVector7, mVector7 + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, info3);
-			MCollisionInfo info4 = new MCollisionInfo();
-			bool flag4 = base.MyWorld.CollisionCheckRay(this, mVector5, mVector5 + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, info4);
-			if (flag2)
+			bool frontHitFound = base.MyWorld.CollisionCheckRay(this, frontRayStart, frontRayStart + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, frontHit);
+			MCollisionInfo backHit = new MCollisionInfo();
+			bool backHitFound = base.MyWorld.CollisionCheckRay(this, backRayStart, backRayStart + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, backHit);
+			MCollisionInfo centerHit = new MCollisionInfo();
+			bool centerHitFound = base.MyWorld.CollisionCheckRay(this, springPoint, springPoint + -up * (SpringLength + TireRadius + TireSkin), MCheckType.SLAB_AND_ACTOR_COLLISION, centerHit);
+			if (frontHitFound)
 			{
 				// A hit at distance exactly zero is never chosen, because it gives no usable
-				// compression. If every ray reports zero, flag stays false and the wheel is
+				// compression. If every ray reports zero, grounded stays false and the wheel is
 				// treated as airborne.
-				if (!flag && info2.actualDistance != 0.0)
+				if (!grounded && frontHit.actualDistance != 0.0)
 				{
-					flag = true;
-					info = info2;
+					grounded = true;
+					groundHit = frontHit;
 				}
-				else if (info2.actualDistance < info.actualDistance && info2.actualDistance != 0.0)
+				else if (frontHit.actualDistance < groundHit.actualDistance && frontHit.actualDistance != 0.0)
 				{
-					info = info2;
-				}
-			}
-			if (flag3)
-			{
-				if (!flag && info3.actualDistance != 0.0)
-				{
-					flag = true;
-					info = info3;
-				}
-				else if (info3.actualDistance < info.actualDistance && info3.actualDistance != 0.0)
-				{
-					info = info3;
+					groundHit = frontHit;
 				}
 			}
-			if (flag4)
+			if (backHitFound)
 			{
-				if (!flag && info4.actualDistance != 0.0)
+				if (!grounded && backHit.actualDistance != 0.0)
 				{
-					flag = true;
-					info = info4;
+					grounded = true;
+					groundHit = backHit;
 				}
-				else if (info4.actualDistance < info.actualDistance && info4.actualDistance != 0.0)
+				else if (backHit.actualDistance < groundHit.actualDistance && backHit.actualDistance != 0.0)
 				{
-					info = info4;
+					groundHit = backHit;
 				}
 			}
-			if (flag)
+			if (centerHitFound)
 			{
-				// This check never passes once flag is set, since only non-zero distances are
+				if (!grounded && centerHit.actualDistance != 0.0)
+				{
+					grounded = true;
+					groundHit = centerHit;
+				}
+				else if (centerHit.actualDistance < groundHit.actualDistance && centerHit.actualDistance != 0.0)
+				{
+					groundHit = centerHit;
+				}
+			}
+			if (grounded)
+			{
+				// This check never passes once grounded is set, since only non-zero distances are
 				// chosen. It guards the continue, which skips adding this wheel's force.
-				if (info.actualDistance == 0.0)
+				if (groundHit.actualDistance == 0.0)
 				{
 					continue;
 				}
 				// Removing the skin turns the ray distance back into distance below the spring
 				// plus tire. It is clamped at zero so a hit inside the skin gives full compression
 				// rather than negative distance.
-				info.actualDistance -= TireSkin;
-				if (info.actualDistance < 0.0)
+				groundHit.actualDistance -= TireSkin;
+				if (groundHit.actualDistance < 0.0)
 				{
-					info.actualDistance = 0.0;
+					groundHit.actualDistance = 0.0;
 				}
 				if (base.MyWorld.IsServer)
 				{
-					MVector mVector8 = mVector5 - truckRigidBody.Position;
+					MVector leverArm = springPoint - truckRigidBody.Position;
 					// Compression is how far the ground sits inside spring plus tire. With
 					// defaults, a hit at 0.6 after skin gives 0.8 + 0.3 - 0.6 = 0.5, which times
 					// SpringForce 1600 is 800 along the hit normal.
-					float num3 = SpringLength + TireRadius - (float)info.actualDistance;
-					if (num3 < 0f)
+					float compression = SpringLength + TireRadius - (float)groundHit.actualDistance;
+					if (compression < 0f)
 					{
-						num3 = 0f;
+						compression = 0f;
 					}
 					// The visual wheel height is pulled down by the free travel below the tire. It
 					// is capped at MinSpringCompression so a fully compressed spring never pushes
 					// the wheel above that height in the model.
-					m_NewTireOffsets[num2].y -= (float)info.actualDistance - TireRadius;
-					if (m_NewTireOffsets[num2].y > m_MinSpringCompression)
+					m_NewTireOffsets[wheel].y -= (float)groundHit.actualDistance - TireRadius;
+					if (m_NewTireOffsets[wheel].y > m_MinSpringCompression)
 					{
-						m_NewTireOffsets[num2].y = m_MinSpringCompression;
+						m_NewTireOffsets[wheel].y = m_MinSpringCompression;
 					}
-					MVector mVector9 = info.normal * SpringForce * num3;
-					if (mVector9.Length() > MaxSpringForce)
+					MVector springPush = groundHit.normal * SpringForce * compression;
+					if (springPush.Length() > MaxSpringForce)
 					{
-						mVector9.Normalize();
-						mVector9 *= MaxSpringForce;
+						springPush.Normalize();
+						springPush *= MaxSpringForce;
 					}
-					float num4 = mVector9.Length();
-					MVector pointVelocity = truckRigidBody.GetPointVelocity(mVector5);
-					MVector mVector10 = pointVelocity.Project(info.normal);
-					MVector mVector11 = mVector10.Normalized();
-					MVector mVector12 = mVector9.Normalized();
+					float springPushLength = springPush.Length();
+					MVector pointVelocity = truckRigidBody.GetPointVelocity(springPoint);
+					MVector normalVelocity = pointVelocity.Project(groundHit.normal);
+					MVector normalVelocityDir = normalVelocity.Normalized();
+					MVector springPushDir = springPush.Normalized();
 					// The sum of two unit vectors is longer than 1.5 only when they point roughly
 					// the same way (less than about 83 degrees apart). So damping applies only
 					// while the point is already moving along the spring push, and it cuts the
 					// force by speed times ShockResistance.
-					if ((mVector11 + mVector12).Length() > 1.5f)
+					if ((normalVelocityDir + springPushDir).Length() > 1.5f)
 					{
-						float num5 = mVector10.Length();
-						float num6 = num4 - num5 * ShockResistance;
-						if (num6 < 0f)
+						float normalSpeed = normalVelocity.Length();
+						float dampedLength = springPushLength - normalSpeed * ShockResistance;
+						if (dampedLength < 0f)
 						{
-							num6 = 0f;
+							dampedLength = 0f;
 						}
-						mVector9.Normalize();
+						springPush.Normalize();
 						// Damping can only reduce the spring force, never raise it, and never
 						// drives it below zero before the MinSpringForce floor below.
-						mVector9 *= ((num6 > num4) ? num4 : num6);
+						springPush *= ((dampedLength > springPushLength) ? springPushLength : dampedLength);
 					}
 					// Every grounded wheel pushes with at least MinSpringForce, even after damping
 					// brought it to zero. Normalizing a zero vector here relies on MVector's own
 					// handling.
-					if (mVector9.Length() < MinSpringForce)
+					if (springPush.Length() < MinSpringForce)
 					{
-						mVector9.Normalize();
-						mVector9 *= MinSpringForce;
+						springPush.Normalize();
+						springPush *= MinSpringForce;
 					}
-					mVector3 += mVector9;
+					wheelForce += springPush;
 					// Torque is the lever arm from the body center to the spring point crossed
 					// with the force, so uneven compression tilts the body.
-					mVector4 += mVector8.cross(mVector9);
-					MMatrix mMatrix = new MMatrix(truckRigidBody.Orientation);
-					mMatrix.Orthonormalize();
-					MMatrix mMatrix2 = new MMatrix();
-					mMatrix2.SetRotations(0f, m_TireDirectionRadian, 0f);
-					mMatrix2.Orthonormalize();
-					MMatrix mMatrix3 = mMatrix2 * mMatrix;
-					MVector mVector13 = new MVector(0f, 0f, 0f);
+					wheelTorque += leverArm.cross(springPush);
+					MMatrix bodyRotation = new MMatrix(truckRigidBody.Orientation);
+					bodyRotation.Orthonormalize();
+					MMatrix steerRotation = new MMatrix();
+					steerRotation.SetRotations(0f, m_TireDirectionRadian, 0f);
+					steerRotation.Orthonormalize();
+					MMatrix wheelRotation = steerRotation * bodyRotation;
+					MVector driveForce = new MVector(0f, 0f, 0f);
 					if (m_IsGas && m_driver)
 					{
 						if (m_movingForward)
 						{
-							mVector13.Set(0f, 0f, ForceGasForward);
+							driveForce.Set(0f, 0f, ForceGasForward);
 						}
 						else
 						{
-							mVector13.Set(0f, 0f, 0f - ForceGasBackward);
+							driveForce.Set(0f, 0f, -ForceGasBackward);
 						}
 					}
 					// Only wheels 0 and 1, the front pair, take drive force along the steered
 					// direction. The rear pair push straight along the body.
-					if (num2 == 0 || num2 == 1)
+					if (wheel == 0 || wheel == 1)
 					{
-						mVector13 = mMatrix3 * mVector13;
+						driveForce = wheelRotation * driveForce;
 					}
 					else
 					{
-						mVector13 = truckRigidBody.Orientation * mVector13;
+						driveForce = truckRigidBody.Orientation * driveForce;
 					}
-					mVector3 += mVector13;
-					MVector mVector14 = mMatrix3.GetDir();
-					mVector14.y = 0f;
-					mVector14.Normalize();
+					wheelForce += driveForce;
+					MVector wheelDir = wheelRotation.GetDir();
+					wheelDir.y = 0f;
+					wheelDir.Normalize();
 					MVector dir = truckRigidBody.Orientation.GetDir();
-					MVector pointVelocity2 = truckRigidBody.GetPointVelocity(info.point);
-					pointVelocity2.RemoveComponent(info.normal);
-					float num7 = base.Rotation.GetDir().Dot(truckRigidBody.LinearVelocity);
-					bool flag5 = ((DriverSeat)Seats[0]).Braking;
+					MVector contactVelocity = truckRigidBody.GetPointVelocity(groundHit.point);
+					contactVelocity.RemoveComponent(groundHit.normal);
+					float forwardSpeed = base.Rotation.GetDir().Dot(truckRigidBody.LinearVelocity);
+					bool braking = ((DriverSeat)Seats[0]).Braking;
 					// Lateral grip is dropped along the rolling direction only when the driver is
 					// not braking and the wheel is rolling the way the gas asks (or no gas is
 					// pressed). Otherwise the full ground-plane velocity is resisted, which brakes
 					// the truck.
-					if (m_driver && ((m_movingForward && num7 > 0.1f) || (m_movingBackward && num7 < -0.1f) || (!m_movingForward && !m_movingBackward)) && !flag5)
+					if (m_driver && ((m_movingForward && forwardSpeed > 0.1f) || (m_movingBackward && forwardSpeed < -0.1f) || (!m_movingForward && !m_movingBackward)) && !braking)
 					{
-						if (num2 == 0 || num2 == 1)
+						if (wheel == 0 || wheel == 1)
 						{
-							pointVelocity2.RemoveComponent(mVector14);
+							contactVelocity.RemoveComponent(wheelDir);
 						}
 						else
 						{
-							pointVelocity2.RemoveComponent(dir);
+							contactVelocity.RemoveComponent(dir);
 						}
 					}
 					// Y is zeroed after removing the normal component, so on slopes friction acts
 					// only in the horizontal plane.
-					pointVelocity2.y = 0f;
-					MVector mVector15 = pointVelocity2.Normalized();
-					MVector mVector16 = null;
-					MVector mVector17 = new MVector(mVector3);
-					mVector17.RemoveComponent(new MVector(0f, 1f, 0f));
+					contactVelocity.y = 0f;
+					MVector slideDir = contactVelocity.Normalized();
+					MVector frictionForce = null;
+					MVector horizontalForce = new MVector(wheelForce);
+					horizontalForce.RemoveComponent(new MVector(0f, 1f, 0f));
 					// The normal load is the weight projected on the hit normal with its sign made
 					// positive. Kinetic friction is scaled by that load and not by the spring
 					// force.
-					float num8 = gravity.Dot(info.normal);
-					if (num8 < 0f)
+					float normalLoad = gravity.Dot(groundHit.normal);
+					if (normalLoad < 0f)
 					{
-						num8 = 0f - num8;
+						normalLoad = -normalLoad;
 					}
 					// Static regime: while lateral drive force is below BreakStaticForce and the
 					// contact barely moves, the horizontal part of this wheel's accumulated force
 					// and its torque are removed. A velocity damper holds the truck in place
 					// instead, which keeps it from creeping on slopes.
-					if (mVector17.Length() < BreakStaticForce && pointVelocity2.Length() < m_StaticVelocitySkin)
+					if (horizontalForce.Length() < BreakStaticForce && contactVelocity.Length() < m_StaticVelocitySkin)
 					{
-						mVector3 -= mVector17;
-						mVector4 -= mVector8.cross(mVector17);
-						mVector16 = -pointVelocity2 * StaticFrictionForce;
+						wheelForce -= horizontalForce;
+						wheelTorque -= leverArm.cross(horizontalForce);
+						frictionForce = -contactVelocity * StaticFrictionForce;
 					}
-					else if (pointVelocity2.Length() > m_StaticVelocitySkin)
+					else if (contactVelocity.Length() > m_StaticVelocitySkin)
 					{
-						float num9 = KineticFrictionCoefficient;
-						if (info.mat != null)
+						float friction = KineticFrictionCoefficient;
+						if (groundHit.mat != null)
 						{
 							// A surface material's friction is averaged with the kinetic
 							// coefficient after scaling. For example, (0.7 + 0.8 * 0.1) / 2 =
 							// 0.39.
-							num9 = (num9 + info.mat.Friction * MatFrictionScalar) / 2f;
+							friction = (friction + groundHit.mat.Friction * MatFrictionScalar) / 2f;
 						}
-						mVector16 = -mVector15 * num8 * num9;
+						frictionForce = -slideDir * normalLoad * friction;
 						// Sliding is flagged only for a noticeable friction force while the
 						// contact moves faster than 5 units per second. Server sound state is
 						// taken from this flag.
-						if (mVector16.Length() > 0.5f && pointVelocity2.Length() > 5f)
+						if (frictionForce.Length() > 0.5f && contactVelocity.Length() > 5f)
 						{
 							m_ServerSliding = true;
 						}
 					}
 					else
 					{
-						mVector16 = -pointVelocity2 * StaticFrictionForce;
+						frictionForce = -contactVelocity * StaticFrictionForce;
 					}
-					mVector4 += mVector8.cross(mVector16);
-					mVector3 += mVector16;
+					wheelTorque += leverArm.cross(frictionForce);
+					wheelForce += frictionForce;
 				}
 			}
 			else
 			{
 				// An airborne wheel hangs a full SpringLength below its rest offset in the model.
-				m_NewTireOffsets[num2].y -= SpringLength;
+				m_NewTireOffsets[wheel].y -= SpringLength;
 			}
 			// While flipped, no spring, drive or friction force reaches the body, so only gravity,
 			// wind resistance and explicit impulses such as Flip move it.
 			if (!isFlipped())
 			{
-				mVector += mVector3;
-				mVector2 += mVector4;
+				totalForce += wheelForce;
+				totalTorque += wheelTorque;
 			}
 		}
 		// Linear air drag is proportional to velocity. fSquealForce then records the size of the
 		// total force for sound.
-		mVector += -base.Velocity * m_WindResistance;
-		fSquealForce = mVector.Length();
+		totalForce += -base.Velocity * m_WindResistance;
+		fSquealForce = totalForce.Length();
 		truckRigidBody.AngularDamping = 0.26f;
 		truckRigidBody.LinearDamping = 0f;
 		// Forces are summed over all wheels and applied once, scaled by the global
 		// ForceMultiplier.
-		truckRigidBody.AddForce(mVector * GameCore.ForceMultiplier);
-		truckRigidBody.AddTorque(mVector2 * GameCore.ForceMultiplier);
+		truckRigidBody.AddForce(totalForce * GameCore.ForceMultiplier);
+		truckRigidBody.AddTorque(totalTorque * GameCore.ForceMultiplier);
 	}
 
 	public override void PostRender(MCamera cameraIn)
 	{
 		base.PostRender(cameraIn);
-		_ = CurrentModState;
 		if (!MHelpers.IsGameApp() && m_VisualizeRaysInEditor && base.MyWorld.IsServer)
 		{
-			ArrayList arrayList = new ArrayList();
-			arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontRight);
-			arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontLeft);
-			arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackRight);
-			arrayList.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackLeft);
-			IEnumerator enumerator = arrayList.GetEnumerator();
+			ArrayList springPoints = new ArrayList();
+			springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontRight);
+			springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionFrontLeft);
+			springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackRight);
+			springPoints.Add(truckRigidBody.Position + truckRigidBody.Orientation * TirePositionBackLeft);
+			IEnumerator enumerator = springPoints.GetEnumerator();
 			MVector up = truckRigidBody.Orientation.GetUp();
-			int num = -1;
+			int wheel = -1;
 			while (enumerator.MoveNext())
 			{
-				_ = new MVector(0f, 0f, 0f);
-				_ = new MVector(0f, 0f, 0f);
-				MCollisionInfo info = new MCollisionInfo();
-				MVector mVector = (MVector)enumerator.Current;
-				_ = mVector + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * WheelLength;
-				MVector mVector2 = mVector + base.Rotation.GetRight() * (0f - WheelLength) + base.Rotation.GetDir() * (0f - WheelLength);
-				_ = mVector + base.Rotation.GetRight() * (0f - WheelLength) + base.Rotation.GetDir() * WheelLength;
-				MVector mVector3 = mVector + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * (0f - WheelLength);
-				MVector vector = mVector + -up * (SpringLength + TireRadius + TireSkin);
-				num++;
-				WheelOffsets[num].Copy(m_NewTireOffsets[num]);
-				if (base.MyWorld.CollisionCheckRay(this, mVector, vector, MCheckType.SLAB_AND_ACTOR_COLLISION, info))
+				MCollisionInfo groundHit = new MCollisionInfo();
+				MVector springPoint = (MVector)enumerator.Current;
+				MVector backLeftRayStart = springPoint + base.Rotation.GetRight() * -WheelLength + base.Rotation.GetDir() * -WheelLength;
+				MVector backRightRayStart = springPoint + base.Rotation.GetRight() * WheelLength + base.Rotation.GetDir() * -WheelLength;
+				MVector rayEnd = springPoint + -up * (SpringLength + TireRadius + TireSkin);
+				wheel++;
+				WheelOffsets[wheel].Copy(m_NewTireOffsets[wheel]);
+				if (base.MyWorld.CollisionCheckRay(this, springPoint, rayEnd, MCheckType.SLAB_AND_ACTOR_COLLISION, groundHit))
 				{
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(mVector, vector, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(springPoint, rayEnd, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(info.point, info.point + info.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(groundHit.point, groundHit.point + groundHit.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 				}
-				vector = mVector2 + -up * (SpringLength + TireRadius + TireSkin);
-				if (base.MyWorld.CollisionCheckRay(this, mVector2, vector, MCheckType.SLAB_AND_ACTOR_COLLISION, info))
+				rayEnd = backLeftRayStart + -up * (SpringLength + TireRadius + TireSkin);
+				if (base.MyWorld.CollisionCheckRay(this, backLeftRayStart, rayEnd, MCheckType.SLAB_AND_ACTOR_COLLISION, groundHit))
 				{
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(mVector2, vector, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(backLeftRayStart, rayEnd, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(info.point, info.point + info.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(groundHit.point, groundHit.point + groundHit.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 				}
-				vector = mVector3 + -up * (SpringLength + TireRadius + TireSkin);
-				if (base.MyWorld.CollisionCheckRay(this, mVector3, vector, MCheckType.SLAB_AND_ACTOR_COLLISION, info))
+				rayEnd = backRightRayStart + -up * (SpringLength + TireRadius + TireSkin);
+				if (base.MyWorld.CollisionCheckRay(this, backRightRayStart, rayEnd, MCheckType.SLAB_AND_ACTOR_COLLISION, groundHit))
 				{
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(mVector3, vector, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(backRightRayStart, rayEnd, MHelpers.ColorFromRGBA(byte.MaxValue, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 					MCanvas.InitLine3D();
 					MCanvas.SetTransform(MHelpers.IdentityMatrix);
-					MCanvas.Line3D(info.point, info.point + info.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
+					MCanvas.Line3D(groundHit.point, groundHit.point + groundHit.normal, MHelpers.ColorFromRGBA(0, byte.MaxValue, 0, 205));
 					MCanvas.EndLine3D();
 				}
 			}
@@ -1995,9 +1990,9 @@ public class CFTruck : Vehicle
 			WheelModelFrames[j].CombinedTransformationMatrix = GetWheelTransform(j);
 		}
 		firstFrameCalculated = true;
-		MMatrix mMatrix = new MMatrix();
-		mMatrix.RotateY(180f);
-		TurretSeatFrame.CombinedTransformationMatrix = mMatrix * turretGunnerSeat.GetTurretFrameTransformation();
+		MMatrix turnAround = new MMatrix();
+		turnAround.RotateY(180f);
+		TurretSeatFrame.CombinedTransformationMatrix = turnAround * turretGunnerSeat.GetTurretFrameTransformation();
 		TurretSeatFrame.UpdateChildrenMatrices();
 		float rotX = 0f;
 		float rotY = 0f;
@@ -2005,12 +2000,12 @@ public class CFTruck : Vehicle
 		TurretBaseFrame.TransformationMatrix.GetRotations(ref rotX, ref rotY, ref rotZ);
 		// The machine gun and rocket launcher share the gunner's pitch, negated and converted to
 		// radians. Their yaw and roll are kept as they were.
-		rotX = 0f - turretGunnerSeat.GetMachineGunPitchRotation();
+		rotX = -turretGunnerSeat.GetMachineGunPitchRotation();
 		rotX = MHelpers.Deg2Rad(rotX);
 		TurretBaseFrame.TransformationMatrix.SetRotations(rotX, rotY, rotZ);
 		TurretBaseFrame.UpdateChildrenMatrices();
 		RocketBaseFrame.TransformationMatrix.GetRotations(ref rotX, ref rotY, ref rotZ);
-		rotX = 0f - turretGunnerSeat.GetMachineGunPitchRotation();
+		rotX = -turretGunnerSeat.GetMachineGunPitchRotation();
 		rotX = MHelpers.Deg2Rad(rotX);
 		RocketBaseFrame.TransformationMatrix.SetRotations(rotX, rotY, rotZ);
 		RocketBaseFrame.UpdateChildrenMatrices();
@@ -2222,18 +2217,18 @@ public class CFTruck : Vehicle
 		if (isFlipped() && MHelpers.Seconds - m_LastFlipTime > 1.5f)
 		{
 			m_LastFlipTime = MHelpers.Seconds;
-			float num = ForceToFlip;
+			float flipForce = ForceToFlip;
 			if (MHelpers.IsDedicated())
 			{
-				num /= 2f;
+				flipForce /= 2f;
 			}
-			MVector vector = new MVector(0f, num, 0f);
+			MVector impulse = new MVector(0f, flipForce, 0f);
 			if (base.Rotation.GetUp().y < -0.8f)
 			{
-				truckRigidBody.AddForceAtPos(vector * 1.3f, ActorPosition, MNxForceMode.NX_FM_IMPULSE);
+				truckRigidBody.AddForceAtPos(impulse * 1.3f, ActorPosition, MNxForceMode.NX_FM_IMPULSE);
 				return;
 			}
-			truckRigidBody.AddForceAtPos(vector, ActorPosition, MNxForceMode.NX_FM_IMPULSE);
+			truckRigidBody.AddForceAtPos(impulse, ActorPosition, MNxForceMode.NX_FM_IMPULSE);
 		}
 	}
 
@@ -2335,26 +2330,26 @@ public class CFTruck : Vehicle
 		{
 			seat.Server_MakeTickMessages(packet);
 		}
-		bool flag = HasAnyPassengers();
+		bool sendVelocity = HasAnyPassengers();
 		// Velocity and location are resent without passengers only once they drift past the
 		// thresholds. With anyone aboard they are sent every tick. Wheel offsets ride along with
 		// location.
-		if (!flag && base.Velocity != packet.m_LastSentVelocity && (base.Velocity - packet.m_LastSentVelocity).Length() > MNetworkActor.SERVER_REDUNDANT_PHYSICS_SEND_VELOCITY_THRESHOLD)
+		if (!sendVelocity && base.Velocity != packet.m_LastSentVelocity && (base.Velocity - packet.m_LastSentVelocity).Length() > MNetworkActor.SERVER_REDUNDANT_PHYSICS_SEND_VELOCITY_THRESHOLD)
 		{
 			packet.m_LastSentVelocity = base.Velocity;
-			flag = true;
+			sendVelocity = true;
 		}
-		bool flag2 = HasAnyPassengers();
-		if (!flag2 && base.Location != packet.m_LastSentLocation && (base.Location - packet.m_LastSentLocation).Length() > MNetworkActor.SERVER_REDUNDANT_PHYSICS_SEND_LOCATION_THRESHOLD)
+		bool sendLocation = HasAnyPassengers();
+		if (!sendLocation && base.Location != packet.m_LastSentLocation && (base.Location - packet.m_LastSentLocation).Length() > MNetworkActor.SERVER_REDUNDANT_PHYSICS_SEND_LOCATION_THRESHOLD)
 		{
 			packet.m_LastSentLocation = base.Location;
-			flag2 = true;
+			sendLocation = true;
 		}
-		if (flag)
+		if (sendVelocity)
 		{
 			WriteVelocity(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE));
 		}
-		if (flag2)
+		if (sendLocation)
 		{
 			WriteLocation(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE));
 			Server_WriteWheelOffsets(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE));
@@ -2468,9 +2463,9 @@ public class CFTruck : Vehicle
 			}
 			if (bPlayLoop && fFadeInVolume <= 1f)
 			{
-				float num = (MHelpers.Seconds - fElapsedFadeTime) * 25f;
-				fFadeOutVolume = 1f - num;
-				fFadeInVolume = num;
+				float fade = (MHelpers.Seconds - fElapsedFadeTime) * 25f;
+				fFadeOutVolume = 1f - fade;
+				fFadeInVolume = fade;
 				if (fFadeInVolume > 1f)
 				{
 					fFadeInVolume = 1f;
@@ -2491,10 +2486,10 @@ public class CFTruck : Vehicle
 		{
 			// Engine pitch rises by 1000 Hz per unit of speed above 44100. For example, speed 10
 			// gives 54100. It is updated every 0.1 seconds.
-			long num2 = 44100 + Convert.ToInt64(base.Velocity.Length()) * 1000;
-			SndEngineLoopSound.SetFrequency(num2);
-			SndEngineStartSound.SetFrequency(num2);
-			StaticEngineEndSound.SetFrequency(num2);
+			long engineFrequency = 44100 + Convert.ToInt64(base.Velocity.Length()) * 1000;
+			SndEngineLoopSound.SetFrequency(engineFrequency);
+			SndEngineStartSound.SetFrequency(engineFrequency);
+			StaticEngineEndSound.SetFrequency(engineFrequency);
 			fSoundFrequencyTime = MHelpers.Seconds;
 		}
 	}
@@ -2503,12 +2498,12 @@ public class CFTruck : Vehicle
 	{
 		// Health percent picks one of 10 bar images. For example, 0.5 * 9 = 4.5, truncated to 4. A
 		// percent outside 0..1 skips drawing the bar.
-		int num = (int)(GetHealthPercent() * (float)(HUD_VehicleBar.Length - 1));
-		if (num >= 0 && num < HUD_VehicleBar.Length)
+		int barIndex = (int)(GetHealthPercent() * (float)(HUD_VehicleBar.Length - 1));
+		if (barIndex >= 0 && barIndex < HUD_VehicleBar.Length)
 		{
-			MTexture texture = HUD_VehicleBar[num];
+			MTexture texture = HUD_VehicleBar[barIndex];
 			MCanvas.Box(GameFonts.HUD_Color1, HUD_StartX - 8, HUD_StartY - 2, 230, 141, texture, MBlendMode.SRC_ALPHA, MBlendMode.INVSRC_ALPHA);
-			texture = HUD_VehicleBarOutline[num];
+			texture = HUD_VehicleBarOutline[barIndex];
 			MCanvas.Box(GameFonts.OutlineColor, HUD_StartX - 8, HUD_StartY - 2, 230, 141, texture, MBlendMode.SRC_ALPHA, MBlendMode.INVSRC_ALPHA);
 			MCanvas.Box(MHelpers.FullBrightColor, HUD_StartX - 12, HUD_StartY - 3, 148, 16, HUD_BuggyName, MBlendMode.SRC_ALPHA, MBlendMode.INVSRC_ALPHA);
 		}
@@ -2609,13 +2604,13 @@ public class CFTruck : Vehicle
 			{
 				return;
 			}
-			float num = truckRigidBody.LinearVelocity.Length();
-			float num2 = truckRigidBody.AngularVelocity.Length();
-			if (!(num < 0.475f) || !(num2 < 0.25f))
+			float linearSpeed = truckRigidBody.LinearVelocity.Length();
+			float angularSpeed = truckRigidBody.AngularVelocity.Length();
+			if (!(linearSpeed < 0.475f) || !(angularSpeed < 0.25f))
 			{
 				// Mostly linear impacts repeat at most every 1.15 seconds. Rotational ones can
 				// repeat every 0.35 seconds.
-				if (num > num2 * 2f)
+				if (linearSpeed > angularSpeed * 2f)
 				{
 					if (Server_LastCollisionWasLinear && MHelpers.Seconds - Server_LastImpactSoundTime < 1.15f)
 					{
