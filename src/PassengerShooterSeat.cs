@@ -210,21 +210,21 @@ public class PassengerShooterSeat : Vehicle.Seat
 		Rotation = Owner.Rotation;
 		turretRotation = buildCurRelativeRotation();
 		// This default is used when the passenger holds no weapon.
-		float num = 90f;
+		float fov = 90f;
 		if (Passenger.HasCurrentWeapon())
 		{
-			num = Passenger.CurrentWeapon.GetFov();
+			fov = Passenger.CurrentWeapon.GetFov();
 		}
 		// A FOV other than the default 90 means the weapon is zoomed. Zoom forces the eye view
 		// even when third person is chosen.
-		if (GamePrefs.Instance.vehicleFirstPerson || num != 90f)
+		if (GamePrefs.Instance.vehicleFirstPerson || fov != 90f)
 		{
-			MCameraHandler.UpdateDestView(Passenger.GetCameraEyePos(), turretRotation, 0f, num);
+			MCameraHandler.UpdateDestView(Passenger.GetCameraEyePos(), turretRotation, 0f, fov);
 			return;
 		}
-		MVector mVector = getThirdPersonCameraPos();
-		MMatrix destRotation = MMatrix.LookAt(mVector, getThirdPersonCameraLookAtPos(), turretRotation.GetUp()).Inverse();
-		MCameraHandler.UpdateDestView(mVector, destRotation, 0f, num);
+		MVector cameraPos = getThirdPersonCameraPos();
+		MMatrix destRotation = MMatrix.LookAt(cameraPos, getThirdPersonCameraLookAtPos(), turretRotation.GetUp()).Inverse();
+		MCameraHandler.UpdateDestView(cameraPos, destRotation, 0f, fov);
 	}
 
 	public override void SERVERclearKeys()

@@ -204,14 +204,14 @@ public class PickupInfinitePsiPower : Destroyable
 				// The last step is trimmed so the summed steps equal the full rotation delta; with
 				// a total of 0.2 s, frames of 0.15 s and 0.1 s advance 0.75 and then 0.25 of the
 				// step.
-				float num = MHelpers.DeltaTime;
-				m_InterpRotationCurrentTime += num;
+				float step = MHelpers.DeltaTime;
+				m_InterpRotationCurrentTime += step;
 				if (m_InterpRotationCurrentTime >= m_InterpRotationTotalTime)
 				{
 					m_InterpRotation = false;
-					num -= (m_InterpRotationCurrentTime - m_InterpRotationTotalTime);
+					step -= (m_InterpRotationCurrentTime - m_InterpRotationTotalTime);
 				}
-				base.Rotation += m_InterpRotationTotalStep * (num / m_InterpRotationTotalTime);
+				base.Rotation += m_InterpRotationTotalStep * (step / m_InterpRotationTotalTime);
 				// Adding a matrix difference is a linear blend, so the result must be
 				// re-orthonormalized each frame.
 				base.Rotation.Orthonormalize();
@@ -281,7 +281,7 @@ public class PickupInfinitePsiPower : Destroyable
 		{
 			MServer.SendGameMessage(((Player)pawn).MyNetworkClient, "Picked up Psi Overcharge.");
 		}
-		PickupSound.Play(base.Location, MHelpers.NullVector, 260f, (MSoundFlags)0, 0.7f);
+		PickupSound.Play(base.Location, MHelpers.NullVector, 260f, MSoundFlags.NONE, 0.7f);
 		// Clients play the pickup sound at full volume rather than the server's 0.7.
 		WriteMessageType(MSGID_PICKUP_SOUND);
 		return true;
@@ -357,7 +357,7 @@ public class PickupInfinitePsiPower : Destroyable
 			PlayImpactSound(ReadFloat(packetBuffer));
 			break;
 		case MSGID_PICKUP_SOUND:
-			PickupSound.Play(base.Location, MHelpers.NullVector, 260f, (MSoundFlags)0, 1f);
+			PickupSound.Play(base.Location, MHelpers.NullVector, 260f, MSoundFlags.NONE, 1f);
 			break;
 		default:
 			base.Client_HandleTickMessage(message, packetBuffer);
@@ -383,23 +383,23 @@ public class PickupInfinitePsiPower : Destroyable
 		// The interpolation time is scaled by the network interpolation factor, and a result of
 		// zero or less snaps instead.
 		interpolationTime *= GetInterpolationFactor();
-		MMatrix mMatrix = new MMatrix();
-		mMatrix.m0 = ReadVector(packetBuffer);
-		mMatrix.m1 = ReadVector(packetBuffer);
+		MMatrix rotation = new MMatrix();
+		rotation.m0 = ReadVector(packetBuffer);
+		rotation.m1 = ReadVector(packetBuffer);
 		// Only two axes go over the wire, and the third is rebuilt as the negated normalized cross
 		// product.
-		mMatrix.m2 = -mMatrix.m0.crossNormalized(mMatrix.m1);
+		rotation.m2 = -rotation.m0.crossNormalized(rotation.m1);
 		if (!interpolate || interpolationTime <= 0f)
 		{
 			m_InterpRotation = false;
-			base.Rotation = mMatrix;
+			base.Rotation = rotation;
 		}
 		else
 		{
 			m_InterpRotation = true;
 			m_InterpRotationCurrentTime = 0f;
 			m_InterpRotationTotalTime = interpolationTime;
-			m_InterpRotationTotalStep = mMatrix - base.Rotation;
+			m_InterpRotationTotalStep = rotation - base.Rotation;
 		}
 	}
 
@@ -411,26 +411,26 @@ public class PickupInfinitePsiPower : Destroyable
 		{
 			return;
 		}
-		bool flag = false;
-		MVector mVector = base.Rotation.GetDir();
+		bool sendRotation = false;
+		MVector dir = base.Rotation.GetDir();
 		// Only the direction vector is compared, but when it changes by more than 0.005 the full
 		// matrix is sent.
-		if (mVector != packet.m_LastSentRotation && (mVector - packet.m_LastSentRotation).Length() > 0.005f)
+		if (dir != packet.m_LastSentRotation && (dir - packet.m_LastSentRotation).Length() > 0.005f)
 		{
-			packet.m_LastSentRotation = mVector;
-			flag = true;
+			packet.m_LastSentRotation = dir;
+			sendRotation = true;
 		}
-		bool flag2 = false;
+		bool sendLocation = false;
 		if (base.Location != packet.m_LastSentLocation && (base.Location - packet.m_LastSentLocation).Length() > 0.075f)
 		{
 			packet.m_LastSentLocation = base.Location;
-			flag2 = true;
+			sendLocation = true;
 		}
-		if (flag)
+		if (sendRotation)
 		{
 			WriteRotationMatrix(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE));
 		}
-		if (flag2)
+		if (sendLocation)
 		{
 			WriteLocation(packet.GetMessagePacket(MNetworkActor.PACKET_UNRELIABLE));
 		}
@@ -513,19 +513,19 @@ public class PickupInfinitePsiPower : Destroyable
 		// rotation and position.
 		base.MyModel.SetTransform(MHelpers.IdentityMatrix);
 		// Half extents are shrunk to 95% of the model bounds.
-		float num = 0.95f;
+		float shrink = 0.95f;
 		rigidBody = new NxBox();
 		if (base.MyWorld.IsServer)
 		{
-			((NxBox)rigidBody).Create(this, base.MyModel.GetWorldBBoxMax() * num, mass, 0, (ushort)m_ShapeGroup);
+			((NxBox)rigidBody).Create(this, base.MyModel.GetWorldBBoxMax() * shrink, mass, 0, (ushort)m_ShapeGroup);
 		}
 		else
 		{
-			((NxBox)rigidBody).CreateFx(this, base.MyModel.GetWorldBBoxMax() * num, mass, 0);
+			((NxBox)rigidBody).CreateFx(this, base.MyModel.GetWorldBBoxMax() * shrink, mass, 0);
 		}
 		if (!base.MyWorld.IsServer)
 		{
-			rigidBody.rigidBody.RaiseBodyFlag((MNxBodyFlag)128);
+			rigidBody.rigidBody.RaiseBodyFlag(MNxBodyFlag.Kinematic);
 		}
 		rigidBody.rigidBody.SleepLinearVelocity = GameCore.NetRigidBodySleepLinearVelocity;
 		rigidBody.rigidBody.SleepAngularVelocity = GameCore.NetRigidBodySleepAngularVelocity;
