@@ -221,8 +221,8 @@ public class HelicopterTurretWeapon : Vehicle.SeatWeaponSystem
             ((HelicopterTurretGunnerSeat)this.OwnerSeat).TurretRotation = 0.0f;
 
         MVector pos = OwnerSeat.GetShootLocation();
-        // m points backward, so the beam and tracer code below negates it again, and one is a copy
-        // of it. The ray and damage use it as it stands.
+        // The turret frame faces backward, so m, its negated direction, is the shot direction (as
+        // the seat's GetShootDir gives it); the beam starts just behind the muzzle.
         MVector m = -OwnerSeat.GetShootRotation().GetDir();
 
         MFXManager.SetLaserColor(this.MuzzleLaserSystem, MHelpers.ColorFromRGBA(255, 255, 255, MHelpers.random.Next(60) + 90));
@@ -231,7 +231,7 @@ public class HelicopterTurretWeapon : Vehicle.SeatWeaponSystem
         MVector forw = pos + m * -0.177f;
         MFXManager.SetLaserEndPoints(MuzzleLaserSystem, forw, forw + m * LastShotFlashSize);
 
-        MVector one = new MVector(m);
+        MVector shotDir = new MVector(m);
 
         MLight muzzleLight = new MLight(OwnerSeat.Owner.MyWorld);
         muzzleLight.Location = pos + m;
@@ -276,6 +276,6 @@ public class HelicopterTurretWeapon : Vehicle.SeatWeaponSystem
 
         new BulletShell(OwnerSeat.Owner.MyWorld, pos, tmpRot, globalBulletShellOffset);
 
-        new BulletTracer(OwnerSeat.Owner.MyWorld, pos + one, one * 70.0f, info.point, .14f);
+        new BulletTracer(OwnerSeat.Owner.MyWorld, pos + shotDir, shotDir * 70.0f, info.point, .14f);
     }
 }

@@ -126,8 +126,8 @@ public class PickupAmmoEx : Destroyable
 			// Init Rigidbody
 			if ( rigidBody == null )
 			{
-				// The last copy wins, so Location ends at m_SavedLocation; m_OriginalLocation only
-				// supplies the rotation step's companion.
+				// Copy writes into its argument, so the spawn pose is recorded as the original and
+				// saved pose.
 				Location.Copy( m_OriginalLocation );
 				Rotation.Copy( m_OriginalRotation );
 				Location.Copy( m_SavedLocation );
@@ -140,8 +140,8 @@ public class PickupAmmoEx : Destroyable
 				}
 			}
 
-			// While simulation is stopped the crate snaps back and the body is kept in step with
-			// it.
+			// While simulation is stopped the crate's pose, moved by hand, is recorded and the
+			// body is kept in step with it.
 			if ( MNxPhysics.SimulationStopped )
 			{
 				Location.Copy( m_OriginalLocation );
