@@ -443,11 +443,9 @@ abstract class JointsEditor : MActor
             string limitPlanes = "";
             foreach (LimitPlane plane in m_LimitPlanes)
             {
-                // Numbers are written with the invariant culture, and the setter parses them with
-                // the same culture, so the ',' separator never appears inside a number.
-                limitPlanes +=
-                    plane.Point.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Point.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Point.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
-                    plane.Normal.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Normal.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + plane.Normal.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n";
+                // Helpers writes and reads numbers with the invariant culture, so the ','
+                // separator never appears inside a number.
+                limitPlanes += Helpers.WriteVector(plane.Point) + " " + Helpers.WriteVector(plane.Normal) + "\n";
             }
 
             return limitPlanes;
@@ -470,8 +468,8 @@ abstract class JointsEditor : MActor
 
                     if (pointComps.Length == 3 && normComps.Length == 3)
                     {
-                        MVector point = new MVector(Convert.ToSingle(pointComps[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(pointComps[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(pointComps[2], System.Globalization.CultureInfo.InvariantCulture));
-                        MVector norm = new MVector(Convert.ToSingle(normComps[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(normComps[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(normComps[2], System.Globalization.CultureInfo.InvariantCulture));
+                        MVector point = Helpers.ReadVector(planeComps[0]);
+                        MVector norm = Helpers.ReadVector(planeComps[1]);
 
                         // Only the local Point and Normal are restored here; the world copies
                         // tPoint and tNormal are filled by UpdateFromActor on the first Tick.
