@@ -1065,7 +1065,7 @@ public void ExplodeMe(MVector explodePosition, float explodeRadius)
 		// multiplier along the unit direction away from the blast, and one at the edge of the
 		// radius gets none. With a radius of 10, distance 5 and multiplier 10, the push is 0.5·10 = 5.
 		if(lenght>0)
-			local = local*(1f/lenght);
+			local = local.Normalized();
 		cloth.AddAccelerationToCloth(local*(1f-lenght/explodeRadius)*this.m_ClothForceExplodeMultiplier);
 	}
 }
