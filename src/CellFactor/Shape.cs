@@ -77,10 +77,10 @@ namespace CellFactor
 			{
 				m_Shape.GlobalOrientation.Copy(m_Rotation);
 				m_Shape.GlobalPosition.Copy(m_Location);
-				// The world box is only moved by the location; rotation is ignored.
-				m_WorldBoxMax=m_BoxMax+m_Location;
-				m_WorldBoxMin=m_BoxMin+m_Location;
 			}
+			// The world box is only moved by the location; rotation is ignored.
+			m_WorldBoxMax=m_BoxMax+m_Location;
+			m_WorldBoxMin=m_BoxMin+m_Location;
 		}
 		#endregion
 
