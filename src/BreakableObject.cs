@@ -471,6 +471,19 @@ class BreakableObject : NetRigidBodyInstance
                 }
             }
 
+            for (int i = 0; i < ParticleSystems.Length; i++)
+            {
+                if (ParticleSystems[i] != null)
+                {
+                    MActor effect = ParticleSystems[i].Clone(MyWorld);
+                    if (effect != null)
+                    {
+                        effect.Location = this.Location;
+                        effect.Rotation = Rotation;
+                    }
+                }
+            }
+
             // Pieces are cloned before the message is written so that the IDs sent are the ones
             // just given out.
             if (MyWorld.IsServer)

@@ -18,10 +18,12 @@ namespace Game.Tests
         [Fact]
         public void BreakableCrateBreaksUnderFireAndComesBackAfter30Seconds()
         {
-            // MyHealth 14 takes two 7-damage bullets to exactly 0.
+            // MyHealth 14 takes two 7-damage bullets to exactly 0; the effect file is loaded as its .reb.
             using (var run = new GameRun("Arena.xml", "<World>" + Spawn
-                + "<Actor Class=\"BreakableCrate\" Location=\"0 0.7 30\" MyHealth=\"14\" /></World>"))
+                + "<Actor Class=\"BreakableCrate\" Location=\"0 0.7 30\" MyHealth=\"14\" PieceEffectFileName0=\"Smoke.xml\" /></World>"))
             {
+                System.IO.Directory.CreateDirectory(run.Folder + "/Media/Actors");
+                System.IO.File.WriteAllText(run.Folder + "/Media/Actors/smoke.reb", "<World><Actor Class=\"Effect_ShadedParticles\" /></World>");
                 run.Start("CF_StartMap=Arena.xml");
                 run.Frames(150);
                 Destroyable crate = Find("BreakableCrate");
@@ -29,6 +31,7 @@ namespace Game.Tests
 
                 Shoot(run, 30);
                 Assert.True(crate.IsHidden);
+                Assert.Equal(1, Count("Effect_ShadedParticles"));
 
                 float step = Engine.FixedStep;
                 try
