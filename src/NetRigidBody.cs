@@ -211,11 +211,7 @@ public class NetRigidBody : Destroyable
         }
     }
 
-    /// <summary>
-    /// This backing field is static, so setting the property on any instance changes it for every
-    /// NetRigidBody.
-    /// </summary>
-    private static bool m_AllowSimulationReset = true;
+    private bool m_AllowSimulationReset = true;
     public bool AllowSimulationReset
     {
         get { return m_AllowSimulationReset; }
@@ -260,8 +256,8 @@ public class NetRigidBody : Destroyable
 
 
     /// <summary>
-    /// When AllowSimulationReset is true the current pose is stored as the new original; when false
-    /// the stored original is restored. Both clear the body's velocity.
+    /// When AllowSimulationReset is true the stored original pose is restored; when false the
+    /// current pose is stored as the new original. Both clear the body's velocity.
     /// </summary>
     public override void SimulationReset()
     {
@@ -292,8 +288,8 @@ public class NetRigidBody : Destroyable
     /// </summary>
     public override void DeserializationComplete()
     {
-        // The pose is set back to the stored original before the base runs, so the loaded object
-        // starts from its saved resting place.
+        // The loaded pose is stored as the original before the base runs, so a reset brings the
+        // object back to its saved resting place.
         Location.Copy(m_OriginalLocation);
         Rotation.Copy(m_OriginalRotation);
         base.DeserializationComplete();
@@ -855,6 +851,7 @@ public class NetRigidBody : Destroyable
         netActor.EnablePhysicsInEditor = EnablePhysicsInEditor;
         netActor.ConvexModelFileName = ConvexModelFileName;
         netActor.ShapeGroup = ShapeGroup;
+        netActor.AllowSimulationReset = AllowSimulationReset;
         // never clone the physX rigid body
     }
 

@@ -77,6 +77,11 @@ namespace Game.Tests
                 Assert.Equal(3, multi.rigidBody.GetShapes().Count);
                 Click("Remove");
                 Assert.Equal(2, multi.rigidBody.GetShapes().Count);
+                // A shape with no physics shape yet is picked by its world box where it was moved.
+                BoxShape loose = new BoxShape(multi);
+                loose.UpdateTransform(new MVector(0, 0, 20), new MMatrix());
+                loose.Update();
+                Assert.True(loose.CheckRay(new MVector(-5, 0, 20), new MVector(5, 0, 20)));
 
                 // A rigid actor's frame gets a box body, and a revolute joint picks that body and
                 // the multi-shape actor where they stand, then a limit plane; it keeps its local place.
@@ -191,12 +196,22 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(run.Folder, "Media", "Maps", "Saved.xml"), "<World>"
                     + "<Actor Class=\"MultiShapeActor\" ShapesData=\"" + Xml(saved[0]) + "\" />"
                     + "<Actor Class=\"NetMultiShapeActor\" Location=\"0 0 8\" ShapesData=\"" + Xml(saved[1]) + "\" />"
-                    + "<Actor Class=\"RigidActor\" Location=\"5 0 0\" ModelFileName=\"Crate.xml\" Data=\"" + Xml(saved[2]) + "\" /></World>");
+                    + "<Actor Class=\"RigidActor\" Location=\"5 0 0\" ModelFileName=\"Crate.xml\" Data=\"" + Xml(saved[2]) + "\" />"
+                    + "<Actor Class=\"NetRigidBodyInstance\" Location=\"0 0 -8\" />"
+                    + "<Actor Class=\"NetRigidBodyInstance\" Location=\"5 0 -8\" AllowSimulationReset=\"false\" /></World>");
                 Engine.LoadMap("Saved.xml", true);
                 run.Frames(3);
                 Assert.Equal(2, Find<MultiShapeActor>().rigidBody.GetShapes().Count);
                 Assert.Contains("CapsuleShape", Find<NetMultiShapeActor>().ShapesData);
                 AssertRigidData(Find<RigidActor>().Data);
+
+                // A simulation reset puts back only the prop whose own setting allows it.
+                NetRigidBodyInstance[] props = GameCore.Game.LoadedWorld.MActors.OfType<NetRigidBodyInstance>().ToArray();
+                foreach (NetRigidBodyInstance prop in props)
+                    prop.Location = prop.Location + new MVector(0, 3, 0);
+                GameCore.Game.ResetSimulation();
+                Assert.Equal("0 0 -8", props[0].Location.ToString());
+                Assert.Equal("5 3 -8", props[1].Location.ToString());
             }
         }
 
